@@ -115,6 +115,16 @@ namespace SelmeTro
         /// </summary>
         public static CSystemLog LogInstance = CSystemLog.getLogInstance();
         public static bool enableRecLogFlag = true;
+
+        //8分区解码器的分区选择位
+        public const byte Zone01 = 0x01;
+        public const byte Zone02 = 0x02;
+        public const byte Zone03 = 0x04;
+        public const byte Zone04 = 0x08;
+        public const byte Zone05 = 0x10;
+        public const byte Zone06 = 0x20;
+        public const byte Zone07 = 0x40;
+        public const byte Zone08 = 0x80;
     }
 
     public static class CLogonInfo

@@ -15,7 +15,6 @@ using SelmeTro.SysCfg;
 using System.Collections.ObjectModel;
 using SelmeTro.Other;
 using SelmeTro.SystemStartupInterface;
-using SelmeTro.PolicyCommand;
 using System.Management;
 using Shell32;
 using SelmeTro.WavToMp3;
@@ -37,6 +36,7 @@ namespace SelmeTro
         public static int e_pkt_delay = 500;
         public static CTerminalInfo getInfoTerminal = null;
 
+        public static byte stream_type = 8;//RTCP包中标志字节的位置（RTCP_MARK 或 STOP_MARK）
         public static byte stream_offset = 11;
         public static byte stream_min_len = 12;
 
@@ -1872,6 +1872,16 @@ namespace SelmeTro
             }
 
             return tempLen;
+        }
+
+        //取包中定长的字串（名称等），超出包长的部分不读
+        public static string byteToString2(byte[] buf, int index, int count)
+        {
+            if (buf == null || index < 0 || index >= buf.Length || count <= 0)
+            {
+                return string.Empty;
+            }
+            return Encoding.Default.GetString(buf, index, Math.Min(count, buf.Length - index));
         }
     
         //同调

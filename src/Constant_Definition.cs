@@ -100,6 +100,7 @@ namespace SelmeTro
         /// 0 means the audio list was changed and 1 means the terminal list.
         /// </summary>
         TUNE_LIST                   =   0,           //音频列表
+        TYPE_TUNE_LIST              =   TUNE_LIST,
         TERMINAL_LIST               =   1,           //终端列表
     }
 }//SelmeTro

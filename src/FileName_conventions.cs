@@ -36,6 +36,20 @@ namespace SelmeTro
         /// </summary>
         TYPE_UNDEFINE_EQT           = 20,    //未知设备
 
+        //设备类型别名（TerminalView 使用）
+        SYSTEM_AMP                  = TYPE_TERMINAL_AMP,
+        SYS_TYPE_SMA_B              = TYPE_SMALLPOX_SPEAKER,
+        SYSTEM_CHIEF_F              = TYPE_FIRE_INTERFACE,
+        SYSTEM_EN                   = TYPE_AUDIO_ENCODE,
+        SYSTEM_SPK                  = TYPE_AUDIO_DECODER,
+        SYSTEM_TEL                  = TYPE_PHONE_INTERFACE,
+        SYSTEM_MAX                  = TYPE_POWER_SEQUENTIAL,    //最大的设备类型
+        Amp                         = TYPE_TERMINAL_AMP,
+        Min                         = TYPE_SMALLPOX_SPEAKER,
+        Enc                         = TYPE_AUDIO_ENCODE,
+        Dec                         = TYPE_AUDIO_DECODER,
+        Phone                       = TYPE_PHONE_INTERFACE,
+
         //设备类型扩展分类
         EX_TYPE_MAIN_TYPE           =   0,  //主设备类型，默认
         //壁挂相关扩展类型，参考最新的EX_TYPE_WALL_HANGING_**

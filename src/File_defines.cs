@@ -59,6 +59,8 @@ namespace SelmeTro
         GRP_STREAM_MEIP                         =   0x02,
         GRP_STREAM_STC                          =   0x03,
         GRP_STREAM_TFIRE                        =   0x04,
+        GRP_STREAM_STOP                         =   0x05,               //复位触发（6c）
+        GRP_STREAM_TAUDIO                       =   GRP_STREAM_STT,     //用户终端列表（话筒管理）
         AUDIO_STREAM_CTL_CMD                    =   0x04,
         AUDIO_STREAM_EX_CMD                     =   0x04,
         /// <summary>
@@ -74,6 +76,7 @@ namespace SelmeTro
         AUDIO_STREAM_RTCP_SW_TUNE_EX_CMD        =   0x27,
         AUDIO_STREAM_RTCP_PAUSE_EX_CMD          =   0x33,
         AUDIO_STREAM_RTCP_ST_MARK               =   0x88,
+        AUDIO_STREAM_RTCP_MARK                  =   AUDIO_STREAM_RTCP_ST_MARK,  //RTCP缓冲状态
         /// <summary>
         /// A UDP payload larger than 1400 bytes must be split.
         /// </summary>
@@ -122,6 +125,9 @@ namespace SelmeTro
         SERVER_ZDERCODER_CTL_EX_CMD             =   0x0B,
         GET_SD_MUSIC_INFO                       =   0x00,
         GET_SD_PROMPT_INFO                      =   0x01,
+        CUR_AUDIO_PLAYING                       =   GET_SD_MUSIC_INFO,  //SD卡音乐文件
+        WACK_GET_ITC_MUSIC_FILE_INFO_CMD        =   GET_SD_MUSIC_INFO,
+        WACK_GET_ITC_PROMPT_FILE_INFO_CMD       =   GET_SD_PROMPT_INFO,
         UDP_SD_AUDIO_FILES_CMD                  =   0x02,
         GRP_SD_AUDIO_FILES_CMD                  =   0x09,
         GET_SD_AUDIO_FILES_EX_CMD               =   0x00,

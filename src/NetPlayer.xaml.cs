@@ -515,6 +515,11 @@ namespace SelmeTro
             
         }
 
+        //功能键播放器：无保存参数的任务
+        public NetPlayer(int taskid) : this(taskid, null)
+        {
+        }
+
         public NetPlayer(int taskid, CNetPlayTaskParam npParm)
         {
             this.InitializeComponent();//组件初始化

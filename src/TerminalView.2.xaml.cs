@@ -8,20 +8,16 @@ using System.Windows.Media;
 using SelmeTro.Terminal;
 using SelmeTro.Properties;
 
-using AudioPlayer;
-using SelmeTro.SystemNet;
 using System.Windows.Threading;
 using System.Threading;
 using System.Diagnostics;
 using System.Net;
 using System.Windows.Input;
-using SelmeTro.TipsCtl;
 using CSCore;
 using CSCore.SoundOut;
 using System.IO.Compression;
 using SelmeTro.WavToMp3;
 using System.Net.Sockets;
-using WPFSoundVisualizationLib;
 using System.Windows.Media.Imaging;
 
 namespace SelmeTro

@@ -18,7 +18,6 @@ using System.Threading;
 
 using System.Net.Sockets;
 using SelmeTro.Terminal;
-using SelmeTro.Controller;
 
 
 namespace SelmeTro

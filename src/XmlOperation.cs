@@ -3370,7 +3370,7 @@ namespace SelmeTro
                     // byte.Parse throws on values outside 0 to 255 or on missing attributes.
                     ftmp.Remember = byte.Parse(tmp.GetAttribute(strUserInfoCfg[1]));
                     ftmp.UserCode = CCommAES.AesDecode(tmp.GetAttribute(strUserInfoCfg[3]));
-                    ftmp.UserInCode = CCommAES.AesEncode(tmp.GetAttribute(strUserInfoCfg[4]));
+                    ftmp.UserInCode = CCommAES.AesDecode(tmp.GetAttribute(strUserInfoCfg[4]));
                     ftmp.UserCodeDisplay = Properties.Settings.Default.strUserCode;
                     ftmp.LevelMdfTerminalCfg = byte.Parse(tmp.GetAttribute(strUserInfoCfg[5]));
 
@@ -3410,7 +3410,7 @@ namespace SelmeTro
                 {
                     ugf[pos].Remember = byte.Parse(tmp.GetAttribute(strUserInfoCfg[1]));
                     ugf[pos].UserCode = CCommAES.AesDecode(tmp.GetAttribute(strUserInfoCfg[3]));
-                    ugf[pos].UserInCode = CCommAES.AesEncode(tmp.GetAttribute(strUserInfoCfg[4]));
+                    ugf[pos].UserInCode = CCommAES.AesDecode(tmp.GetAttribute(strUserInfoCfg[4]));
                     ugf[pos].UserCodeDisplay = Properties.Settings.Default.strUserCode;
                     ugf[pos].LevelMdfTerminalCfg = byte.Parse(tmp.GetAttribute(strUserInfoCfg[5]));
 
@@ -3430,6 +3430,7 @@ namespace SelmeTro
                     ugf[pos].UserID = int.Parse(tmp.GetAttribute(strUserInfoCfg[19]));
 
                     //二级解析，添加终端
+                    ugf[pos].SelTerminal.Clear();
                     foreach (var cod in tmp.ChildNodes[0])
                     {
                         var codtmp = cod as XmlElement;

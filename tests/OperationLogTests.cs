@@ -12,7 +12,7 @@ namespace SelmeTro.Tests
             string path = AppDomain.CurrentDomain.BaseDirectory + "op_logs\\" + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
             string text = "test entry " + Guid.NewGuid().ToString("N");
 
-            CSystemLog.getLogInstance().WriteLog(text);
+            CCommParameter.LogInstance.WriteLog(text);
 
             string line = File.ReadAllLines(path, Encoding.UTF8).Last();
             // OperationLog.xaml.cs splits each line on ',' into the time and the text.

@@ -10,12 +10,9 @@ using System.Windows.Input;
 using System.Data;
 using System.Windows.Shapes;
 using System.Threading;
-using SelmeTro.ComClas;
-using SelmeTro.LogPanger;
 using Shell32;
-using SelmeTro.LoginUser;
 using System.IO;
-using CommFunction = SelmeTro.ComClas.CommFunction;
+using CommFunction = SelmeTro.CommFunction;
 
 namespace SelmeTro.Other
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using SelmeTro.Login;
 using System.IO;
 using Odyssey;
 using System.Collections.ObjectModel;

@@ -7,8 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ICSharpCode.SharpZipLib.Zip;
 using SelmeTro.login;
-using SelmeTro.Net;
-using SelmeTro.Sound.Common;
 using SelmeTro.Terminal;
 
 namespace SelmeTro.Other

@@ -1,6 +1,5 @@
 namespace SelmeTro.SysCfg
 {
-    using CommMsg;
     using SelmeTro.Other;
     using SelmeTro.Terminal;
     using SelmeTro.TerminalConfig;

@@ -1,5 +1,3 @@
-using SftFunctionConfigLibary;
-using SoftMngLibary;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,12 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using SelmeTro.ResContent;
 using System.Media;
-using SelmeTro.ZipCmpress;
-using SelmeTro.EncodeTool;
 using Microsoft.Win32;
-using SelmeTro.AsyncUdpNet;
 
 
 

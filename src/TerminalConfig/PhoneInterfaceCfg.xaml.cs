@@ -6,8 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Collections.ObjectModel;
 using SelmeTro.Terminal;
-using SelmeTro.IEC;
-using SelmeTro.Teletext;
 
 namespace SelmeTro.TerminalConfig
 {

@@ -17,18 +17,18 @@ namespace SelmeTro.ToFactory
             InitializeComponent();
         }
 
-        ObservableCollection<SelmeTro.Terminal.CTerminalInfo> terminalList = null;
-        ObservableCollection<SelmeTro.Terminal.CTerminalInfo> resetTerminalList = null;
+        ObservableCollection<SelmeTro.CTerminalInfo> terminalList = null;
+        ObservableCollection<SelmeTro.CTerminalInfo> resetTerminalList = null;
 
         /// 初始化窗口
-        public void InitWnd(ObservableCollection<SelmeTro.Terminal.CTerminalInfo> tl)
+        public void InitWnd(ObservableCollection<SelmeTro.CTerminalInfo> tl)
         {
             this.terminalList = tl;
             this.ltviewRestEqtList.ItemsSource = this.terminalList;
 
             // The selected list starts empty each time the window is initialised. It holds
             // references to the same terminal objects shown in the source list.
-            this.resetTerminalList = new ObservableCollection<SelmeTro.Terminal.CTerminalInfo>();
+            this.resetTerminalList = new ObservableCollection<SelmeTro.CTerminalInfo>();
             this.ltviewSelRestEqtList.ItemsSource = this.resetTerminalList;
 
             // OK stays disabled until at least one terminal is selected. A new empty list always
@@ -108,20 +108,20 @@ namespace SelmeTro.ToFactory
             return restEqtIdList;
         }
 
-        private void PacketAndSendEqtResetCmd(SelmeTro.TermianlEqtInfo.eServerCmd cmd, UInt16[] eqt_num_array)
+        private void PacketAndSendEqtResetCmd(SelmeTro.eServerCmd cmd, UInt16[] eqt_num_array)
         {
             int cur_index = 0;
             int packet_len = 0;
             byte[] test_packet = null;
 
             /// 计算大小
-            if (cmd == TermianlEqtInfo.eServerCmd.GRP_STREAM_STT)
+            if (cmd == eServerCmd.GRP_STREAM_STT)
             {
                 // The all-terminals command carries no id list, so the packet stops after the data
                 // type byte at index 10.
                 packet_len = 11;
             }
-            else if ((cmd == TermianlEqtInfo.eServerCmd.GRP_STREAM_TTS) || (cmd == TermianlEqtInfo.eServerCmd.GRP_PA_PKT_FLAG1))
+            else if ((cmd == eServerCmd.GRP_STREAM_TTS) || (cmd == eServerCmd.GRP_PA_PKT_FLAG1))
             {
                 // Packet length for the per-terminal commands is a 13-byte header with count, plus
                 // two bytes per id. Three ids give 13 + 6 = 19 bytes.
@@ -150,7 +150,7 @@ namespace SelmeTro.ToFactory
             test_packet[cur_index++] = 5;
             /// 数据类型
             test_packet[cur_index++] = (byte)cmd;/// 数据类型
-            if (cmd != SelmeTro.TermianlEqtInfo.eServerCmd.GRP_STREAM_STT)
+            if (cmd != SelmeTro.eServerCmd.GRP_STREAM_STT)
             {
                 // The id count is written low byte first, then high byte, in the same order as
                 // each id below.
@@ -188,26 +188,26 @@ namespace SelmeTro.ToFactory
         {
             string userMessage = null;
 
-            SelmeTro.TermianlEqtInfo.eServerCmd cmd = SelmeTro.TermianlEqtInfo.eServerCmd.ERROR_SEL_CMD;
+            SelmeTro.eServerCmd cmd = SelmeTro.eServerCmd.ERROR_SEL_CMD;
 
             // userMessage is built alongside the command so the log names the operator and the
             // chosen mode.
             if (cbResetType.SelectedIndex == 0)/// for 所有终端恢复 
             {
-                cmd = SelmeTro.TermianlEqtInfo.eServerCmd.GRP_STREAM_STT;
-                userMessage = "[ " + SelmeTro.LogonInfo.CLogonInfo.curUsers[SelmeTro.LogonInfo.CLogonInfo.CurUserIndex].UserName + " ] " + (TryFindResource("factory_mode_all") as string).ToLower() + ".";
+                cmd = SelmeTro.eServerCmd.GRP_STREAM_STT;
+                userMessage = "[ " + SelmeTro.CLogonInfo.curUsers[SelmeTro.CLogonInfo.CurUserIndex].UserName + " ] " + (TryFindResource("factory_mode_all") as string).ToLower() + ".";
             }
             else if (this.resetTerminalList.Count > 0)
             {
                 if (cbResetType.SelectedIndex == 1) /// for 多个终端恢复 
                 {
-                    cmd = SelmeTro.TermianlEqtInfo.eServerCmd.GRP_STREAM_TTS;
-                    userMessage = "[ " + SelmeTro.LogonInfo.CLogonInfo.curUsers[SelmeTro.LogonInfo.CLogonInfo.CurUserIndex].UserName + " ] " + (TryFindResource("factory_mode_sp_eqt") as string).ToLower() + " { ";
+                    cmd = SelmeTro.eServerCmd.GRP_STREAM_TTS;
+                    userMessage = "[ " + SelmeTro.CLogonInfo.curUsers[SelmeTro.CLogonInfo.CurUserIndex].UserName + " ] " + (TryFindResource("factory_mode_sp_eqt") as string).ToLower() + " { ";
                 }
                 else if (cbResetType.SelectedIndex == 2) /// for 多个终端恢复 + IP
                 {
-                    cmd = SelmeTro.TermianlEqtInfo.eServerCmd.GRP_PA_PKT_FLAG1;
-                    userMessage = "[ " + SelmeTro.LogonInfo.CLogonInfo.curUsers[SelmeTro.LogonInfo.CLogonInfo.CurUserIndex].UserName + " ] " + (TryFindResource("factory_mode_sp_eqt_ip") as string).ToLower() + " { ";
+                    cmd = SelmeTro.eServerCmd.GRP_PA_PKT_FLAG1;
+                    userMessage = "[ " + SelmeTro.CLogonInfo.curUsers[SelmeTro.CLogonInfo.CurUserIndex].UserName + " ] " + (TryFindResource("factory_mode_sp_eqt_ip") as string).ToLower() + " { ";
                 }
                 else
                 {
@@ -228,7 +228,7 @@ namespace SelmeTro.ToFactory
             }
 
             /// send to net
-            if (cmd != SelmeTro.TermianlEqtInfo.eServerCmd.ERROR_SEL_CMD)
+            if (cmd != SelmeTro.eServerCmd.ERROR_SEL_CMD)
             {
                 // The id list is built for every mode, but the all-terminals packet never reads
                 // it.

@@ -42,8 +42,8 @@ namespace SelmeTro.UserProgramTiming
         /// </summary>
         public ProgramProcess(IPAddress ipadr)
         {
-            exeProgram = new System.Collections.ObjectModel.ObservableCollection<SelmeTro.UserProgramTiming.CUserTimingContext>();
-            exeProgramBuf = new System.Collections.ObjectModel.ObservableCollection<SelmeTro.UserProgramTiming.CUserTimingContext>();
+            exeProgram = new System.Collections.ObjectModel.ObservableCollection<SelmeTro.CUserTimingContext>();
+            exeProgramBuf = new System.Collections.ObjectModel.ObservableCollection<SelmeTro.CUserTimingContext>();
             exeEndProgramBuf = new System.Collections.ObjectModel.ObservableCollection<SelmeTro.UserProgramTiming.CTImProgramEndParameter>();
             programPara = new System.Collections.ObjectModel.ObservableCollection<SelmeTro.UserProgramTiming.TimingProgramPara>();
 
@@ -295,7 +295,7 @@ namespace SelmeTro.UserProgramTiming
                             while (--i > 0);
 
                             // MP3 streams only get the start command resent.
-                            if (od.audio_type == SelmeTro.WavToMp3.RtpPayloadType.MP3)
+                            if (od.audio_type == SelmeTro.RtpPayloadType.MP3)
                                 break;
                             try
                             {
