@@ -10,11 +10,12 @@ ip netns add "$NS"
 trap 'ip netns del "$NS"' EXIT
 ip -n "$NS" link set lo up
 ip -n "$NS" route add 224.0.0.0/4 dev lo
+OUT=$(mktemp)
 set +e
-ip netns exec "$NS" dotnet test tests/SelmeTro.Tests.csproj --no-build --nologo -v:q "$@" | tee /tmp/selmetro-test.out
+ip netns exec "$NS" dotnet test tests/SelmeTro.Tests.csproj --no-build --nologo -v:q "$@" | tee "$OUT"
 rc=${PIPESTATUS[0]}
 set -e
-passed=$(grep -oE 'Passed: +[0-9]+' /tmp/selmetro-test.out | grep -oE '[0-9]+' | tail -1)
-failed=$(grep -oE 'Failed: +[0-9]+' /tmp/selmetro-test.out | grep -oE '[0-9]+' | tail -1)
+passed=$(grep -oE 'Passed: +[0-9]+' "$OUT" | grep -oE '[0-9]+' | tail -1)
+failed=$(grep -oE 'Failed: +[0-9]+' "$OUT" | grep -oE '[0-9]+' | tail -1)
 echo "${passed:-0} passed, ${failed:-0} failed"
 exit "$rc"
