@@ -35,8 +35,7 @@ namespace SelmeTro
             {
                 if (!flag)
                 {
-                    var hashDetRd = new BinaryReader(new FileStream(cfgFile, FileMode.Open));
-
+                    using (var hashDetRd = new BinaryReader(new FileStream(cfgFile, FileMode.Open)))
                     if (hashDetRd != null)
                     {
                         codeAndTime.Clear();

@@ -54,7 +54,7 @@ namespace SelmeTro
         public static string strUpgradeAckMac = null;
         public static int gAckPktNum = 0;
         //保存临时组升级时，ack帧数
-        public static int gUpgradeAckPktNum = 0;
+        public static UInt32 gUpgradeAckPktNum = 0;
         //保存临时组修改ip地址及id号时，ack消息的mac地址
         public static string strMdfIdAndIpAckMac = null;
 

@@ -310,11 +310,12 @@ namespace SelmeTro
                             
                             if (this.trgRtp != null)
                             {
+                                this.trgRtp.Close();
                                 this.trgRtp = null;
                             }
                             this.trgRtp = new UdpClient(AddressFamily.InterNetwork);
                             // The socket is bound before ReuseAddress is set. It is bound again
-                            // for every tune.
+                            // for every tune, after the last tune's socket is closed.
                             this.trgRtp.Client.Bind(new IPEndPoint(this.localIP, exeTrg.GrpPort));
                             this.trgRtp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                             this.trgRtp.Ttl = 128;

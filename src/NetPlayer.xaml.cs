@@ -1879,7 +1879,7 @@ namespace SelmeTro
         {
             #region 播放启动初始化
             dymic_ctn = 0;
-            audio_type = RtpPayloadType.PCMA;
+            audio_type = RtpPayloadType.PCMU;
             int currcout = 2;
             do
             {
@@ -1891,6 +1891,8 @@ namespace SelmeTro
 
             #endregion
             #region 初始化捕获参数回调函数
+            audioCap.DataAvailable -= new EventHandler<CSCore.SoundIn.DataAvailableEventArgs>(ReceiveSampleCapsCallBack);
+            audioCap.Stopped -= new EventHandler<CSCore.SoundIn.RecordingStoppedEventArgs>(StopSampleCapsCallBack);
             audioCap.DataAvailable += new EventHandler<CSCore.SoundIn.DataAvailableEventArgs>(ReceiveSampleCapsCallBack);
             audioCap.Stopped += new EventHandler<CSCore.SoundIn.RecordingStoppedEventArgs>(StopSampleCapsCallBack);
             #endregion
@@ -2940,14 +2942,13 @@ namespace SelmeTro
                 // list that is read.
                 bool existFlag = false;
                 int selectedEqtNum;
-                byte[] pktBuf = new byte[comParam.ternminalList.Count * 3];
+                byte[] pktBuf = new byte[comParam.ternminalList.Count << 1];
                
                 for (int i = 0; i < comParam.ternminalList.Count; i++)
                 {
                     selectedEqtNum = CommFunction.GetEqtId(lboxTerminalListCtl.Items[i].ToString());
-                    pktBuf[i * 3] = (byte)(selectedEqtNum);
-                    pktBuf[(i * 3) + 1] = (byte)(selectedEqtNum >> 8);
-                    pktBuf[(i * 3) + 2] = (byte)(selectedEqtNum >> 16);
+                    pktBuf[i << 1] = (byte)(selectedEqtNum);
+                    pktBuf[(i << 1) + 1] = (byte)(selectedEqtNum >> 8);
                     
                     existFlag = true;
                 }
@@ -2970,8 +2971,8 @@ namespace SelmeTro
                         } while (--repeat > 0);
                     }
                 }
+                StopCurrentPlayingTask();
             }
-            StopCurrentPlayingTask();
         }
         /**********************************播放列表修改*********************************/
         //拖拽

@@ -540,9 +540,9 @@ namespace SelmeTro
                 System.Windows.MessageBox.Show(TryFindResource("panel_userlowlevelp") as string, TryFindResource("panel_logdlgprompt") as string, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
                 return;
             }
-            // The id is the current task count plus one, so it depends on how many tasks exist
-            // now.
-            int id = netTaskList.Count + 1;
+            // The id is the smallest one no task uses, so it stays unique after a delete.
+            int id = 1;
+            while (netTaskList.Any(x => x.comParam.attirbule.taskID == id)) { id++; }
             NetPlayer netPlayer = new NetPlayer(id, null);
             netPlayer.comParam.attirbule.taskName = (TryFindResource("netplayer_playtask") as string) + " " + id.ToString();
             netPlayer.CallParentOpenTerminalWindMsg += (msg, evn) =>
@@ -600,7 +600,7 @@ namespace SelmeTro
             attName.Add((netPlayer.comParam.attirbule.fmt.enable_rec_flag ? 1 : 0).ToString());
 
             List<string> attContent = new List<string>();
-            XmlOperation.AddNetPlayNode(netTaskList.Count, attName, netPlayer.comParam.tuneList, attContent);
+            XmlOperation.AddNetPlayNode(id, attName, netPlayer.comParam.tuneList, attContent);
 
             if (CCommParameter.enableRecLogFlag)
             {

@@ -463,6 +463,7 @@ namespace SelmeTro
                 if (!terminal_being)
                 {
                     terinfo = new CTerminalInfo((eSysEqtType)rbuf[6], (eSysEqtType)rbuf[7]);
+                    terinfo.EqtMac = strTmpMac;
                     this.Dispatcher.Invoke(DispatcherPriority.Send,
                         new ThreadStart(() =>
                         {

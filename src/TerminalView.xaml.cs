@@ -224,7 +224,7 @@ namespace SelmeTro
 
                     tempTask.RemoveSpeicyNetTaskMsg += (object value, EventArgs e) =>
                     {
-                        RemoveSelSpecifyNetTask((int)value);
+                        RemoveSelSpecifyNetTask(tempTask.comParam.attirbule.taskID);
                     };
 
                     this.spNetPlayList.Children.Add(tempTask);

@@ -687,22 +687,22 @@ namespace SelmeTro
             if (upr.SIndex == 1)
             {
                 cboxInDevListCtl.ItemsSource = audioEqtDevInDsc;
-                // FilePosition is clamped into the current device list: too high becomes the last
+                // SourceDevDscIndex is clamped into the current device list: too high becomes the last
                 // index, -1 becomes 0, and an empty list gives -1.
                 if (audioEqtDevInDsc.Count > 0)
                 {
-                    if (upr.FilePosition >= audioEqtDevInDsc.Count)
+                    if (upr.SourceDevDscIndex >= audioEqtDevInDsc.Count)
                     {
-                        upr.FilePosition = audioEqtDevInDsc.Count - 1;
+                        upr.SourceDevDscIndex = audioEqtDevInDsc.Count - 1;
                     }
-                    else if (upr.FilePosition == -1)
+                    else if (upr.SourceDevDscIndex == -1)
                     {
-                        upr.FilePosition = 0;
+                        upr.SourceDevDscIndex = 0;
                     }
                 }
                 else
                 {
-                    upr.FilePosition = -1;
+                    upr.SourceDevDscIndex = -1;
                 }
 
             }
@@ -711,18 +711,18 @@ namespace SelmeTro
                 cboxInDevListCtl.ItemsSource = audioEqtDevOutDsc;
                 if (audioEqtDevOutDsc.Count > 0)
                 {
-                    if (upr.FilePosition >= audioEqtDevOutDsc.Count)
+                    if (upr.SourceDevDscIndex >= audioEqtDevOutDsc.Count)
                     {
-                        upr.FilePosition = audioEqtDevOutDsc.Count - 1;
+                        upr.SourceDevDscIndex = audioEqtDevOutDsc.Count - 1;
                     }
-                    else if (upr.FilePosition == -1)
+                    else if (upr.SourceDevDscIndex == -1)
                     {
-                        upr.FilePosition = 0;
+                        upr.SourceDevDscIndex = 0;
                     }
                 }
                 else
                 {
-                    upr.FilePosition = -1;
+                    upr.SourceDevDscIndex = -1;
                 }
 
             }
@@ -755,6 +755,9 @@ namespace SelmeTro
             tboxPorgramPlayModeCtl.SelectedIndex = upr.PlayMode;
             tboxProgramAudioPriCtl.Text = upr.AudioPri.ToString();
             tboxProgramVolCtl.Text = upr.Vol.ToString();
+            sderVolueCtl.ValueChanged -= sderVolueCtl_ValueChanged;
+            sderVolueCtl.Value = upr.Vol;
+            sderVolueCtl.ValueChanged += sderVolueCtl_ValueChanged;
             if (upr.SIndex == 0)
             {
                 lviewProgramSourceCtl.ItemsSource = upr.PlaySongList;
@@ -794,8 +797,7 @@ namespace SelmeTro
 
             timingTask[indextask].TreeNode.IsExpanded = true;
            
-            // The XML side takes a one-based task number, hence indextask + 1.
-            XmlOperation.AddTimingProgram(upr, indextask + 1);
+            XmlOperation.AddTimingProgram(upr, timingTask[indextask].TaskId);
             if (CCommParameter.enableRecLogFlag)
             {
                 string log = "[ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] " + this.TryFindResource("panel_timingAddProgramMsg") as string;
@@ -1405,12 +1407,12 @@ namespace SelmeTro
                     {
                         for (dd = 0; dd < timingTask[treeSelItem.pPos].TimingTask.Count; dd++)
                         {
-                            XmlOperation.RemoveTimingProgramAttribute(timingTask[treeSelItem.pPos].TimingTask[dd].ProgramName, 0);
+                            XmlOperation.RemoveTimingProgramAttribute(timingTask[treeSelItem.pPos].TimingTask[dd].ProgramName, treeSelItem.pPos);
                         }
 
                         for (dd = 0; dd < timingTask[treeSelItem.pPos].TimingTask.Count; dd++)
                         {
-                            XmlOperation.AddTimingProgram(timingTask[treeSelItem.pPos].TimingTask[dd], (treeSelItem.pPos + 1));
+                            XmlOperation.AddTimingProgram(timingTask[treeSelItem.pPos].TimingTask[dd], timingTask[treeSelItem.pPos].TaskId);
                         }
                         UpdateUI(timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos]);
                     }
@@ -1818,7 +1820,7 @@ namespace SelmeTro
             }
             else
             {
-                timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].WeekSel ^= (byte)(1 << pos);
+                timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].WeekSel &= (byte)~(1 << pos);
             }
 
             XmlOperation.MdfTimingProgramAttribute(XmlOperation.npTPAttirbue[9], timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].WeekSel.ToString(), treeSelItem.pPos, treeSelItem.subPos);
@@ -1934,6 +1936,19 @@ namespace SelmeTro
                 return false;
             }
             return true;
+        }
+
+        private void tboxProgramVolCtl_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Return || e.Key == Key.Tab)
+            {
+                ProgramVolProcess();
+            }
+        }
+
+        private void tboxProgramVolCtl_LostFocus(object sender, RoutedEventArgs e)
+        {
+            ProgramVolProcess();
         }
 
         /// <summary>
@@ -3501,12 +3516,12 @@ namespace SelmeTro
                     timingTask[treeSelItem.pPos].TimingTask.Add(nprogram.utC);
                     UpdateUI(nprogram.utC);
                     timingTask[treeSelItem.pPos].TreeNode.IsExpanded = true;
-                    ParseAudioFile(timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos], 0, true);
-                    lbProgramSongCtnCtl.Content = timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].PlaySongList.Count.ToString();
+                    ParseAudioFile(nprogram.utC, 0, true);
+                    lbProgramSongCtnCtl.Content = nprogram.utC.PlaySongList.Count.ToString();
 
-                    lbTotalPlayTime.Content = string.Format("{0:D2}:{1:D2}:{2:D2}", timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].TotalPlayTime / 3600, (timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].TotalPlayTime / 60) % 60, timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].TotalPlayTime % 60);
+                    lbTotalPlayTime.Content = string.Format("{0:D2}:{1:D2}:{2:D2}", nprogram.utC.TotalPlayTime / 3600, (nprogram.utC.TotalPlayTime / 60) % 60, nprogram.utC.TotalPlayTime % 60);
 
-                    XmlOperation.AddTimingProgram(nprogram.utC, treeSelItem.pPos + 1);
+                    XmlOperation.AddTimingProgram(nprogram.utC, timingTask[treeSelItem.pPos].TaskId);
                     (timingTask[treeSelItem.pPos].TreeNode.Items[timingTask[treeSelItem.pPos].TimingTask.Count - 1] as TreeViewItem).IsSelected = true;
                 }));
                 // Counts only programs actually added, so the import window can report them.

@@ -2982,14 +2982,20 @@ namespace SelmeTro
             XmlNode refNode = xmlDoc.SelectSingleNode(XmlOperation.usrCfgRoot);
             XmlNodeList TimingTask = refNode.ChildNodes;//取得所有根节点下所有子节点
 
+            // grpIPAdr carries the sWorkMode offset on octet 3, which LoadingNetAdapter adds again
+            // at each start, so the address is saved without it.
+            byte[] groupIP = CCommParameter.netPar.grpIPAdr.GetAddressBytes();
+            groupIP[2] = (byte)((int)groupIP[2] - CommFunction.autoCtl.sWorkMode);
+            IPAddress grpIp = new IPAddress(groupIP);
+
             foreach (var nodelist in refNode)//遍历根节点下所有子节点
             {
                 XmlElement msg = nodelist as XmlElement;
                 if (msg.Name == userInfoCfgStr)
                 {
-                    // Writes the current global multicast address and port;
+                    // Writes the multicast address without the offset and the port;
                     // GetUserInfoGrpIpAndGrpPortCfg reads them back.
-                    msg.SetAttribute(strOtherCfg[2], CCommParameter.netPar.grpIPAdr.ToString());
+                    msg.SetAttribute(strOtherCfg[2], grpIp.ToString());
                     msg.SetAttribute(strOtherCfg[3], CCommParameter.netPar.grpPort.ToString());
                     //保存
                     xmlDoc.Save(XmlOperation.otherCfgPath);
@@ -3001,7 +3007,7 @@ namespace SelmeTro
             XmlElement rootNode = xmlDoc.CreateElement(userInfoCfgStr);
             rootNode.SetAttribute(strOtherCfg[0], "0");
             rootNode.SetAttribute(strOtherCfg[1], "0");
-            rootNode.SetAttribute(strOtherCfg[2], CCommParameter.netPar.grpIPAdr.ToString());
+            rootNode.SetAttribute(strOtherCfg[2], grpIp.ToString());
             rootNode.SetAttribute(strOtherCfg[3], CCommParameter.netPar.grpPort.ToString());
             rootNode.SetAttribute(strOtherCfg[4], "0");
             rootNode.SetAttribute(strOtherCfg[5], "1");

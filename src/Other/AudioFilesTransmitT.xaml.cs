@@ -829,9 +829,9 @@ namespace SelmeTro.Other
 
             if (CCommParameter.enableRecLogFlag == true)
             {
-                // This dereferences selTerminal even when copying to a folder on the PC, so a
-                // transfer with no terminal chosen fails here when logging is enabled.
-                string str = "[ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] -> ' " + selTerminal.EqtName + " ' " + (this.TryFindResource("log_filets") as string) + " (" + selTuneList.Count.ToString() + " )";
+                // A copy to a folder on the PC names the folder, a transfer to a terminal names
+                // the terminal.
+                string str = "[ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] -> ' " + (DscServerFlag == true ? strOutputPath : selTerminal.EqtName) + " ' " + (this.TryFindResource("log_filets") as string) + " (" + selTuneList.Count.ToString() + " )";
                 CCommParameter.LogInstance.WriteLog(str);
             }
 
@@ -1352,10 +1352,11 @@ namespace SelmeTro.Other
                 transmiteFiles = null;
             }
 
-            // Both panels are locked for the duration of the transfer. The worker or cancel
-            // re-enables them.
+            // Both panels and the transfer button are locked for the duration of the transfer.
+            // The worker or cancel re-enables them.
             OutPathGrpCtl.IsEnabled = false;
             grpSFile.IsEnabled = false;
+            btnRtoLCtl.IsEnabled = false;
 
             // The transfer runs on a foreground thread. Closing the window does not stop it.
             transmiteFiles = new Thread(delegate()

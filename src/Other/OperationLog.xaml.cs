@@ -20,8 +20,9 @@ namespace SelmeTro.Other
 	public partial class OperationLog : Page
 	{        
         /// <summary>
-        /// logFiles holds the names shown in the list box and logFullFiles the full paths at the
-        /// same positions, so an index from the list box is used on both.
+        /// logFiles holds the names shown in the list box (only the picked month's while the date
+        /// filter is on) and logFullFiles the full paths of all log files, so a shown name is
+        /// looked up in logFullFiles by its file name.
         /// </summary>
         public ObservableCollection<string> logFiles;
         public ObservableCollection<string> logFullFiles;
@@ -138,8 +139,8 @@ namespace SelmeTro.Other
                         Directory.CreateDirectory(CommFunction.autoCtl.strBackupPath);
                     }
                     // A timestamp down to the second gives each archive its own name.
-                    CommFunction.autoCtl.strBackupPath += ("\\log_bak_" + DateTime.Now.ToString("_yyyy-MM-dd_HH-mm-ss") + ".zip");
-                    zipc.ZipFile(strPath, CommFunction.autoCtl.strBackupPath);
+                    string zipFileName = CommFunction.autoCtl.strBackupPath + ("\\log_bak_" + DateTime.Now.ToString("_yyyy-MM-dd_HH-mm-ss") + ".zip");
+                    zipc.ZipFile(strPath, zipFileName);
                 }
                 // The log folder is emptied whether or not an archive was written.
                 ZipClass.DeleteFolderFiles(strPath);
@@ -184,10 +185,11 @@ namespace SelmeTro.Other
             // emptied.
             if (lbLogFiles.SelectedIndex == -1)
                 return;
-            if (!File.Exists(logFullFiles[lbLogFiles.SelectedIndex]))
+            string fullFile = logFullFiles.First(v => Path.GetFileName(v) == logFiles[lbLogFiles.SelectedIndex]);
+            if (!File.Exists(fullFile))
                 return;
             // Files are read as UTF-8.
-            StreamReader cFileObject = new StreamReader(logFullFiles[lbLogFiles.SelectedIndex], System.Text.Encoding.UTF8);
+            StreamReader cFileObject = new StreamReader(fullFile, System.Text.Encoding.UTF8);
             logFilesContent.Clear();
             if (cFileObject != null)
             {
@@ -216,9 +218,9 @@ namespace SelmeTro.Other
         /// </summary>
         private void checkboxFilterCtl_Click(object sender, RoutedEventArgs e)
         {
-            // The date picker is locked while the filter is on, so the month cannot change under
-            // an active filter.
-            dpTimeFilterCtl.IsEnabled = !(checkboxFilterCtl.IsChecked == true);
+            // The date picker is locked while the filter is on with a date, so the month cannot
+            // change under an active filter; with no date picked it stays open to pick one.
+            dpTimeFilterCtl.IsEnabled = !(checkboxFilterCtl.IsChecked == true && dpTimeFilterCtl.Text != "");
 
             if (checkboxFilterCtl.IsChecked == true)
             {
@@ -295,13 +297,13 @@ namespace SelmeTro.Other
             {
                 if (System.Windows.MessageBox.Show(this.TryFindResource("panel_logdelsure") as string, this.TryFindResource("panel_logdlgprompt") as string, MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
                 {
-                    if (File.Exists(logFullFiles[lbLogFiles.SelectedIndex]))
+                    int fullIndex = logFullFiles.ToList().FindIndex(v => Path.GetFileName(v) == logFiles[lbLogFiles.SelectedIndex]);
+                    if (File.Exists(logFullFiles[fullIndex]))
                     {
                         string log = logFiles[lbLogFiles.SelectedIndex];
-                        // The file is deleted first, then the same index is removed from both
-                        // lists so they stay aligned.
-                        File.Delete(logFullFiles[lbLogFiles.SelectedIndex]);
-                        logFullFiles.RemoveAt(lbLogFiles.SelectedIndex);
+                        // The file is deleted first, then its entry is removed from both lists.
+                        File.Delete(logFullFiles[fullIndex]);
+                        logFullFiles.RemoveAt(fullIndex);
                         logFiles.RemoveAt(lbLogFiles.SelectedIndex);
                         if (logFiles.Count == 0)
                         {

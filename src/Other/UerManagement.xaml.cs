@@ -171,6 +171,10 @@ namespace SelmeTro.Other
                             // The XML entry is removed by user name, so the name has to be unique
                             // in the XML store for the right entry to go.
                             XmlOperation.DelSpecifyUser(userInfo[lstViewSysUserList.SelectedIndex].UserName);
+                            // userInfo is CLogonInfo.curUsers, so the current user's index moves
+                            // down with the entries after the removed one.
+                            if (CLogonInfo.CurUserIndex > lstViewSysUserList.SelectedIndex)
+                                CLogonInfo.CurUserIndex--;
                             this.userInfo.RemoveAt(lstViewSysUserList.SelectedIndex);
                             CCommParameter.LogInstance.WriteLog(prm);
                             // After the removal the last user is selected, which fires
@@ -414,7 +418,7 @@ namespace SelmeTro.Other
                 tManagerMdfFlag = false;
                 // The user's list index goes out as one byte, so it stays correct only up to index
                 // 255.
-                CommFunction.SynMicTerminalManagerCfgCmd(null, eServerCmd.GRP_STREAM_STT, (byte)lstViewSysUserList.SelectedIndex);
+                CommFunction.SynMicTerminalManagerCfgCmd(null, eServerCmd.GRP_STREAM_TAUDIO, (byte)lstViewSysUserList.SelectedIndex);
             }
             else
                 MessageBox.Show(this.FindResource("cfg_eqt_net_attributes_pp") as string, this.TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Information);

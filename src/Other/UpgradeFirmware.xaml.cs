@@ -296,16 +296,15 @@ namespace SelmeTro.Other
 
 
                         reTryNum = 4;
-                        // Cast to Int32, UInt32.MaxValue becomes -1. That is the acknowledgement
-                        // number expected for the start and restart commands, kept apart from data
-                        // packet numbers, which start at 0.
+                        // UInt32.MaxValue is the acknowledgement number expected for the start and
+                        // restart commands, kept apart from data packet numbers, which start at 0.
                         UInt32 pknum = UInt32.MaxValue;
                         do
                         {
 
                             // The expected packet number and MAC are set before each send, so the
                             // acknowledgement wait below is tied to this terminal and this step.
-                            CCommParameter.gUpgradeAckPktNum = (Int32)pknum;//记录当前应答包号
+                            CCommParameter.gUpgradeAckPktNum = pknum;//记录当前应答包号
                             CCommParameter.strUpgradeAckMac = dwloadingList[0].EqtMac;
                             CommFunction.FirmwareUpgradeCmd(dwPara);
                             
@@ -346,7 +345,7 @@ namespace SelmeTro.Other
 
                             do
                             {
-                                CCommParameter.gUpgradeAckPktNum = dwPara.pktNu;
+                                CCommParameter.gUpgradeAckPktNum = (UInt32)dwPara.pktNu;
 
                                 CCommParameter.strUpgradeAckMac = dwloadingList[0].EqtMac;
                                 dwPara.cmdType = eServerCmd.FIRMWARE_UPGRADE_EX_DATA_CMD;
@@ -395,13 +394,13 @@ namespace SelmeTro.Other
                         if (waitOK)
                         {
                             
-                            // The restart trigger gets 3 attempts of 6 s each and reuses the -1
-                            // acknowledgement number.
+                            // The restart trigger gets 3 attempts of 6 s each and reuses the
+                            // UInt32.MaxValue acknowledgement number.
                             reTryNum = 3;//触发带确认信息
 
                             do
                             {
-                                CCommParameter.gUpgradeAckPktNum = (Int32)pknum;
+                                CCommParameter.gUpgradeAckPktNum = pknum;
                                 CCommParameter.strUpgradeAckMac = dwloadingList[0].EqtMac;
 
                                 dwPara.cmdType = eServerCmd.SYSTEM_TRG_RST_FLAG2;
@@ -421,10 +420,11 @@ namespace SelmeTro.Other
 
                         this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new ThreadStart(delegate
                         {
-                            // This runs whenever the data loop finishes, whether or not the
-                            // trigger was acknowledged. The terminal is then removed, so the next
-                            // pass works on the next entry at index 0.
-                            CCommParameter.LogInstance.WriteLog("[ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] " + TryFindResource("log_up") + " [ " + dwloadingList[0].EqtName + " - " + dwloadingList[0].McuID + " ] " + TryFindResource("log_upfw"));
+                            // This runs whenever the data loop finishes. Only an acknowledged
+                            // trigger is logged as upgraded. The terminal is then removed, so the
+                            // next pass works on the next entry at index 0.
+                            if (waitOK)
+                                CCommParameter.LogInstance.WriteLog("[ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] " + TryFindResource("log_up") + " [ " + dwloadingList[0].EqtName + " - " + dwloadingList[0].McuID + " ] " + TryFindResource("log_upfw"));
 
                             // The list is bound to lvDwTerminalList, so it is changed inside the
                             // dispatcher call rather than on the worker thread.
@@ -501,7 +501,7 @@ namespace SelmeTro.Other
         {
             bool temprep = false;
 
-            foreach (var item in lvTerminalList.SelectedItems)
+            foreach (var item in lvDwTerminalList.SelectedItems.Cast<CTerminalInfo>().ToList())
             {
                 for (int re = 0; re < dwloadingList.Count; re++)
                 {

@@ -428,13 +428,19 @@ namespace SelmeTro.SelmeTroDHCP
                     byte[] reply;
                     IPEndPoint dest;
                     CDhcpLease changed;
-                    if (ProcessPacket(rx, out reply, out dest, out changed))
+                    bool answer = ProcessPacket(rx, out reply, out dest, out changed);
+                    // The lease is counted before the reply goes out, so a terminal that has its
+                    // ACK is already in LeaseVersion.
+                    if (changed != null)
+                    {
+                        Interlocked.Increment(ref leaseVersion);
+                    }
+                    if (answer)
                     {
                         udp.Send(reply, reply.Length, dest);
                     }
                     if (changed != null)
                     {
-                        Interlocked.Increment(ref leaseVersion);
                         EventHandler<CDhcpLeaseEventArgs> h = LeaseChanged;
                         if (h != null)
                         {

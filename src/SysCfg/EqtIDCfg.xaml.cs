@@ -35,7 +35,7 @@ namespace SelmeTro.SysCfg
 
             // Row 2 (progress area, 140 px) starts collapsed, and the window is shrunk by the same
             // 140 so the rest keeps its size; the run restores both.
-            terminalListHight = gdEqtAdcCfg.RowDefinitions[1].Height;
+            terminalListHight = gdEqtAdcCfg.RowDefinitions[2].Height;
             gdEqtAdcCfg.RowDefinitions[2].Height = new GridLength(0, GridUnitType.Pixel);
             wndHight = wndAdvCfg.Height;
             wndAdvCfg.Height = wndAdvCfg.Height - 140;
@@ -293,9 +293,9 @@ namespace SelmeTro.SysCfg
 
             btnStartupMdfIdCtl.IsEnabled = false;
             cbFnSelectionCtl.IsEnabled = false;
-            // Restores row 1's saved height and the full window height so the 140 px progress row
-            // fits.
-            gdEqtAdcCfg.RowDefinitions[1].Height = terminalListHight;
+            // Restores the progress row's (row 2) saved height and the full window height so the
+            // 140 px progress row fits.
+            gdEqtAdcCfg.RowDefinitions[2].Height = terminalListHight;
             wndAdvCfg.Height = wndHight;
             lableTotalEqtsCtl.Content = (this.TryFindResource("panel_findeqt1") as string) + sysTerminalList.Count + (this.TryFindResource("panel_findeqt2") as string);
 

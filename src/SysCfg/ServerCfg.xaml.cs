@@ -200,13 +200,13 @@ namespace SelmeTro.SysCfg
                 XmlOperation.GetSystemAutoCfgInfo(ref CommFunction.autoCtl);
             }
 
-            // lifeTimeCtn is kept in milliseconds, while the box shows seconds. For example, 30000
-            // becomes 30. Values outside 6..100 seconds fall back to 6.
-            CommFunction.autoCtl.TimeLiveCtn = CommFunction.lifeTimeCtn / 1000;
+            // TimeLiveCtn is the saved value in seconds and lifeTimeCtn is kept in milliseconds, so
+            // a saved 30 becomes 30000. Values outside 6..100 seconds fall back to 6.
             if (CommFunction.autoCtl.TimeLiveCtn < 6 || CommFunction.autoCtl.TimeLiveCtn > 100) //以秒为单位
             {
                 CommFunction.autoCtl.TimeLiveCtn = 6;
             }
+            CommFunction.lifeTimeCtn = CommFunction.autoCtl.TimeLiveCtn * 1000;
             tboxLifeTimeClt.Text = CommFunction.autoCtl.TimeLiveCtn.ToString();
 
             //关机、重启，基本操作
@@ -240,6 +240,10 @@ namespace SelmeTro.SysCfg
             btnSetSftTimingCtl.IsEnabled = (bool)checkTerminalTimingCtl.IsChecked ? false : true;  
 
             //设置日志
+            // The log switch is read back at start from its own Config.xml slot 5 (recenable).
+            int recLogEnable = 0;
+            XmlOperation.GetUserInfoCfgULAIndex(5, ref recLogEnable);
+            CCommParameter.enableRecLogFlag = recLogEnable > 0 ? true : false;
             chboxEnableLogCtl.IsChecked = CCommParameter.enableRecLogFlag;
 
             //加载server保留配置  服务端配置参数添加 --20150623
@@ -1264,10 +1268,10 @@ namespace SelmeTro.SysCfg
         private void chboxEnableLogCtl_Click(object sender, RoutedEventArgs e)
         {
             byte tChkVal = (byte)((bool)chboxEnableLogCtl.IsChecked ? 1 : 0);
-            // Slot 0 of the user configuration stores the log switch. The enable event itself is
-            // logged only after logging is switched on.
+            // Slot 5 (recenable) of the user configuration stores the log switch. The enable event
+            // itself is logged only after logging is switched on.
             CCommParameter.enableRecLogFlag = tChkVal > 0 ? true : false;
-            XmlOperation.MdfUserInfoULACfg(0, tChkVal);
+            XmlOperation.MdfUserInfoULACfg(5, tChkVal);
             if (CCommParameter.enableRecLogFlag)
             {
                 string tmpStr = "[ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] " + this.TryFindResource("panel_setlogenable");

@@ -806,9 +806,7 @@ namespace SelmeTro.UserProgramTiming
                         lbCurProcessTaskProgramText.HorizontalAlignment = HorizontalAlignment.Center;
                         lbCurProcessTaskProgramText.Content = TryFindResource("timingtaske_exporterror") as string;
                     });
-                    // Clears the import thread field, not the export one, so texportthread keeps
-                    // pointing at this finished thread.
-                    timportthread = null;
+                    texportthread = null;
                     return;
                 }
 

@@ -8,7 +8,7 @@ namespace SelmeTro.WavToMp3
     /// <summary>
     /// WAV转MP3：读取RIFF/WAVE文件（PCM 8/16/24/32位整数或32/64位浮点，单声道或立体声），
     /// 用LAME编码器（libmp3lame）编码成MP3（CBR，默认128kbps）。
-    /// The encoder is the native LAME library: libmp3lame.dll on Windows, libmp3lame.so.0 on Linux.
+    /// The encoder is the native LAME library: libmp3lame.dll on Windows, libmp3lame.so on Linux.
     /// Inside namespace SelmeTro.WavToMp3 the bare name WavToMp3 means the namespace, so code
     /// there writes global::SelmeTro.WavToMp3.WavToMp3.
     /// </summary>
@@ -256,22 +256,21 @@ namespace SelmeTro.WavToMp3
         #region 编码
         private void Encode(Stream fsIn, CWaveFormat fmt, Stream fsOut)
         {
-            ILameApi lame = LameLibrary.Api;
-            IntPtr gfp = lame.Init();
+            IntPtr gfp = Lame.Init();
             if (gfp == IntPtr.Zero)
             {
                 throw new InvalidOperationException("lame_init failed");
             }
             try
             {
-                lame.SetInSampleRate(gfp, fmt.sampleRate);
-                lame.SetNumChannels(gfp, fmt.channels);
-                lame.SetMode(gfp, fmt.channels == 1 ? LAME_MODE_MONO : LAME_MODE_JOINT_STEREO);
-                lame.SetBrate(gfp, BitRate);
-                lame.SetQuality(gfp, Quality);
+                Lame.SetInSampleRate(gfp, fmt.sampleRate);
+                Lame.SetNumChannels(gfp, fmt.channels);
+                Lame.SetMode(gfp, fmt.channels == 1 ? LAME_MODE_MONO : LAME_MODE_JOINT_STEREO);
+                Lame.SetBrate(gfp, BitRate);
+                Lame.SetQuality(gfp, Quality);
                 // No Xing/Info header frame: the file is also streamed frame by frame over RTP.
-                lame.SetWriteVbrTag(gfp, 0);
-                int ret = lame.InitParams(gfp);
+                Lame.SetWriteVbrTag(gfp, 0);
+                int ret = Lame.InitParams(gfp);
                 if (ret < 0)
                 {
                     throw new InvalidOperationException("lame_init_params failed: " + ret);
@@ -309,7 +308,7 @@ namespace SelmeTro.WavToMp3
                         right[i] = fmt.channels == 2 ? SampleToInt16(inBuf, pos + bytesPerSample, fmt) : left[i];
                     }
 
-                    int n = lame.EncodeBuffer(gfp, left, right, frames, mp3Buf, mp3Buf.Length);
+                    int n = Lame.EncodeBuffer(gfp, left, right, frames, mp3Buf, mp3Buf.Length);
                     if (n < 0)
                     {
                         throw new InvalidOperationException("lame_encode_buffer failed: " + n);
@@ -324,7 +323,7 @@ namespace SelmeTro.WavToMp3
                     }
                 }
 
-                int last = lame.EncodeFlush(gfp, mp3Buf, mp3Buf.Length);
+                int last = Lame.EncodeFlush(gfp, mp3Buf, mp3Buf.Length);
                 if (last > 0)
                 {
                     fsOut.Write(mp3Buf, 0, last);
@@ -332,7 +331,7 @@ namespace SelmeTro.WavToMp3
             }
             finally
             {
-                lame.Close(gfp);
+                Lame.Close(gfp);
             }
         }
         #endregion
@@ -342,147 +341,23 @@ namespace SelmeTro.WavToMp3
         private const int LAME_MODE_MONO = 3;
 
         /// <summary>
-        /// 用到的LAME函数
+        /// 用到的LAME函数：libmp3lame.dll (Windows) / libmp3lame.so (Linux, Debian libmp3lame-dev)
         /// </summary>
-        private interface ILameApi
-        {
-            IntPtr Init();
-            int SetInSampleRate(IntPtr gfp, int rate);
-            int SetNumChannels(IntPtr gfp, int channels);
-            int SetMode(IntPtr gfp, int mode);
-            int SetBrate(IntPtr gfp, int brate);
-            int SetQuality(IntPtr gfp, int quality);
-            int SetWriteVbrTag(IntPtr gfp, int flag);
-            int InitParams(IntPtr gfp);
-            int EncodeBuffer(IntPtr gfp, short[] left, short[] right, int samples, byte[] mp3buf, int mp3bufSize);
-            int EncodeFlush(IntPtr gfp, byte[] mp3buf, int size);
-            int Close(IntPtr gfp);
-        }
-
-        /// <summary>
-        /// 选择LAME库：先试Windows名 libmp3lame(.dll)，再试Linux的 libmp3lame.so.0
-        /// (the unversioned libmp3lame.so only comes with the -dev package).
-        /// </summary>
-        private static class LameLibrary
-        {
-            private static ILameApi api = null;
-            private static readonly object sync = new object();
-
-            public static ILameApi Api
-            {
-                get
-                {
-                    lock (sync)
-                    {
-                        if (api == null)
-                        {
-                            api = Load();
-                        }
-                        return api;
-                    }
-                }
-            }
-
-            private static ILameApi Load()
-            {
-                ILameApi[] candidates;
-                if (Environment.OSVersion.Platform == PlatformID.Unix || Environment.OSVersion.Platform == PlatformID.MacOSX)
-                {
-                    candidates = new ILameApi[] { new LameSo0(), new LameDll() };
-                }
-                else
-                {
-                    candidates = new ILameApi[] { new LameDll(), new LameSo0() };
-                }
-
-                Exception first = null;
-                foreach (ILameApi c in candidates)
-                {
-                    try
-                    {
-                        // Probe: create and close one encoder.
-                        IntPtr p = c.Init();
-                        if (p != IntPtr.Zero)
-                        {
-                            c.Close(p);
-                        }
-                        return c;
-                    }
-                    catch (DllNotFoundException ex)
-                    {
-                        if (first == null)
-                        {
-                            first = ex;
-                        }
-                    }
-                    catch (EntryPointNotFoundException ex)
-                    {
-                        if (first == null)
-                        {
-                            first = ex;
-                        }
-                    }
-                }
-                throw new DllNotFoundException("LAME encoder library (libmp3lame) not found", first);
-            }
-        }
-
-        private class LameDll : ILameApi
+        private static class Lame
         {
             private const string LIB = "libmp3lame";
 
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern IntPtr lame_init();
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_set_in_samplerate(IntPtr gfp, int rate);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_set_num_channels(IntPtr gfp, int channels);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_set_mode(IntPtr gfp, int mode);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_set_brate(IntPtr gfp, int brate);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_set_quality(IntPtr gfp, int quality);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_set_bWriteVbrTag(IntPtr gfp, int flag);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_init_params(IntPtr gfp);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_encode_buffer(IntPtr gfp, short[] left, short[] right, int samples, byte[] mp3buf, int mp3bufSize);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_encode_flush(IntPtr gfp, byte[] mp3buf, int size);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_close(IntPtr gfp);
-
-            public IntPtr Init() { return lame_init(); }
-            public int SetInSampleRate(IntPtr gfp, int rate) { return lame_set_in_samplerate(gfp, rate); }
-            public int SetNumChannels(IntPtr gfp, int channels) { return lame_set_num_channels(gfp, channels); }
-            public int SetMode(IntPtr gfp, int mode) { return lame_set_mode(gfp, mode); }
-            public int SetBrate(IntPtr gfp, int brate) { return lame_set_brate(gfp, brate); }
-            public int SetQuality(IntPtr gfp, int quality) { return lame_set_quality(gfp, quality); }
-            public int SetWriteVbrTag(IntPtr gfp, int flag) { return lame_set_bWriteVbrTag(gfp, flag); }
-            public int InitParams(IntPtr gfp) { return lame_init_params(gfp); }
-            public int EncodeBuffer(IntPtr gfp, short[] left, short[] right, int samples, byte[] mp3buf, int mp3bufSize) { return lame_encode_buffer(gfp, left, right, samples, mp3buf, mp3bufSize); }
-            public int EncodeFlush(IntPtr gfp, byte[] mp3buf, int size) { return lame_encode_flush(gfp, mp3buf, size); }
-            public int Close(IntPtr gfp) { return lame_close(gfp); }
-        }
-
-        private class LameSo0 : ILameApi
-        {
-            private const string LIB = "libmp3lame.so.0";
-
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern IntPtr lame_init();
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_set_in_samplerate(IntPtr gfp, int rate);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_set_num_channels(IntPtr gfp, int channels);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_set_mode(IntPtr gfp, int mode);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_set_brate(IntPtr gfp, int brate);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_set_quality(IntPtr gfp, int quality);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_set_bWriteVbrTag(IntPtr gfp, int flag);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_init_params(IntPtr gfp);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_encode_buffer(IntPtr gfp, short[] left, short[] right, int samples, byte[] mp3buf, int mp3bufSize);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_encode_flush(IntPtr gfp, byte[] mp3buf, int size);
-            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl)] private static extern int lame_close(IntPtr gfp);
-
-            public IntPtr Init() { return lame_init(); }
-            public int SetInSampleRate(IntPtr gfp, int rate) { return lame_set_in_samplerate(gfp, rate); }
-            public int SetNumChannels(IntPtr gfp, int channels) { return lame_set_num_channels(gfp, channels); }
-            public int SetMode(IntPtr gfp, int mode) { return lame_set_mode(gfp, mode); }
-            public int SetBrate(IntPtr gfp, int brate) { return lame_set_brate(gfp, brate); }
-            public int SetQuality(IntPtr gfp, int quality) { return lame_set_quality(gfp, quality); }
-            public int SetWriteVbrTag(IntPtr gfp, int flag) { return lame_set_bWriteVbrTag(gfp, flag); }
-            public int InitParams(IntPtr gfp) { return lame_init_params(gfp); }
-            public int EncodeBuffer(IntPtr gfp, short[] left, short[] right, int samples, byte[] mp3buf, int mp3bufSize) { return lame_encode_buffer(gfp, left, right, samples, mp3buf, mp3bufSize); }
-            public int EncodeFlush(IntPtr gfp, byte[] mp3buf, int size) { return lame_encode_flush(gfp, mp3buf, size); }
-            public int Close(IntPtr gfp) { return lame_close(gfp); }
+            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl, EntryPoint = "lame_init")] public static extern IntPtr Init();
+            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl, EntryPoint = "lame_set_in_samplerate")] public static extern int SetInSampleRate(IntPtr gfp, int rate);
+            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl, EntryPoint = "lame_set_num_channels")] public static extern int SetNumChannels(IntPtr gfp, int channels);
+            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl, EntryPoint = "lame_set_mode")] public static extern int SetMode(IntPtr gfp, int mode);
+            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl, EntryPoint = "lame_set_brate")] public static extern int SetBrate(IntPtr gfp, int brate);
+            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl, EntryPoint = "lame_set_quality")] public static extern int SetQuality(IntPtr gfp, int quality);
+            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl, EntryPoint = "lame_set_bWriteVbrTag")] public static extern int SetWriteVbrTag(IntPtr gfp, int flag);
+            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl, EntryPoint = "lame_init_params")] public static extern int InitParams(IntPtr gfp);
+            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl, EntryPoint = "lame_encode_buffer")] public static extern int EncodeBuffer(IntPtr gfp, short[] left, short[] right, int samples, byte[] mp3buf, int mp3bufSize);
+            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl, EntryPoint = "lame_encode_flush")] public static extern int EncodeFlush(IntPtr gfp, byte[] mp3buf, int size);
+            [DllImport(LIB, CallingConvention = CallingConvention.Cdecl, EntryPoint = "lame_close")] public static extern int Close(IntPtr gfp);
         }
         #endregion
     }

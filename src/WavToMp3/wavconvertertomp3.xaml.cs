@@ -133,9 +133,9 @@ namespace SelmeTro.WavToMp3
 
                     string[] tempstr = wavFiles[i].wavFileName.Split('\\');
                     // With no output folder, the shown name keeps the input folder, for example
-                    // "C:\rec\a.wav" becomes "C:\rec\a.mp3" followed by a double quote. With an
-                    // output folder, only the file name is kept.
-                    wavFiles[i].wavFileName = (outputPath == null ? inputPath + @"\" : "") + tempstr[tempstr.Length - 1].Replace(".wav", ".mp3") + "\"";
+                    // "C:\rec\a.wav" becomes "C:\rec\a.mp3". With an output folder, only the file
+                    // name is kept.
+                    wavFiles[i].wavFileName = (outputPath == null ? inputPath + @"\" : "") + tempstr[tempstr.Length - 1].Replace(".wav", ".mp3");
 
                     processValue++;
                     SetProgressBar(processValue);

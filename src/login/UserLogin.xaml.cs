@@ -16,11 +16,6 @@ namespace SelmeTro.login
     public partial class UserLogin : Window
     {
         /// <summary>
-        /// 用户配置文件为空时创建的默认管理员（密码为空）
-        /// </summary>
-        private const string defaultAdminName = "admin";
-
-        /// <summary>
         /// 用户列表（CLogonInfo.curUsers）
         /// </summary>
         private ObservableCollection<CUserInfo> users;
@@ -62,11 +57,6 @@ namespace SelmeTro.login
 
             try
             {
-                // 文件不存在或没有任何用户时，创建默认管理员
-                if (XmlOperation.GetUserCtn() <= 0)
-                {
-                    CreateDefaultAdmin();
-                }
                 XmlOperation.GetUserCfgInfo(ref users);
             }
             catch (Exception ex)
@@ -131,16 +121,6 @@ namespace SelmeTro.login
             }
 
             return base.ShowDialog();
-        }
-
-        /// <summary>
-        /// 创建默认管理员账户（全部权限，密码为空）并写入用户配置文件
-        /// </summary>
-        private void CreateDefaultAdmin()
-        {
-            CUserInfo admin = new CUserInfo();
-            admin.SpecifyAdmin(defaultAdminName);
-            XmlOperation.AddAuser(admin, 0);
         }
 
         /// <summary>
