@@ -49,7 +49,8 @@ namespace SelmeTro
         public static byte netPlayPri = 201;//网络点播优先级
 
         //系统启动界面获取内部数据
-        public static SysStratupInterface stwd = null;
+        // No "= null": the initializer makes the type initializer load the window type (WPF).
+        public static SysStratupInterface stwd;
         public static bool sftAutoResetFlag = false;//上位机定时重启功能
         public static bool sftRebootRunFlag = false;//上位机重启运行中标志位
 

@@ -2094,6 +2094,7 @@ namespace SelmeTro
             //添加终端
             if (terminallist == null)
             {
+                trgAttribute.AppendChild(networkInterface_);
                 return;
             }
             for (int n = 0; n < terminallist.Count; n++)
