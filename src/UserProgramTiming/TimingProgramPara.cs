@@ -90,7 +90,8 @@ namespace SelmeTro.UserProgramTiming
         private byte[] byteData = null;
         private byte[] txBuf = null;
         public byte[] reissueBagBuf = null;  //跟发buf
-        private DispatcherTimer timerProgramOvertimeTimer = null;
+        // No "= null": the initializer makes the constructor load the timer type (WPF).
+        private DispatcherTimer timerProgramOvertimeTimer;
         /// <summary>
         /// Counts overtime timer ticks with no captured data. It is reset by every successful read
         /// in TimeReceiveSampleCapsCallBack.
