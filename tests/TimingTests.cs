@@ -1,0 +1,177 @@
+using System.Collections.ObjectModel;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using SelmeTro;
+using SelmeTro.SysCfg;
+using SelmeTro.TermianlEqtInfo;
+using SelmeTro.UserProgramTiming;
+using Xunit;
+
+namespace SelmeTro.Tests
+{
+    public class TimingTests
+    {
+        /// <summary>
+        /// A reader on the program's RTP group. It binds the group address, not the wildcard: the
+        /// program binds its own sockets to adapter:GrpPort and adapter:GrpPort+1 without address
+        /// reuse, and Linux refuses that next to a wildcard socket on the same port.
+        /// </summary>
+        static UdpClient JoinGroupAddress(IPEndPoint group)
+        {
+            UdpClient c = new UdpClient();
+            c.Client.Bind(group);
+            c.JoinMulticastGroup(group.Address, IPAddress.Loopback);
+            c.Client.ReceiveTimeout = 500;
+            return c;
+        }
+
+        static List<byte[]> ReadAll(UdpClient c)
+        {
+            List<byte[]> frames = new List<byte[]>();
+            IPEndPoint from = null;
+            try
+            {
+                while (true)
+                {
+                    frames.Add(c.Receive(ref from));
+                }
+            }
+            catch (SocketException)
+            {
+            }
+            return frames;
+        }
+
+        [Fact]
+        public void FileProgramStreamsItsFilesInPlayOrderThenSendsItsStopFrame()
+        {
+            using var terminal = new TestTerminal();
+            IPEndPoint rtpGroup = new IPEndPoint(IPAddress.Parse("239.255.78.1"), 42100);
+            using UdpClient rtpRx = JoinGroupAddress(rtpGroup);
+            using UdpClient ctlRx = JoinGroupAddress(new IPEndPoint(rtpGroup.Address, rtpGroup.Port + 1));
+            if (CommFunction.autoCtl == null)
+            {
+                // As UserLogin sets it up at the program's start (the start frame carries its ID).
+                CommFunction.autoCtl = new CSysAutoCtl();
+            }
+
+            string dir = Path.Combine(Path.GetTempPath(), "timingtest-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            byte[] first = new byte[1500];
+            byte[] second = new byte[700];
+            new Random(1).NextBytes(first);
+            new Random(2).NextBytes(second);
+            File.WriteAllBytes(Path.Combine(dir, "first.mp3"), first);
+            File.WriteAllBytes(Path.Combine(dir, "second.wav"), second);
+
+            try
+            {
+                // A program as TimingView builds it (file source, play the list once) with the
+                // song details ParseAudioFile fills in, and one output terminal.
+                CUserTimingContext program = new CUserTimingContext();
+                program.ProgramName = "timing test";
+                program.SIndex = 0;
+                program.PlayMode = 1;
+                program.ExeMode = 2;
+                program.AudioPri = 200;
+                program.Vol = 80;
+                program.GrpIP = rtpGroup.Address;
+                program.GrpPort = rtpGroup.Port;
+                program.PlaySongList.Add(new CAudioFileInfo { Name = Path.Combine(dir, "first.mp3"), BitRate = "128kbps", Size = "1500" });
+                program.PlaySongList.Add(new CAudioFileInfo { Name = Path.Combine(dir, "second.wav"), BitRate = "128kbps", Size = "700" });
+                program.OutTerminalList.Add(new CGrpEqtInfo(0x0102, "t", IPAddress.Loopback, 1000, 0, 0, 0x03));
+
+                // Set up the way ProgramProcess.ProgramStartupDet sets up a due program.
+                ManualResetEventSlim stopped = new ManualResetEventSlim();
+                TimingProgramPara exe = new TimingProgramPara();
+                exe.exeStHandlerMsg += st =>
+                {
+                    if (st.pesE == ProgramExeStEnum.PROGRAM_STOP)
+                        stopped.Set();
+                };
+                program.UserTimingContextCopye(exe.userTContext);
+                exe.programName = program.ProgramName;
+                exe.localIP = IPAddress.Loopback;
+                exe.runningSt.manualOrAutoProgram = 0;
+                // StartUpCurProgramTask checks the lists, reports PROGRAM_RUNNING and starts
+                // UserTimingRtcpThread, which starts the file thread. Its device branch builds a
+                // DispatcherTimer, which this runtime cannot load, so the method cannot be compiled
+                // here and the test starts that thread itself.
+                exe.runningSt.pesE = ProgramExeStEnum.PROGRAM_RUNNING;
+                MethodInfo rtcpThread = typeof(TimingProgramPara).GetMethod("UserTimingRtcpThread", BindingFlags.NonPublic | BindingFlags.Instance);
+                Thread rtcp = new Thread(() => rtcpThread.Invoke(exe, null));
+                rtcp.Start();
+
+                Assert.True(stopped.Wait(15000));
+                Assert.True(rtcp.Join(3000));
+
+                // Start frames on the program's group: 4 calls x 2 sends per file, naming the RTP
+                // group, its ports, priority, volume, the file's type and the terminal.
+                List<byte[]> starts = terminal.ReceiveAll();
+                Assert.Equal(16, starts.Count);
+                byte[] s = starts[0];
+                Assert.Equal(new byte[] { 0x5a, 0xa5, 0, CCommParameter.serverGrpNumber, 0, 0, 4, 4, (byte)eServerCmd.AUDIO_STREAM_STARTUP_MARK, 1, 0, 239, 255, 78, 1, 0x74, 0xa4, 0x75, 0xa4 }, s.Take(19).ToArray());
+                Assert.Equal(new byte[] { 200 }, s.Skip(25).Take(1).ToArray());
+                Assert.Equal(new byte[] { 80, (byte)RtpPayloadType.MP3, 0, 0x02, 0x01, 0x03 }, s.Skip(28).ToArray());
+                Assert.All(starts.Take(8), f => Assert.Equal((byte)RtpPayloadType.MP3, f[29]));
+                Assert.All(starts.Skip(8), f => Assert.Equal((byte)RtpPayloadType.WAV, f[29]));
+
+                // RTP on the program's group: both files, in list order, 1024 bytes per packet.
+                List<byte[]> rtp = ReadAll(rtpRx);
+                Assert.Equal(new byte[] { 103, 103, 104 }, rtp.Select(p => (byte)(p[1] & 0x7f)).ToArray());
+                Assert.Equal(first.Concat(second).ToArray(), rtp.SelectMany(p => p.Skip(12)).ToArray());
+
+                // Control port GrpPort+1: the switch-tune frames after the first file, then the
+                // stop frame (sent 4 times) naming the terminal.
+                List<byte[]> ctl = ReadAll(ctlRx);
+                Assert.Equal(8, ctl.Count);
+                Assert.All(ctl.Take(4), f => Assert.Equal(new byte[] { 0x5a, 0xa5, 4, 9, 0x27, 0x27 }, f.Take(6).ToArray()));
+                byte[] stop = ctl[4];
+                Assert.Equal(28, stop.Length);
+                Assert.Equal(new byte[] { 0x5a, 0xa5, 0, CCommParameter.serverGrpNumber, 0, 0, 4, 4, (byte)eServerCmd.AUDIO_STREAM_RTCP_STOP_MARK, 1, 0 }, stop.Take(11).ToArray());
+                Assert.Equal(new byte[] { 0x02, 0x01, 0 }, stop.Skip(25).ToArray());
+                Assert.All(ctl.Skip(4), f => Assert.Equal(stop, f));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void AddTimingProgramFindsTheTaskByItsIdAfterAnEarlierTaskIsDeleted()
+        {
+            string path = XmlOperation.timingTaskCfgPath;
+            File.Delete(path);
+            try
+            {
+                XmlOperation.AddTimingTask("task 1", 1);
+                XmlOperation.AddTimingTask("task 2", 2);
+                XmlOperation.AddTimingTask("task 3", 3);
+                XmlOperation.SubbTimingTask(1);
+
+                // TimingView's task list is now [id 2, id 3]; a program added to the task at
+                // position 1 is written with that task's TaskId.
+                CUserTimingContext program = new CUserTimingContext();
+                program.ProgramName = "program";
+                program.StrStartupTime = "08:00:00";
+                program.StrStopTime = "08:00:05";
+                program.TIpAdr = IPAddress.Parse("192.168.8.88");
+                program.GrpIP = IPAddress.Parse("227.0.7.27");
+                XmlOperation.AddTimingProgram(program, 3);
+
+                ObservableCollection<CUserTimingTask> tasks = new ObservableCollection<CUserTimingTask> { new CUserTimingTask(), new CUserTimingTask() };
+                Assert.Equal(2, XmlOperation.GetTimingTaskCtn());
+                XmlOperation.GetTimingTaskContext(ref tasks);
+                Assert.Empty(tasks[0].TimingTask);
+                Assert.Equal(3, tasks[1].TaskId);
+                Assert.Equal("program", tasks[1].TimingTask.Single().ProgramName);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
