@@ -7,9 +7,6 @@ using System.Windows;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using CSCore;
-using CSCore.SoundOut;
-using CSCore.CoreAudioAPI;
-using CSCore.Codecs;
 using System.IO.Ports;
 
 namespace SelmeTro 

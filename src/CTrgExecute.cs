@@ -1,5 +1,3 @@
-using CSCore.Codecs.MP3;
-using CSCore.Codecs.WAV;
 using System;
 using System.Linq;
 using System.Threading;
@@ -8,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Windows;
 using System.Management;
-using CSCore.Codecs;
 
 
 namespace SelmeTro
@@ -253,7 +250,7 @@ namespace SelmeTro
                     // below throws, which the catch turns into a stop.
                     int valueBal = fbitrate * 1000 >> 3;
                     fsize = valueBal / 1000;
-                    if ((valueBal % 100) > 0)
+                    if ((valueBal % 1000) > 0)
                     {
                         fsize++;
                     }

@@ -2,7 +2,6 @@ using CSCore;
 using SelmeTro;
 using System.Net.Sockets;
 using System.Net;
-using CSCore.Codecs;
 using System.Windows;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;

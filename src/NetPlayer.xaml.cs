@@ -1173,7 +1173,7 @@ namespace SelmeTro
                
                 foreach (CNetPlayTerminalList s in comParam.ternminalList)
                 {
-                    if (s.ipAdr == ts.EqtIpAdr)
+                    if (object.Equals(s.ipAdr, ts.EqtIpAdr))
                     {
                         existFlag = true;
                         break;
@@ -1512,9 +1512,9 @@ namespace SelmeTro
                     // pass then goes straight to the end-of-track handling.
                     if (fileInfo.BitRate.Length > 5)
                     {
-                        // The type is taken from the text after the first dot in the full path.
+                        // The type is taken from the file's extension.
                         // Any extension other than MP3 is sent as the WAV payload type.
-                        if ((playPath.Split('.')[1].ToUpper()) == "MP3")
+                        if ((Path.GetExtension(playPath).ToUpper()) == ".MP3")
                         {
                             audio_type = RtpPayloadType.MP3;
                         }
@@ -1641,7 +1641,7 @@ namespace SelmeTro
                                         sdProcessCtl.Value = curProcessPos ;
 
                                         curPlayTime = (int)(sdProcessCtl.Value * 8)/(tbyte_bs* 1000) ;
-                                        lbPlayTime.Content = String.Format("{0:D2}:{1:D2}:{2:D2}", curPlayTime / 3600, (curPlayTime / 60), (curPlayTime % 60)) + " / " + fileInfo.TotalPlayTime;//
+                                        lbPlayTime.Content = String.Format("{0:D2}:{1:D2}:{2:D2}", curPlayTime / 3600, (curPlayTime / 60) % 60, (curPlayTime % 60)) + " / " + fileInfo.TotalPlayTime;//
                                     }));
 
                                 }
@@ -3112,7 +3112,7 @@ namespace SelmeTro
             {
 
                 //播放列表置包含此歌曲
-                for (; indexmf < tuneNameList.Count; indexmf++)
+                for (indexmf = 0; indexmf < tuneNameList.Count; indexmf++)
                 {
                     if (dropContext[j] == tuneNameList[indexmf])
                     {

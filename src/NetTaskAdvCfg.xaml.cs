@@ -26,8 +26,8 @@ namespace SelmeTro
         public event EventHandler userMdfMulParaMsg;
         /// <summary>
         /// Expects obj to be an IPEndPoint; the cast gives null for any other type, so reading its
-        /// Address would throw. fmt is kept by reference, so the selection handlers change the
-        /// caller's format object directly.
+        /// Address would throw. The selection handlers change a copy of fmt, which the caller reads
+        /// back in its userMdfMulParaMsg handler.
         /// </summary>
         public NetTaskAdvCfg(object obj, CSampleFormat fmt)
         {
@@ -37,7 +37,7 @@ namespace SelmeTro
             tboxMulAdr.Text = ipep.Address.ToString();
             tboxMulPort.Text = ipep.Port.ToString();
 
-            sampleFormat = fmt;
+            sampleFormat = new CSampleFormat() { samplePreSec = fmt.samplePreSec, bitSampleDeep = fmt.bitSampleDeep, sampleChannel = fmt.sampleChannel, samplePktLen = fmt.samplePktLen, enable_rec_flag = fmt.enable_rec_flag };
 
             // Any rate other than 8000 or 16000 selects index 2, which the handler below saves as
             // 48000, so an unlisted rate is replaced once the selection fires.
@@ -123,8 +123,8 @@ namespace SelmeTro
             if (userMdfMulParaMsg != null)
                 userMdfMulParaMsg(this, e);
 
-            // The window closes only after subscribers have run. Cancel just closes, but format
-            // changes are already applied to the shared object.
+            // The window closes only after subscribers have run. Cancel just closes, and the
+            // format changes are dropped with the copy.
             this.Close();
         }
         /// <summary>

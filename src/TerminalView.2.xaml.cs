@@ -14,7 +14,6 @@ using System.Diagnostics;
 using System.Net;
 using System.Windows.Input;
 using CSCore;
-using CSCore.SoundOut;
 using System.IO.Compression;
 using SelmeTro.WavToMp3;
 using System.Net.Sockets;
@@ -343,7 +342,7 @@ namespace SelmeTro
                             // GetUserSelTerminal, which compares tID.
                             for (int j = 0; j < CommFunction.terminalGroup[tmp.pPos].GrpTerminalInfo.Count; j++)
                             {
-                                if (item.EqtIpAdr == CommFunction.terminalGroup[tmp.pPos].GrpTerminalInfo[j].tIP)
+                                if (object.Equals(item.EqtIpAdr, CommFunction.terminalGroup[tmp.pPos].GrpTerminalInfo[j].tIP))
                                 {
                                     flag = true;
                                     break;
@@ -505,12 +504,13 @@ namespace SelmeTro
         /// <summary>
         /// Derives the RTP port for a task. Example: base 5000, taskID 3, addflag true gives 5000 +
         /// (3&lt;&lt;2) = 5012. With serverGrpNumber 2 and UserRtpPortAdd 100 it becomes 5212.
-        /// Tasks are spaced 4 ports apart by id.
+        /// Tasks are spaced 4 ports apart by id. A stored port (addflag false) already holds both
+        /// additions and is kept.
         /// </summary>
         private void MultcstPortProcess(int multcastPort, int taskID, ref int taskPort, bool addflag)
         {
             taskPort = multcastPort + (addflag ? (taskID << 2) : 0);
-            taskPort += CCommParameter.serverGrpNumber * CCommParameter.UserRtpPortAdd;
+            taskPort += addflag ? CCommParameter.serverGrpNumber * CCommParameter.UserRtpPortAdd : 0;
             // Values below 1000 become 1001; exactly 1000 is kept. Values are capped at 65535.
             if (taskPort < 1000)
             {

@@ -820,7 +820,7 @@ namespace SelmeTro
                                 return;
                             for (int i = 0; i < n; i++)
                             {
-                                CEqtIndex ci = new CEqtIndex((UInt16)(rbuf[nx + (i << 1)] + (rbuf[nx + (i << 1) + 1] << 8)), rbuf[nx + i * 3 + 2]);//组播编号
+                                CEqtIndex ci = new CEqtIndex((UInt16)(rbuf[nx + i * 3] + (rbuf[nx + i * 3 + 1] << 8)), rbuf[nx + i * 3 + 2]);//组播编号
                                 cmgi.GrpEqtIdList.Add(ci);
                             }
                             tinfo.rmMic.micGrp.Add(cmgi);

@@ -12,8 +12,6 @@ using size_t = System.UInt32;
 using byte_t = System.Byte;
 
 using CSCore;
-using CSCore.SoundOut;
-using CSCore.Codecs;
 using System.Threading;
 
 using System.Net.Sockets;

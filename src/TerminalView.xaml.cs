@@ -616,8 +616,10 @@ namespace SelmeTro
             newNode.GrpTerminalInfo = new ObservableCollection<SelmeTro.TermianlEqtInfo.CGrpEqtInfo>();
 
             CommFunction.terminalGroup.Add(newNode);
-            // The offset is the count after the add, so the first group is named "GROUP 1".
-            int offset = CommFunction.terminalGroup.Count;
+            // The number is the smallest one no group name uses, so names stay unique after a
+            // delete (groups are removed by name). The first group is named "GROUP 1".
+            int offset = 1;
+            while (CommFunction.terminalGroup.Any(x => x.GroupName == "GROUP " + offset.ToString())) { offset++; }
 
             newNode.GroupName = "GROUP " + offset.ToString();
 

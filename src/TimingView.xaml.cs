@@ -335,7 +335,7 @@ namespace SelmeTro
                 if (timingTask[i].TaskId == newTask.TaskId)
                 {                 
                     newTask.TaskId++;
-                    i = 0;
+                    i = -1;
                 }
             }
             newTask.TaskName = this.TryFindResource("panel_task") as string + newTask.TaskId.ToString();
@@ -892,6 +892,10 @@ namespace SelmeTro
                         timingTask[i].TimingTask = null;
                         timingTask.RemoveAt(i);
                         tvTTListCtl.Items.RemoveAt(i);
+                        if (i < curExeTimingTask)
+                        {
+                            curExeTimingTask--;
+                        }
 
                         if (timingTask.Count > 0)
                         {
@@ -1473,8 +1477,7 @@ namespace SelmeTro
             if (whoCallTime == 1)
             {
                 tboxPorgramSTimeCtl.Text = stime[0];
-                timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].StrStartupTime = stime[0];
-                XmlOperation.MdfTimingProgramAttribute(XmlOperation.npTPAttirbue[1], stime[0], treeSelItem.pPos, treeSelItem.subPos);
+                TimeMdfProcess();
             }
             else if (whoCallTime == 2)
             {
@@ -2373,7 +2376,7 @@ namespace SelmeTro
 
             if (delok == true)
             {
-
+                lbProgramTerminalCtnCtl.Content = timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].OutTerminalList.Count.ToString();
                 XmlOperation.MdfTimingProgramAttributeTerminal(timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].OutTerminalList, timingTask[treeSelItem.pPos].TaskId, treeSelItem.subPos);
             }
         }
@@ -2399,6 +2402,7 @@ namespace SelmeTro
                 {
                     timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].OutTerminalList.RemoveAt(aa);
                 }
+                lbProgramTerminalCtnCtl.Content = "0";
                 XmlOperation.MdfTimingProgramAttributeTerminal(timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].OutTerminalList, timingTask[treeSelItem.pPos].TaskId, treeSelItem.subPos);
             }
         }
@@ -2451,7 +2455,7 @@ namespace SelmeTro
                     if (timingTask[i].TaskId == newTask.TaskId)
                     {
                         newTask.TaskId++;
-                        i = 0;
+                        i = -1;
                     }
                 }
 
@@ -3339,7 +3343,7 @@ namespace SelmeTro
                     if (timingTask[i].TaskId == newT.TaskId)
                     {
                         newT.TaskId++;
-                        i = 0;
+                        i = -1;
                     }
                 }
 

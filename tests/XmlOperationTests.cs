@@ -218,7 +218,7 @@ namespace SelmeTro.Tests
         public void PagingTaskAndTerminalGroupAreReadBack()
         {
             // TerminalView.2 CreateNetTask: the 15 attributes in npAttirbue order, empty lists,
-            // id = task count.
+            // id 1.
             CNetPlayGroupAttirbule a = new CNetPlayTaskParam().attirbule;
             a.taskName = "Play task 1";
             a.grpAdr = IPAddress.Parse("227.0.7.30");

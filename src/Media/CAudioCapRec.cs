@@ -249,7 +249,7 @@ namespace SelmeTro.Media
             EventHandler<CSCore.SoundIn.DataAvailableEventArgs> handler = DataAvailable;
             if (handler != null)
             {
-                handler(this, new CSCore.SoundIn.DataAvailableEventArgs(e.Buffer, 0, e.BytesRecorded));
+                handler(this, new CSCore.SoundIn.DataAvailableEventArgs());
             }
         }
 
@@ -280,7 +280,7 @@ namespace SelmeTro.Media
             EventHandler<CSCore.SoundIn.RecordingStoppedEventArgs> handler = Stopped;
             if (handler != null)
             {
-                handler(this, new CSCore.SoundIn.RecordingStoppedEventArgs(e == null ? null : e.Exception));
+                handler(this, new CSCore.SoundIn.RecordingStoppedEventArgs());
             }
         }
         #endregion

@@ -1,5 +1,4 @@
 using System.Linq;
-using CSCore.CoreAudioAPI;
 
 namespace SelmeTro.Media
 {

@@ -29,21 +29,6 @@ namespace SelmeTro.SelmeTroDHCP
         /// true: 已ACK；false: 只发了OFFER
         /// </summary>
         public bool Bound { get; set; }
-
-        public CDhcpLease Clone()
-        {
-            return (CDhcpLease)MemberwiseClone();
-        }
-    }
-
-    public class CDhcpLeaseEventArgs : EventArgs
-    {
-        public CDhcpLease Lease { get; private set; }
-
-        public CDhcpLeaseEventArgs(CDhcpLease lease)
-        {
-            Lease = lease;
-        }
     }
 
     /// <summary>
@@ -55,8 +40,7 @@ namespace SelmeTro.SelmeTroDHCP
     /// (giaddr) on port 67, to a client that already has an address (ciaddr) directly, and
     /// otherwise by broadcast to port 68.
     /// Usage: new CDhcpServer(adapterIp, startIp, count) { SubnetMask = .., ... }; Start(); ...
-    /// Stop(). LeaseChanged is raised on the server's thread whenever an address is acknowledged
-    /// or freed; LeaseVersion counts those changes so a timer can poll it instead.
+    /// Stop(). LeaseVersion counts each address acknowledged or freed, so a timer can poll it.
     /// </summary>
     public class CDhcpServer : IDisposable
     {
@@ -189,10 +173,6 @@ namespace SelmeTro.SelmeTroDHCP
             get { return Thread.VolatileRead(ref leaseVersion); }
         }
 
-        /// <summary>
-        /// 地址被确认(ACK)或释放时触发（在服务线程上）
-        /// </summary>
-        public event EventHandler<CDhcpLeaseEventArgs> LeaseChanged;
 
         /// <summary>
         /// 创建DHCP服务器
@@ -298,23 +278,6 @@ namespace SelmeTro.SelmeTroDHCP
         #endregion
 
         #region 租约
-        /// <summary>
-        /// 当前租约列表（副本，已过期的不含）
-        /// </summary>
-        public List<CDhcpLease> GetLeases()
-        {
-            List<CDhcpLease> list = new List<CDhcpLease>();
-            lock (leaseLock)
-            {
-                RemoveExpired();
-                foreach (CDhcpLease l in leases.Values)
-                {
-                    list.Add(l.Clone());
-                }
-            }
-            list.Sort((a, b) => AddrToUint(a.IpAddress).CompareTo(AddrToUint(b.IpAddress)));
-            return list;
-        }
 
         private void RemoveExpired()
         {
@@ -438,14 +401,6 @@ namespace SelmeTro.SelmeTroDHCP
                     if (answer)
                     {
                         udp.Send(reply, reply.Length, dest);
-                    }
-                    if (changed != null)
-                    {
-                        EventHandler<CDhcpLeaseEventArgs> h = LeaseChanged;
-                        if (h != null)
-                        {
-                            h(this, new CDhcpLeaseEventArgs(changed));
-                        }
                     }
                 }
                 catch (ObjectDisposedException)
@@ -622,7 +577,7 @@ namespace SelmeTro.SelmeTroDHCP
                         lease.Expires = DateTime.Now.AddSeconds(LeaseSeconds);
                         yiaddr = want;
                         replyType = DHCPACK;
-                        changed = lease.Clone();
+                        changed = lease;
                         break;
 
                     case DHCPDECLINE:
@@ -636,7 +591,7 @@ namespace SelmeTro.SelmeTroDHCP
                         if (lease != null)
                         {
                             leases.Remove(mac);
-                            changed = lease.Clone();
+                            changed = lease;
                         }
                         return false;
 
@@ -650,7 +605,7 @@ namespace SelmeTro.SelmeTroDHCP
                             leases.Remove(mac);
                             lease.Bound = false;
                             lease.Expires = DateTime.Now;
-                            changed = lease.Clone();
+                            changed = lease;
                         }
                         return false;
 

@@ -76,6 +76,7 @@ namespace SelmeTro.SysCfg
                         {
                             ampCfg = new AmpCfg();
                             ampCfg.ttrg.GetSystTerminalHandlerMsg += (m, ev) => SelTerminalCallBack(lastSelTmnBuf.EqtType);
+                            ampCfg.tcomp.EqtIdChangedMsg += (m, ev) => EqtIdChangedCallBack((CDetEqtIdPar)m);
                         }
                         ampCfg.InitTerminalAmp(lastSelTmnBuf);
                         eqtCfgFram.Content = ampCfg;
@@ -85,6 +86,7 @@ namespace SelmeTro.SysCfg
                         {
                             smallCfg = new SmallpoxCfg();
                             smallCfg.ttrg.GetSystTerminalHandlerMsg += (m, ev) => SelTerminalCallBack(lastSelTmnBuf.EqtType);
+                            smallCfg.tcomp.EqtIdChangedMsg += (m, ev) => EqtIdChangedCallBack((CDetEqtIdPar)m);
                         }
                         smallCfg.InitParameterAndUpUI(lastSelTmnBuf, terminalStList);
                         eqtCfgFram.Content = smallCfg;
@@ -94,6 +96,7 @@ namespace SelmeTro.SysCfg
                         {
                             hangingCfg = new HangingCfg();
                             hangingCfg.ttrg.GetSystTerminalHandlerMsg += (m, ev) => SelTerminalCallBack(lastSelTmnBuf.EqtType);
+                            hangingCfg.tcomp.EqtIdChangedMsg += (m, ev) => EqtIdChangedCallBack((CDetEqtIdPar)m);
                         }
                         hangingCfg.InitParameterAndUpUI(lastSelTmnBuf);
                         eqtCfgFram.Content = hangingCfg;
@@ -103,6 +106,7 @@ namespace SelmeTro.SysCfg
                         {
                             internetCfg = new InternetCfg();
                             internetCfg.GetSystTerminalHandlerMsg += (m, ev) => SelTerminalCallBack(lastSelTmnBuf.EqtType);
+                            internetCfg.tcomp.EqtIdChangedMsg += (m, ev) => EqtIdChangedCallBack((CDetEqtIdPar)m);
                         }
                         internetCfg.InitTerminalIntercomMic(lastSelTmnBuf);
                         eqtCfgFram.Content = internetCfg;
@@ -112,6 +116,7 @@ namespace SelmeTro.SysCfg
                         {
                             pagingMic = new PagingMic();
                             pagingMic.GetSystTerminalHandlerMsg += (m, ev) => SelTerminalCallBack(lastSelTmnBuf.EqtType);
+                            pagingMic.tcomp.EqtIdChangedMsg += (m, ev) => EqtIdChangedCallBack((CDetEqtIdPar)m);
                         }
                         pagingMic.InitParameterAndUpUI(lastSelTmnBuf);
                         eqtCfgFram.Content = pagingMic;
@@ -121,6 +126,7 @@ namespace SelmeTro.SysCfg
                         {
                             callPanel = new CallPanel();
                             callPanel.GetSystTerminalHandlerMsg += (m, ev) => SelTerminalCallBack(lastSelTmnBuf.EqtType);
+                            callPanel.tcomp.EqtIdChangedMsg += (m, ev) => EqtIdChangedCallBack((CDetEqtIdPar)m);
                         }
                         callPanel.InitParameterAndUpUI(lastSelTmnBuf);
                         eqtCfgFram.Content = callPanel;
@@ -130,6 +136,7 @@ namespace SelmeTro.SysCfg
                         {
                             audioEncoder = new AudioEncoder();
                             audioEncoder.GetSystTerminalHandlerMsg += (m, ev) => SelTerminalCallBack(lastSelTmnBuf.EqtType);
+                            audioEncoder.tcomp.EqtIdChangedMsg += (m, ev) => EqtIdChangedCallBack((CDetEqtIdPar)m);
                         }
                         audioEncoder.InitParameterAndUpUI(lastSelTmnBuf);
                         eqtCfgFram.Content = audioEncoder;
@@ -139,6 +146,7 @@ namespace SelmeTro.SysCfg
                         {
                             firePanel = new FirePanel();
                             firePanel.GetSystTerminalHandlerMsg += (m, ev) => SelTerminalCallBack(lastSelTmnBuf.EqtType);
+                            firePanel.tcomp.EqtIdChangedMsg += (m, ev) => EqtIdChangedCallBack((CDetEqtIdPar)m);
                         }
                         firePanel.InitParameterAndUpUI(lastSelTmnBuf);
                         eqtCfgFram.Content = firePanel;
@@ -148,6 +156,13 @@ namespace SelmeTro.SysCfg
                         {
                             netDecoder = new NetDecoder();
                             netDecoder.ttrg.GetSystTerminalHandlerMsg += (m, ev) => SelTerminalCallBack(lastSelTmnBuf.EqtType);
+                            netDecoder.tcomp.EqtIdChangedMsg += (m, ev) => EqtIdChangedCallBack((CDetEqtIdPar)m);
+                            netDecoder.GetCallIdHandlerMsg += (m, ev) =>
+                            {
+                                SystemTerminalList list = new SystemTerminalList(terminalStList, m, true);
+                                list.userSelectedTerminalInfoMsg += (evn, msg) => netDecoder.GetCallIdCallBack((ObservableCollection<CTerminalInfo>)evn);
+                                list.ShowDialog();
+                            };
                         }
                         netDecoder.InitTerminalDecodrUI(lastSelTmnBuf, terminalStList);
                         eqtCfgFram.Content = netDecoder;
@@ -162,6 +177,18 @@ namespace SelmeTro.SysCfg
             list.userSelectedTerminalInfoMsg += (evn, msg) => GetUserSpecifyTerminal((ObservableCollection<CTerminalInfo>)evn, eqtType);
             list.ShowDialog();
             list.userSelectedTerminalInfoMsg -= (evn, msg) => GetUserSpecifyTerminal((ObservableCollection<CTerminalInfo>)evn, eqtType);
+        }
+
+        private void EqtIdChangedCallBack(CDetEqtIdPar idPar)
+        {
+            foreach (CTerminalInfo item in terminalStList)
+            {
+                if (item.EqtNum == idPar.eqt_id)
+                {
+                    idPar.alreadyBeingFlag = true;
+                    break;
+                }
+            }
         }
 
         private void GetUserSpecifyTerminal(ObservableCollection<CTerminalInfo> terminal, int eqtType)

@@ -86,12 +86,15 @@ namespace SelmeTro.TerminalConfig
             imagDcCtl.DataContext = tBuf.ampCfg;
             lableAmpTempCtl.DataContext = tBuf.ampCfg;
             chAmpDetEnableCtl.DataContext = tBuf.ampCfg;
-            // These are only hidden here, never shown. If the page is re-initialised for a
-            // terminal with detection on, they stay as they were until the checkbox is clicked.
             if (tBuf.ampCfg.bCfgAmpDetEnable == false)
             {
                 imageAmpStCtl.Visibility = System.Windows.Visibility.Hidden;
                 lablinkFlag.Visibility = System.Windows.Visibility.Hidden;
+            }
+            else
+            {
+                imageAmpStCtl.Visibility = System.Windows.Visibility.Visible;
+                lablinkFlag.Visibility = System.Windows.Visibility.Visible;
             }
             lableAmpPowerCtl.DataContext = tBuf.ampCfg;
             imageAmpStCtl.DataContext = tBuf.ampCfg;

@@ -505,11 +505,11 @@ namespace SelmeTro.TerminalConfig
 
             if ((tBuf.EqtType == (byte)eTerminalType.ET_TYPE_IPSPEAK) && (tBuf.EqtExType == (byte)eTerminalExType.ET_EXTYPE_2))
             {
-                // zoneDecoderOutSt is the zone mask captured when the panel opened. It is never
-                // updated here, so once the zones differ from that snapshot, every later Apply
-                // also resends.
                 if (tBuf.trgCfg[0].decoder8ZoneOutputSt != zoneDecoderOutSt)
+                {
+                    zoneDecoderOutSt = tBuf.trgCfg[0].decoder8ZoneOutputSt;
                     trgStatusMdfFlag = true;
+                }
             }
 
             // The tune and terminal lists are saved per device MAC through XmlOperation rather
@@ -793,10 +793,10 @@ namespace SelmeTro.TerminalConfig
                     if (tBuf.trgCfg[0].OutTerminalList[index].tID == item.EqtNum)
                     {
                         // For an existing zone-capable speaker only the zone selection is updated.
-                        // This sets no modified flag, so a zone-only change is not saved to XML.
                         if((item.EqtType == (byte)eTerminalType.ET_TYPE_IPSPEAK)&&(item.EqtExType == (byte)eTerminalExType.ET_EXTYPE_2)&&(tBuf.trgCfg[0].OutTerminalList[index].ZoneSelStatuse != item.SelZone))
                         {
                             tBuf.trgCfg[0].OutTerminalList[index].ZoneSelStatuse = item.SelZone;
+                            trgTerminalMfdFlag = true;
                         }
 
                         ckFlag = true;

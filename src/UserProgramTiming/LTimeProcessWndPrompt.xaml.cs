@@ -305,9 +305,8 @@ namespace SelmeTro.UserProgramTiming
                     {
                         lbTotalTaskProgramText.Content = " ' " + taskCtn.ToString() + " ' " + TryFindResource("timingtaske_programnonp1") + ", " + TryFindResource("timingtaske_programnonp") + " ' " + total_program.ToString() + " ' " + TryFindResource("timingtaske_programnonp2") + " ...";
                         lbCurProcessTaskProgramText.Content = TryFindResource("timingtaske_programnonp4") as string + " ' 1 ' ... ";
-                        // The maximum equals the row count while the first step already sets the
-                        // bar to 1, so with 5 rows the bar shows 1 of 5 before any row is read and
-                        // stays at that value for the rest of the import.
+                        // The maximum equals the row count and the bar shows the number of the
+                        // program being read, so with 5 rows it shows 1 of 5 before any row is read.
                         progressbDisplay.Maximum = dt.Rows.Count;
                     });
                     
@@ -593,12 +592,12 @@ namespace SelmeTro.UserProgramTiming
                             AddProgramHandlerMsg.Invoke(iXParam, null);
                         }
 
+                        SetProgressBar(cur_p_ctn);
                         this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, (ThreadStart)delegate()
                         {
-                            // cur_p_ctn is read inside Invoke but never incremented in this loop,
-                            // so the label keeps showing the same number.
                             lbCurProcessTaskProgramText.Content = TryFindResource("timingtaske_programnonp4") as string + " ' " + cur_p_ctn.ToString() + " ' ...";
                         });
+                        cur_p_ctn++;
                     }
                 }
                 catch (Exception ex)
@@ -643,8 +642,7 @@ namespace SelmeTro.UserProgramTiming
         /// <summary>
         /// Writes the program sheet first, then a song sheet and a terminal sheet for each program
         /// that has any. On success it shows the green message for one second and closes; on error
-        /// it keeps the window open with the red message. Unlike LogExportThread it also shows the
-        /// red text when operation logging is off, even if nothing failed.
+        /// it keeps the window open with the red message.
         /// </summary>
         public void TimingExportThread(object obj)
         {
@@ -786,9 +784,10 @@ namespace SelmeTro.UserProgramTiming
                     eHelper.CloseXeclFils();
                 }
 
-                if (CCommParameter.enableRecLogFlag && (false == errFlag))
+                if (false == errFlag)
                 {
-                    CCommParameter.LogInstance.WriteLog(" [ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] " + TryFindResource("panel_exportprogramp") + " => < " + ltsfd.FileName + " >. ");
+                    if (CCommParameter.enableRecLogFlag)
+                        CCommParameter.LogInstance.WriteLog(" [ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] " + TryFindResource("panel_exportprogramp") + " => < " + ltsfd.FileName + " >. ");
                     this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, (ThreadStart)delegate()
                     {
                         lbCurProcessTaskProgramText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("Green"));

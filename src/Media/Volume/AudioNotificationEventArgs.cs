@@ -1,4 +1,3 @@
-using CSCore.CoreAudioAPI;
 
 namespace SelmeTro.Media.Volume
 {
