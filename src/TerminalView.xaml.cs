@@ -497,7 +497,7 @@ namespace SelmeTro
             CSmaeEqtDetParameter detPara = obj as CSmaeEqtDetParameter;
             for (int i = 0; i < netTaskList.Count; i++)
             {
-                if (detPara.selEqtId != netTaskList[i].comParam.attirbule.taskID)
+                if (detPara.TaskId != netTaskList[i].comParam.attirbule.taskID)
                 {
                     for (int j = 0; j < netTaskList[i].comParam.ternminalList.Count; j++)
                     {
@@ -525,7 +525,6 @@ namespace SelmeTro
                             return;
                         }
                     }
-                    return;
                 }
             }
         }

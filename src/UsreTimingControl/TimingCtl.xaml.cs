@@ -77,42 +77,23 @@ namespace SelmeTro.UsreTimingControl
         }
 
         /// <summary>
-        /// Expects "H:m:s Y/M/D" or "H:m:s Y-M-D", separated by a single space. Returns true if any
-        /// part fails to parse or is out of range. The input must contain a space and at least two
-        /// parts on each side, or the indexing below throws.
+        /// Expects "H:m:s date", separated by a single space, the date in the current culture's
+        /// format (callers pass DateTime.Now.ToShortDateString()). Returns true if any part fails
+        /// to parse or is out of range. The input must contain a space and three ':' parts before
+        /// it, or the indexing below throws.
         /// </summary>
         private bool InitialParameter(string str)
         {
             string[] tempSta = str.Split(' ');
-            string[] ymdSta;
-
-            if (tempSta[1].IndexOf("/") > 0)
-                ymdSta = tempSta[1].Split('/');
-            else
-                ymdSta = tempSta[1].Split('-');
+            DateTime ymd;
 
             int timeVal = 0;
             int montVal = 0;
             int dayVal = 0;
             string[] hmsSta = tempSta[0].Split(':');
 
-            // timeVal briefly holds the year here and must be positive. It is reused for the hour
-            // further down.
-            if (int.TryParse(ymdSta[0], out timeVal) == false)
+            if (DateTime.TryParse(tempSta[1], out ymd) == false)
                 return true;
-
-            if (int.TryParse(ymdSta[1], out montVal) == false)
-                return true;
-
-            if (ymdSta.Length < 3 || int.TryParse(ymdSta[2], out dayVal) == false)
-                return true;
-
-            // Only rough bounds: day 31 is accepted for any month.
-            if ((montVal > 12) || (montVal <= 0) ||
-               (dayVal > 31) || (dayVal <= 0) || (timeVal <= 0))
-            {
-                return true;
-            }
 
             if (int.TryParse(hmsSta[0], out timeVal) == false)
                 return true;
