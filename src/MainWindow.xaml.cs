@@ -263,7 +263,9 @@ namespace SelmeTro
 
                 //窗口的标签
                 labTruakCtl.Content = ((this.TryFindResource("info_logusername") as string) + " " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName);
-                if (eqtTimingCall.Count > 1)     //显示试用版限制时间
+                // Without a licence file the list is ["nonecode", machine code], so only the
+                // trial marker with its end date is shown as a trial.
+                if (eqtTimingCall.Count > 1 && eqtTimingCall[0] == "%&*^registereduser@$%")     //显示试用版限制时间
                 {
                     labTruakCtl.Content += (" - " + (this.TryFindResource("ck_regtrialver") as string) + " < " + eqtTimingCall[1] + " " + (this.TryFindResource("strUserTryEndT") as string) + " >");  //还可以试用x天
                 }

@@ -91,14 +91,15 @@ namespace SelmeTro
 
         /// <summary>
         /// 日志工作空间文件大小，单位兆(MB)
+        /// In the order of ServerCfg's size combo items 100M, 200M, 500M, 1G, 2G.
         /// </summary>
         public static readonly int[] logFilesSize = 
         {
-            50, 
             100, 
             200, 
             500, 
-            1000
+            1000, 
+            2000
         };
 
         #region================================================ 配置文件路径和内部字段表格 ================================================

@@ -9,35 +9,6 @@ namespace SelmeTro.Tests
 {
     public class TerminalPageTests
     {
-        /// <summary>
-        /// A reader bound to the group address itself: the program's RTP/RTCP sockets bind the same
-        /// port on the adapter address without ReuseAddress, so a wildcard bind would clash.
-        /// </summary>
-        static UdpClient GroupReader(IPAddress group, int port)
-        {
-            UdpClient c = new UdpClient(new IPEndPoint(group, port));
-            c.JoinMulticastGroup(group, IPAddress.Loopback);
-            c.Client.ReceiveTimeout = 500;
-            return c;
-        }
-
-        static List<byte[]> ReadAll(UdpClient c)
-        {
-            List<byte[]> frames = new List<byte[]>();
-            IPEndPoint from = null;
-            try
-            {
-                while (true)
-                {
-                    frames.Add(c.Receive(ref from));
-                }
-            }
-            catch (SocketException)
-            {
-            }
-            return frames;
-        }
-
         [Fact]
         public void ContactTriggerSendsStartFrameToTheGroupBothTunesAsRtpOneAfterTheOtherAndStopFrame()
         {
@@ -73,8 +44,8 @@ namespace SelmeTro.Tests
                 trg.strMac = "00:11:22:33:44:55";
                 trg.trgPoint = 1;
 
-                using UdpClient rtp = GroupReader(grp, port);
-                using UdpClient rtcp = GroupReader(grp, port + 1);
+                using UdpClient rtp = TestTerminal.Join(new IPEndPoint(grp, port));
+                using UdpClient rtcp = TestTerminal.Join(new IPEndPoint(grp, port + 1));
                 CTrgExecute exe = new CTrgExecute(trg, IPAddress.Loopback);
                 exe.ExecuteTrgTask();
                 Thread rtcpThread = exe.trgRtcpThread;
@@ -91,12 +62,12 @@ namespace SelmeTro.Tests
                 List<byte[]> groupFrames = t.ReceiveAll();
                 Assert.Equal(4, groupFrames.Count(f => f.SequenceEqual(start)));
 
-                List<byte[]> packets = ReadAll(rtp);
+                List<byte[]> packets = TestTerminal.ReadAll(rtp);
                 Assert.All(packets, p => Assert.Equal((byte)RtpPayloadType.MP3, p[1]));
                 Assert.Equal(tune1.Concat(tune2), packets.SelectMany(p => p.Skip(12)));
 
                 byte[] stop = { 0x5A, 0xA5, 0, sg, 0, 0, 0, 1, 0xA1, 1, 0, 238, 255, 5, 1, 0x20, 0xB2, 0x21, 0xB2, 0, 0, 0, 0, 0, 0, 5, 0x02, 0x01 };
-                Assert.Equal(stop, ReadAll(rtcp).Last());
+                Assert.Equal(stop, TestTerminal.ReadAll(rtcp).Last());
             }
             finally
             {

@@ -30,12 +30,14 @@ namespace SelmeTro.Tests
             }
         }
 
-        /// <summary>A socket that joins a group on loopback and reads from it.</summary>
+        /// <summary>
+        /// A socket that joins a group on loopback and reads from it. It binds the group address
+        /// itself, not the wildcard: the program binds its RTP sockets to adapter:port without
+        /// address reuse, and Linux refuses that next to a wildcard socket on the same port.
+        /// </summary>
         public static UdpClient Join(IPEndPoint group)
         {
-            UdpClient c = new UdpClient();
-            c.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            c.Client.Bind(new IPEndPoint(IPAddress.Any, group.Port));
+            UdpClient c = new UdpClient(group);
             c.JoinMulticastGroup(group.Address, IPAddress.Loopback);
             c.Client.ReceiveTimeout = 3000;
             return c;
@@ -67,19 +69,27 @@ namespace SelmeTro.Tests
         /// <summary>Every frame that arrives until none comes for the given time.</summary>
         public List<byte[]> ReceiveAll(int quietMs = 500)
         {
+            List<byte[]> frames = ReadAll(rx, quietMs);
+            rx.Client.ReceiveTimeout = 3000;
+            return frames;
+        }
+
+        /// <summary>Every frame that arrives on a socket until none comes for the given time.</summary>
+        public static List<byte[]> ReadAll(UdpClient c, int quietMs = 500)
+        {
             List<byte[]> frames = new List<byte[]>();
-            rx.Client.ReceiveTimeout = quietMs;
+            IPEndPoint from = null;
+            c.Client.ReceiveTimeout = quietMs;
             try
             {
                 while (true)
                 {
-                    frames.Add(Receive());
+                    frames.Add(c.Receive(ref from));
                 }
             }
             catch (SocketException)
             {
             }
-            rx.Client.ReceiveTimeout = 3000;
             return frames;
         }
 

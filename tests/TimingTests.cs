@@ -12,44 +12,13 @@ namespace SelmeTro.Tests
 {
     public class TimingTests
     {
-        /// <summary>
-        /// A reader on the program's RTP group. It binds the group address, not the wildcard: the
-        /// program binds its own sockets to adapter:GrpPort and adapter:GrpPort+1 without address
-        /// reuse, and Linux refuses that next to a wildcard socket on the same port.
-        /// </summary>
-        static UdpClient JoinGroupAddress(IPEndPoint group)
-        {
-            UdpClient c = new UdpClient();
-            c.Client.Bind(group);
-            c.JoinMulticastGroup(group.Address, IPAddress.Loopback);
-            c.Client.ReceiveTimeout = 500;
-            return c;
-        }
-
-        static List<byte[]> ReadAll(UdpClient c)
-        {
-            List<byte[]> frames = new List<byte[]>();
-            IPEndPoint from = null;
-            try
-            {
-                while (true)
-                {
-                    frames.Add(c.Receive(ref from));
-                }
-            }
-            catch (SocketException)
-            {
-            }
-            return frames;
-        }
-
         [Fact]
         public void FileProgramStreamsItsFilesInPlayOrderThenSendsItsStopFrame()
         {
             using var terminal = new TestTerminal();
             IPEndPoint rtpGroup = new IPEndPoint(IPAddress.Parse("239.255.78.1"), 42100);
-            using UdpClient rtpRx = JoinGroupAddress(rtpGroup);
-            using UdpClient ctlRx = JoinGroupAddress(new IPEndPoint(rtpGroup.Address, rtpGroup.Port + 1));
+            using UdpClient rtpRx = TestTerminal.Join(rtpGroup);
+            using UdpClient ctlRx = TestTerminal.Join(new IPEndPoint(rtpGroup.Address, rtpGroup.Port + 1));
             if (CommFunction.autoCtl == null)
             {
                 // As UserLogin sets it up at the program's start (the start frame carries its ID).
@@ -118,13 +87,13 @@ namespace SelmeTro.Tests
                 Assert.All(starts.Skip(8), f => Assert.Equal((byte)RtpPayloadType.WAV, f[29]));
 
                 // RTP on the program's group: both files, in list order, 1024 bytes per packet.
-                List<byte[]> rtp = ReadAll(rtpRx);
+                List<byte[]> rtp = TestTerminal.ReadAll(rtpRx);
                 Assert.Equal(new byte[] { 103, 103, 104 }, rtp.Select(p => (byte)(p[1] & 0x7f)).ToArray());
                 Assert.Equal(first.Concat(second).ToArray(), rtp.SelectMany(p => p.Skip(12)).ToArray());
 
                 // Control port GrpPort+1: the switch-tune frames after the first file, then the
                 // stop frame (sent 4 times) naming the terminal.
-                List<byte[]> ctl = ReadAll(ctlRx);
+                List<byte[]> ctl = TestTerminal.ReadAll(ctlRx);
                 Assert.Equal(8, ctl.Count);
                 Assert.All(ctl.Take(4), f => Assert.Equal(new byte[] { 0x5a, 0xa5, 4, 9, 0x27, 0x27 }, f.Take(6).ToArray()));
                 byte[] stop = ctl[4];

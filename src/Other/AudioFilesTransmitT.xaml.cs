@@ -1294,9 +1294,8 @@ namespace SelmeTro.Other
                 {
                     if (MessageBox.Show(this.TryFindResource("audio_files_pathnullp") as string, null, MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK)
                     {
-                        // This handler opens the terminal picker, even though it is reached when
-                        // the PC folder destination has no path set.
-                        btnSelOutTerminalIpAdrCtlCtl_Click(null, null);
+                        // The PC folder destination has no path set, so the folder picker opens.
+                        btnSelOutputPathCtl_Click(null, null);
                     }
                     return;
                 }

@@ -99,9 +99,9 @@ namespace SelmeTro.Other
                 foreach (var fileinfo in path.GetFiles())        
                     fileSize += fileinfo.Length;  
                 fileSize = fileSize / 1024 / 1024;
-                // Bits 4 to 7 of logFilesBackAndClrCtl pick the limit from logFilesSize. For
-                // example, a control value of 0x23 selects index 2.
-                if (fileSize > XmlOperation.logFilesSize[((CommFunction.autoCtl.logFilesBackAndClrCtl >> 4) & 0x0f)])  //如果大于设定值(MB)就打包转储.
+                // Bit 0 of logFilesBackAndClrCtl enables the handling, and bits 4 to 7 pick the
+                // limit from logFilesSize. For example, a control value of 0x23 selects index 2.
+                if ((CommFunction.autoCtl.logFilesBackAndClrCtl & 0x1) > 0 && fileSize > XmlOperation.logFilesSize[((CommFunction.autoCtl.logFilesBackAndClrCtl >> 4) & 0x0f)])  //如果大于设定值(MB)就打包转储.
                 {
                     if (ZipProcessThread != null)
                       ZipProcessThread = null;

@@ -448,7 +448,8 @@ namespace SelmeTro.Other
 
             if (!waitOK)
             {
-                MessageBox.Show(TryFindResource("terminal_sft_dwerror") as string, TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Error);
+                // TryFindResource checks the calling thread, so the lookup runs on the window's.
+                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new ThreadStart(delegate { MessageBox.Show(TryFindResource("terminal_sft_dwerror") as string, TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Error); }));
             }
 
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new ThreadStart(delegate

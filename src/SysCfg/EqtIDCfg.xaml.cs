@@ -89,12 +89,12 @@ namespace SelmeTro.SysCfg
             List<string> failedEqtList = new List<string>();
             int failed_index = 0;
             int cur_index = 0;
-            string curEqtIndex = (this.TryFindResource("panel_findeqt3") as string)+(cur_index+1)+ (this.TryFindResource("panel_findeqt4") as string);
-
+            // TryFindResource checks the calling thread, so every lookup of this worker runs on
+            // the window's thread.
             this.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(
                 delegate
                 {
-                    this.lableCurEqtCtl.Content = curEqtIndex;
+                    this.lableCurEqtCtl.Content = (this.TryFindResource("panel_findeqt3") as string)+(cur_index+1)+ (this.TryFindResource("panel_findeqt4") as string);
                     this.progressbCtl.Maximum = dwloadingList.Count;
                     this.progressbCtl.Minimum = 0;
                 }
@@ -149,7 +149,7 @@ namespace SelmeTro.SysCfg
                         if (recvFlag == false)
                         {
                             failed_index++;
-                            failedEqtList.Add(failed_index.ToString()+ ". "+(this.TryFindResource("terminal_name") as string) + " = < "+dwloadingList[0].EqtName +" >,  MAC = < " +dwloadingList[0].EqtMac+" >");
+                            failedEqtList.Add(failed_index.ToString()+ ". "+(this.Dispatcher.Invoke(() => this.TryFindResource("terminal_name")) as string) + " = < "+dwloadingList[0].EqtName +" >,  MAC = < " +dwloadingList[0].EqtMac+" >");
                         }
 
                         if (CCommParameter.enableRecLogFlag == true)
@@ -157,12 +157,12 @@ namespace SelmeTro.SysCfg
                             string log_info=null;
                             if(fnSelIndex == 0)
                             {
-                                log_info = "[ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] " + (this.TryFindResource("eqt_mdfeqtid_p") as string)+ ": ' " + dwloadingList[0].EqtNum + " ' => [ " + startID + " ]";
+                                log_info = "[ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] " + (this.Dispatcher.Invoke(() => this.TryFindResource("eqt_mdfeqtid_p")) as string)+ ": ' " + dwloadingList[0].EqtNum + " ' => [ " + startID + " ]";
                                 CCommParameter.LogInstance.WriteLog(log_info);
                             }
                             else if(fnSelIndex == 1)
                             {
-                                log_info = "[ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] " + (this.TryFindResource("eqt_mdfeqtip_p") as string) + ": ' " + dwloadingList[0].EqtIpAdr.ToString() + " ' => [ " + newSIp.ToString() + " ]";
+                                log_info = "[ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] " + (this.Dispatcher.Invoke(() => this.TryFindResource("eqt_mdfeqtip_p")) as string) + ": ' " + dwloadingList[0].EqtIpAdr.ToString() + " ' => [ " + newSIp.ToString() + " ]";
                                 CCommParameter.LogInstance.WriteLog(log_info);
                             }
                         }

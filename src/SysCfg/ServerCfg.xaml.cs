@@ -167,8 +167,8 @@ namespace SelmeTro.SysCfg
                 string displayName = "{" +  it.name + ": " + it.mac + "} -- " + it.ip;
                 cbDisplayItem.Add(displayName);
             }
-            cbCurAdapCtl.SelectedIndex = CCommParameter.netPar.chooseAdatpter;
             cbCurAdapCtl.ItemsSource = cbDisplayItem;
+            cbCurAdapCtl.SelectedIndex = CCommParameter.netPar.chooseAdatpter;
 
             tbGrpIPAdrCtl.Text = CCommParameter.netPar.grpIPAdr.ToString();
             tbGrpPort.Text = CCommParameter.netPar.grpPort.ToString();
@@ -310,7 +310,7 @@ namespace SelmeTro.SysCfg
             {
                 grade = 4;
                 CommFunction.autoCtl.logFilesBackAndClrCtl &= (Byte)0x0F;
-                CommFunction.autoCtl.logFilesBackAndClrCtl |= (Byte)grade;
+                CommFunction.autoCtl.logFilesBackAndClrCtl |= (Byte)(grade << 4);
             }
             cbSizeSel.SelectedIndex = grade;
             // Bit 1 maps to combo index 1 (clear); otherwise index 0 (backup).
@@ -339,7 +339,7 @@ namespace SelmeTro.SysCfg
                 labBakPath.Visibility = Visibility.Visible;
                 btnSelEmcDetEqt.Visibility = Visibility.Visible;
             }
-            chboxLogTooLargPropt.IsChecked = true;
+            chboxLogTooLargPropt.IsChecked = (CommFunction.autoCtl.logFilesBackAndClrCtl & 0x1) > 0;
             #endregion
         }
 
@@ -1020,11 +1020,14 @@ namespace SelmeTro.SysCfg
 
         public void PowerOffDetHandle(object sender, EventArgs e)
         {
+            // The first tick waits until the set time; later ticks come a day apart.
+            poweroffTimer.Interval = new TimeSpan(24, 0, 0);
             DoExitWin(EWX_SHUTDOWN);
         }
 
         public void OsRestartDetHandle(object sender, EventArgs e)
         {
+            osRestartTimer.Interval = new TimeSpan(24, 0, 0);
             DoExitWin(EWX_REBOOT);
         }
 
@@ -1035,8 +1038,10 @@ namespace SelmeTro.SysCfg
 
         public void SftTimingHandle(object sender, EventArgs e)
         {
-            // The check is issued with the current date and the configured check time.
-            CommFunction.SynTerminalTimingCmd(DateTime.Now.ToString("d"), CommFunction.autoCtl.StrsftTimingTime);
+            sftTimingTimer.Interval = new TimeSpan(24, 0, 0);
+            // The check is issued with the current date, written year first whatever the
+            // culture, and the configured check time.
+            CommFunction.SynTerminalTimingCmd(DateTime.Now.ToString("yyyy-M-d", System.Globalization.CultureInfo.InvariantCulture), CommFunction.autoCtl.StrsftTimingTime);
         }
 
         /// <summary>
@@ -1537,7 +1542,7 @@ namespace SelmeTro.SysCfg
         {
             // The manual check sends the same command as the timer, with today's date and the
             // configured time.
-            CommFunction.SynTerminalTimingCmd(DateTime.Now.ToString("d"), CommFunction.autoCtl.StrsftTimingTime);
+            CommFunction.SynTerminalTimingCmd(DateTime.Now.ToString("yyyy-M-d", System.Globalization.CultureInfo.InvariantCulture), CommFunction.autoCtl.StrsftTimingTime);
         }
         #endregion.
         #endregion

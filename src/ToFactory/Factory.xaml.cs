@@ -31,9 +31,9 @@ namespace SelmeTro.ToFactory
             this.resetTerminalList = new ObservableCollection<SelmeTro.CTerminalInfo>();
             this.ltviewSelRestEqtList.ItemsSource = this.resetTerminalList;
 
-            // OK stays disabled until at least one terminal is selected. A new empty list always
-            // gives false here.
-            this.BtnResetCtl.IsEnabled = (this.ltviewSelRestEqtList.Items.Count > 0) ? true : false;
+            // The lists and OK start as the chosen mode sets them: the default mode 0 (all)
+            // locks the lists and allows OK, the per-terminal modes need a selected terminal.
+            cbResetType_DropDownClosed(null, null);
         }
 
         private void cbResetType_DropDownClosed(object sender, EventArgs e)

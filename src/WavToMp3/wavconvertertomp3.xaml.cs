@@ -159,20 +159,21 @@ namespace SelmeTro.WavToMp3
                 }));
 
                 // A log entry is written only if logging is enabled and at least one file was
-                // converted.
+                // converted. TryFindResource checks the calling thread, so the lookups here and
+                // for the message below run on the window's.
                 if (CCommParameter.enableRecLogFlag && processFlag)
                 {
                     string strtemp = " [ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] "
-                        + (this.TryFindResource("btnTextlogwmp3ctn") as string) + " [ "
+                        + (this.Dispatcher.Invoke(() => this.TryFindResource("btnTextlogwmp3ctn")) as string) + " [ "
                         + processValue + " ] "
-                        + (this.TryFindResource("btnTextlogwmp3") as string) + " [ "
+                        + (this.Dispatcher.Invoke(() => this.TryFindResource("btnTextlogwmp3")) as string) + " [ "
                         + ((outputPath == null) ? (inputPath + @"\") : outputPath)
                         + " ] ";
 
                     CCommParameter.LogInstance.WriteLog(strtemp);
                 }
 
-                MessageBox.Show(this.TryFindResource("strWavToMp3Comper") as string, this.TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                this.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(delegate { MessageBox.Show(this.TryFindResource("strWavToMp3Comper") as string, this.TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Asterisk); }));
             }
             catch (Exception error)
             {
