@@ -1,4 +1,3 @@
-using System.ComponentModel;
 
 namespace SelmeTro
 {
@@ -9,10 +8,8 @@ namespace SelmeTro
     /// are bound to ListViews and the details are filled in after the rows are shown, so every
     /// member raises PropertyChanged.
     /// </summary>
-    public class CAudioFileInfo : INotifyPropertyChanged
+    public class CAudioFileInfo : CNotifyObject
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
         private string _Name;
         private string _Size;
         private string _Type;
@@ -88,15 +85,6 @@ namespace SelmeTro
             dst.TotalPlayTime = TotalPlayTime;
             dst.BitRate = BitRate;
             dst.ProtectedState = ProtectedState;
-        }
-
-        private void OnPropertyChanged(string name)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(name));
-            }
         }
     }
 }

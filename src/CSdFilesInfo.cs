@@ -1,4 +1,3 @@
-using System.ComponentModel;
 
 namespace SelmeTro
 {
@@ -8,10 +7,8 @@ namespace SelmeTro
     /// lists are bound to ListViews and filled in (and renamed) after the rows are shown, so every
     /// member raises PropertyChanged.
     /// </summary>
-    public class CSdFilesInfo : INotifyPropertyChanged
+    public class CSdFilesInfo : CNotifyObject
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
         private string _SdFilesName;
         private string _strFilesSize;
         private string _SdFileType;
@@ -61,15 +58,6 @@ namespace SelmeTro
         {
             get { return _SdBitRate; }
             set { _SdBitRate = value; OnPropertyChanged("SdBitRate"); }
-        }
-
-        private void OnPropertyChanged(string name)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(name));
-            }
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Net;
 
 namespace SelmeTro.TermianlEqtInfo
@@ -9,10 +8,8 @@ namespace SelmeTro.TermianlEqtInfo
     /// {Binding ZoneSelStatuse}) and the zone selection is changed while shown, so every member is
     /// a property that raises PropertyChanged.
     /// </summary>
-    public class CGrpEqtInfo : INotifyPropertyChanged
+    public class CGrpEqtInfo : CNotifyObject
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
         private int _tID;
         private string _tName;
         private IPAddress _tIP;
@@ -119,15 +116,6 @@ namespace SelmeTro.TermianlEqtInfo
             dst.tType = tType;
             dst.ExtType = ExtType;
             dst.ZoneSelStatuse = ZoneSelStatuse;
-        }
-
-        private void OnPropertyChanged(string name)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(name));
-            }
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Net;
 using System.Windows.Controls;
 using SelmeTro.Media;
@@ -75,10 +74,8 @@ namespace SelmeTro
     /// StrStopTime, Vol) and rows change while shown, so the members are properties that raise
     /// PropertyChanged.
     /// </summary>
-    public class CUserTimingContext : INotifyPropertyChanged
+    public class CUserTimingContext : CNotifyObject
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
         private string _ProgramName;
         private string _StrStartupTime;
         private string _StrStopTime;
@@ -362,15 +359,6 @@ namespace SelmeTro
                 CGrpEqtInfo newTerminal = new CGrpEqtInfo();
                 terminal.TerminalEqtInfoCopy(newTerminal);
                 dst.OutTerminalList.Add(newTerminal);
-            }
-        }
-
-        private void OnPropertyChanged(string name)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(name));
             }
         }
     }

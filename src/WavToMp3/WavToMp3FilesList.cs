@@ -1,4 +1,3 @@
-using System.ComponentModel;
 
 namespace SelmeTro.WavToMp3
 {
@@ -7,10 +6,8 @@ namespace SelmeTro.WavToMp3
     /// wavFileName is bound ({Binding wavFileName}) and is changed to the MP3 name by the
     /// conversion thread while the row is shown, so it raises PropertyChanged.
     /// </summary>
-    public class WavToMp3FilesList : INotifyPropertyChanged
+    public class WavToMp3FilesList : CNotifyObject
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
         private string _wavFileName;
 
         /// <summary>
@@ -27,11 +24,7 @@ namespace SelmeTro.WavToMp3
             set
             {
                 _wavFileName = value;
-                PropertyChangedEventHandler handler = PropertyChanged;
-                if (handler != null)
-                {
-                    handler(this, new PropertyChangedEventArgs("wavFileName"));
-                }
+                OnPropertyChanged("wavFileName");
             }
         }
 

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using SelmeTro.Other;
 
 namespace SelmeTro.login
@@ -11,10 +10,8 @@ namespace SelmeTro.login
     /// enabled/disabled display text. The user list is bound to a ListView, so the members are
     /// properties that raise PropertyChanged.
     /// </summary>
-    public class CUserInfo : INotifyPropertyChanged
+    public class CUserInfo : CNotifyObject
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
         private string _UserName;
         private byte _Remember;
         private string _UserCode;
@@ -228,15 +225,6 @@ namespace SelmeTro.login
             StrLevelEditTimingProgram = levelStr;
             StrLevelEditLog = levelStr;
             SelTerminal.Clear();
-        }
-
-        private void OnPropertyChanged(string name)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(name));
-            }
         }
     }
 }
