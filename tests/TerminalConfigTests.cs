@@ -21,9 +21,9 @@ namespace SelmeTro.Tests
             t.EqtMac = "00:1A:2B:3C:4D:5E";
             t.EqtLifeTime = 4;
             t.EqtPriority = 7;
-            t.EqtIpAdr = IPAddress.Parse("192.168.5.20");
+            t.EqtIpAdr = IPAddress.Parse("127.0.5.20");
             t.EqtSubMask = IPAddress.Parse("255.255.255.0");
-            t.EqtGatway = IPAddress.Parse("192.168.5.1");
+            t.EqtGatway = IPAddress.Parse("127.0.5.1");
             t.EqtGrpAdr = IPAddress.Parse("0.0.0.0");
             t.EqtPort = 27270;
             t.EqtName = "Hall";

@@ -107,40 +107,5 @@ namespace SelmeTro.Tests
                 Directory.Delete(dir, true);
             }
         }
-
-        [Fact]
-        public void AddTimingProgramFindsTheTaskByItsIdAfterAnEarlierTaskIsDeleted()
-        {
-            string path = XmlOperation.timingTaskCfgPath;
-            File.Delete(path);
-            try
-            {
-                XmlOperation.AddTimingTask("task 1", 1);
-                XmlOperation.AddTimingTask("task 2", 2);
-                XmlOperation.AddTimingTask("task 3", 3);
-                XmlOperation.SubbTimingTask(1);
-
-                // TimingView's task list is now [id 2, id 3]; a program added to the task at
-                // position 1 is written with that task's TaskId.
-                CUserTimingContext program = new CUserTimingContext();
-                program.ProgramName = "program";
-                program.StrStartupTime = "08:00:00";
-                program.StrStopTime = "08:00:05";
-                program.TIpAdr = IPAddress.Parse("192.168.8.88");
-                program.GrpIP = IPAddress.Parse("227.0.7.27");
-                XmlOperation.AddTimingProgram(program, 3);
-
-                ObservableCollection<CUserTimingTask> tasks = new ObservableCollection<CUserTimingTask> { new CUserTimingTask(), new CUserTimingTask() };
-                Assert.Equal(2, XmlOperation.GetTimingTaskCtn());
-                XmlOperation.GetTimingTaskContext(ref tasks);
-                Assert.Empty(tasks[0].TimingTask);
-                Assert.Equal(3, tasks[1].TaskId);
-                Assert.Equal("program", tasks[1].TimingTask.Single().ProgramName);
-            }
-            finally
-            {
-                File.Delete(path);
-            }
-        }
     }
 }

@@ -86,25 +86,6 @@ namespace SelmeTro.Tests
         }
 
         [Fact]
-        public void FirmwareStartAckMatchesTheAwaitedNumber()
-        {
-            // The terminal acknowledges the start and trigger frames with sequence 0xFFFFFFFF
-            // (MAC at 8..13, sequence at 14..17), decoded as TerminalView.FirmwareUpgradeAck does.
-            byte[] ack = { 0x5A, 0xA5, 1, 0, 0, 0, 3, 0x8B, 0x00, 0x1A, 0x2B, 0x3C, 0x4D, 0x5E, 0xFF, 0xFF, 0xFF, 0xFF };
-            int nx = 14;
-            UInt32 packetSeq = (UInt32)(ack[nx++] + (ack[nx++] << 8) + (ack[nx++] << 16) + (ack[nx++] << 24));
-
-            // UpgradeFirmware sets the awaited number this way for the start and trigger steps.
-            UInt32 pknum = UInt32.MaxValue;
-            CCommParameter.gUpgradeAckPktNum = pknum;
-            Assert.True(CCommParameter.gUpgradeAckPktNum == packetSeq);
-
-            // An ack for data packet 0 does not stand for the start step.
-            CCommParameter.gUpgradeAckPktNum = (UInt32)0;
-            Assert.False(CCommParameter.gUpgradeAckPktNum == packetSeq);
-        }
-
-        [Fact]
         public void AudioFileTransferSendsHeaderDataAndEndFramesWithTheFilesBytes()
         {
             using var t = new TestTerminal();

@@ -42,7 +42,7 @@ namespace SelmeTro.Tests
         }
 
         static CGrpEqtInfo Terminal(int id, string name, byte zone) =>
-            new CGrpEqtInfo(id, name, IPAddress.Parse("10.0.0." + id), 2007, 8, 1, zone);
+            new CGrpEqtInfo(id, name, IPAddress.Parse("127.0.0." + id), 2007, 8, 1, zone);
 
         static ObservableCollection<CAudioFileInfo> Tunes(params string[] names) =>
             new ObservableCollection<CAudioFileInfo>(names.Select(n => new CAudioFileInfo { Name = n }));
@@ -59,8 +59,8 @@ namespace SelmeTro.Tests
                 CUserTimingContext upr = new CUserTimingContext
                 {
                     ProgramName = name, StrStartupTime = "08:00:00", StrStopTime = "08:00:05",
-                    TIpAdr = IPAddress.Parse("192.168.8.88"), TPort = 8888, ExeMode = 2,
-                    GrpIP = IPAddress.Parse("227.0.7.27"), GrpPort = 25000, AudioPri = 150, Vol = 80
+                    TIpAdr = IPAddress.Parse("127.0.8.88"), TPort = 8888, ExeMode = 2,
+                    GrpIP = IPAddress.Parse("239.255.7.27"), GrpPort = 25000, AudioPri = 150, Vol = 80
                 };
                 XmlOperation.AddTimingProgram(upr, 0 + 1);
             }
@@ -88,12 +88,12 @@ namespace SelmeTro.Tests
             CUserTimingContext p = t.TimingTask[1];
             Assert.Equal(("Program 2", "08:00:00", "09:30:00"), (p.ProgramName, p.StrStartupTime, p.StrStopTime));
             Assert.Equal((3, 34, 55, 150, 25000), (p.ExeMode, p.WeekSel, p.Vol, p.AudioPri, p.GrpPort));
-            Assert.Equal(IPAddress.Parse("227.0.7.27"), p.GrpIP);
+            Assert.Equal(IPAddress.Parse("239.255.7.27"), p.GrpIP);
             Assert.True(p.fmt.enable_rec_flag);
             Assert.Equal(new[] { "C:\\music\\a.mp3", "C:\\music\\b.mp3" }, p.PlaySongList.Select(s => s.Name));
             Assert.Equal(new[] { 10, 11 }, p.OutTerminalList.Select(o => o.tID));
             CGrpEqtInfo hall = p.OutTerminalList[0];
-            Assert.Equal(("Hall", IPAddress.Parse("10.0.0.10"), 2007, 8, 1, (byte)200), (hall.tName, hall.tIP, hall.tPort, hall.tType, hall.ExtType, hall.ZoneSelStatuse));
+            Assert.Equal(("Hall", IPAddress.Parse("127.0.0.10"), 2007, 8, 1, (byte)200), (hall.tName, hall.tIP, hall.tPort, hall.tType, hall.ExtType, hall.ZoneSelStatuse));
         }
 
         [Fact]
@@ -192,7 +192,7 @@ namespace SelmeTro.Tests
             Assert.Equal(new[] { "fire.mp3" }, tinfo.trgCfg[2].TuneList.Select(a => a.Name));
             Assert.Equal(new[] { 6, 7 }, tinfo.trgCfg[2].OutTerminalList.Select(o => o.tID));
             CGrpEqtInfo stairs = tinfo.trgCfg[2].OutTerminalList[0];
-            Assert.Equal(("Stairs", IPAddress.Parse("10.0.0.6"), 2007, 8, 1, (byte)255), (stairs.tName, stairs.tIP, stairs.tPort, stairs.tType, stairs.ExtType, stairs.ZoneSelStatuse));
+            Assert.Equal(("Stairs", IPAddress.Parse("127.0.0.6"), 2007, 8, 1, (byte)255), (stairs.tName, stairs.tIP, stairs.tPort, stairs.tType, stairs.ExtType, stairs.ZoneSelStatuse));
             Assert.Empty(tinfo.trgCfg[1].TuneList);
 
             // InternetCfg function-key Apply: terminal list then tune list per key (1-based); a
@@ -221,7 +221,7 @@ namespace SelmeTro.Tests
             // id 1.
             CNetPlayGroupAttirbule a = new CNetPlayTaskParam().attirbule;
             a.taskName = "Play task 1";
-            a.grpAdr = IPAddress.Parse("227.0.7.30");
+            a.grpAdr = IPAddress.Parse("239.255.7.30");
             a.grpPort = 25010;
             (a.tuneIndex, a.playMode, a.playVol, a.audioPriorty, a.source, a.sourceIndex, a.isExpanded) = (2, 1, 68, 201, 1, 3, 1);
             (a.fmt.samplePreSec, a.fmt.bitSampleDeep, a.fmt.sampleChannel, a.fmt.samplePktLen, a.fmt.enable_rec_flag) = (44100, 24, 1, 512, true);
@@ -235,14 +235,14 @@ namespace SelmeTro.Tests
             XmlOperation.AddNetPlayNode(1, attName, new ObservableCollection<string>(), new List<string>());
             // NetPlayer: terminals added ("name/ip/port/id/type/exType/zone"), tunes added, volume
             // and group address changed.
-            ObservableCollection<string> terminalEqtList = new ObservableCollection<string> { "Hall/10.0.0.10/2007/10/8/1/200" };
+            ObservableCollection<string> terminalEqtList = new ObservableCollection<string> { "Hall/127.0.0.10/2007/10/8/1/200" };
             XmlOperation.NetPlayMdfTerminalList(1, terminalEqtList);
             ObservableCollection<string> tuneList = new ObservableCollection<string> { "C:\\music\\a.mp3", "C:\\music\\b.mp3" };
             XmlOperation.NetPlayMdfTuneList(1, tuneList);
-            terminalEqtList.Add("Gate/10.0.0.11/2007/11/8/0/1");
+            terminalEqtList.Add("Gate/127.0.0.11/2007/11/8/0/1");
             XmlOperation.NetPlayMdfTerminalList(1, terminalEqtList);
             XmlOperation.NetPlayMdfAttribute(1, XmlOperation.npAttirbue[3], "45");
-            XmlOperation.NetPlayMdfAttributeIpEndP(1, "227.0.7.34", "25014");
+            XmlOperation.NetPlayMdfAttributeIpEndP(1, "239.255.7.34", "25014");
 
             // TerminalView AddSystemTerminalGroup twice, a terminal into the second group, its
             // rename and a zone selection change.
@@ -261,14 +261,14 @@ namespace SelmeTro.Tests
             XmlOperation.GetAllNetPlayNode(ref tasks);
 
             CNetPlayTaskParam t = Assert.Single(tasks);
-            Assert.Equal((1, "Play task 1", 45, IPAddress.Parse("227.0.7.34"), 25014), (t.attirbule.taskID, t.attirbule.taskName, t.attirbule.playVol, t.attirbule.grpAdr, t.attirbule.grpPort));
+            Assert.Equal((1, "Play task 1", 45, IPAddress.Parse("239.255.7.34"), 25014), (t.attirbule.taskID, t.attirbule.taskName, t.attirbule.playVol, t.attirbule.grpAdr, t.attirbule.grpPort));
             Assert.Equal((2, 1, 201, 1, 3, 1), (t.attirbule.tuneIndex, t.attirbule.playMode, t.attirbule.audioPriorty, t.attirbule.source, t.attirbule.sourceIndex, t.attirbule.isExpanded));
             Assert.Equal((44100, 24, 1, 512), (t.attirbule.fmt.samplePreSec, t.attirbule.fmt.bitSampleDeep, t.attirbule.fmt.sampleChannel, t.attirbule.fmt.samplePktLen));
             Assert.True(t.attirbule.fmt.enable_rec_flag);
             Assert.Equal(tuneList, t.tuneList);
             Assert.Equal(new[] { 10, 11 }, t.ternminalList.Select(o => o.eqtNum));
             CNetPlayTerminalList hall = t.ternminalList[0];
-            Assert.Equal(("Hall", IPAddress.Parse("10.0.0.10"), 2007, 8, 1, (byte)200), (hall.terminalName, hall.ipAdr, hall.port, hall.eqtType, hall.eqtTypeEx, hall.selZone));
+            Assert.Equal(("Hall", IPAddress.Parse("127.0.0.10"), 2007, 8, 1, (byte)200), (hall.terminalName, hall.ipAdr, hall.port, hall.eqtType, hall.eqtTypeEx, hall.selZone));
 
             int grpCtn = XmlOperation.GetSpecifyNodeCtn("TerminalGrp");
             ObservableCollection<CTerminalGroup> groups = new ObservableCollection<CTerminalGroup>();
@@ -280,7 +280,7 @@ namespace SelmeTro.Tests
             Assert.Empty(groups[0].GrpTerminalInfo);
             Assert.Equal(new[] { 30, 31 }, groups[1].GrpTerminalInfo.Select(o => o.tID));
             Assert.Equal(((byte)0, (byte)129), (groups[1].GrpTerminalInfo[0].ZoneSelStatuse, groups[1].GrpTerminalInfo[1].ZoneSelStatuse));
-            Assert.Equal(("Bar", IPAddress.Parse("10.0.0.31"), 2007), (groups[1].GrpTerminalInfo[1].tName, groups[1].GrpTerminalInfo[1].tIP, groups[1].GrpTerminalInfo[1].tPort));
+            Assert.Equal(("Bar", IPAddress.Parse("127.0.0.31"), 2007), (groups[1].GrpTerminalInfo[1].tName, groups[1].GrpTerminalInfo[1].tIP, groups[1].GrpTerminalInfo[1].tPort));
         }
     }
 }

@@ -522,7 +522,7 @@ namespace SelmeTro.TerminalConfig
             //Send Msg
             if (trgStatusMdfFlag || dc24vLinkRelayCfgFlag)
             {
-                CommFunction.SendEqtCfgCmd(tBuf, tBuf.EqtIpAdr, (int)tBuf.EqtPort, 32);
+                CommFunction.SendEqtCfgCmd(tBuf, tBuf.EqtIpAdr, (int)tBuf.EqtPort, (byte)eCMDGetSetType.eSetInformation);
             }
             else if ((trgTuneListMdfFlag == false) && (trgTerminalMfdFlag == false))
             {
