@@ -10,17 +10,13 @@ namespace SelmeTro.SelmeTroDHCP
     /// <summary>
     /// DHCP租约（一个终端分配到的地址）
     /// </summary>
-    public class CDhcpLease
+    internal class CDhcpLease
     {
         /// <summary>
         /// 客户端MAC，12位大写十六进制，如 "465444010203"
         /// </summary>
         public string MacAddress { get; set; }
         public IPAddress IpAddress { get; set; }
-        /// <summary>
-        /// 客户端主机名（选项12），没有时为空串
-        /// </summary>
-        public string HostName { get; set; }
         /// <summary>
         /// 到期时间；只OFFER未ACK的地址短时保留
         /// </summary>
@@ -33,20 +29,20 @@ namespace SelmeTro.SelmeTroDHCP
 
     /// <summary>
     /// 内置DHCP服务器：给终端分配地址（RFC 2131/2132）。
-    /// It listens on UDP port 67 of the given adapter address, answers DISCOVER with OFFER and
-    /// REQUEST with ACK (or NAK) from the pool StartAddress .. StartAddress+PoolSize-1, frees the
-    /// address on RELEASE and blocks it on DECLINE. Options sent: 53 message type, 54 server id,
-    /// 51 lease time, 1 subnet mask, 3 router, 6 DNS (when set). Replies go to the relay agent
-    /// (giaddr) on port 67, to a client that already has an address (ciaddr) directly, and
-    /// otherwise by broadcast to port 68.
-    /// Usage: new CDhcpServer(adapterIp, startIp, count) { SubnetMask = .., ... }; Start(); ...
-    /// Stop(). LeaseVersion counts each address acknowledged or freed, so a timer can poll it.
+    /// It listens on UDP port 67 of BindAddress (the adapter address by default), answers
+    /// DISCOVER with OFFER and REQUEST with ACK from the pool StartAddress .. x.x.x.254; a MAC
+    /// keeps its address while its lease lasts. Other messages, and REQUESTs it cannot
+    /// acknowledge, get no answer. Options sent: 53 message type, 54 server id, 51 lease time,
+    /// 1 subnet mask, 3 router, 6 DNS (when set). Replies go to a client that already has an
+    /// address (ciaddr) directly, and otherwise by broadcast to port 68.
+    /// Usage: new CDhcpServer(adapterIp, startIp) { SubnetMask = .., ... }; Start(); ...
+    /// Stop(). LeaseVersion counts each address acknowledged, so a timer can poll it.
     /// </summary>
     public class CDhcpServer : IDisposable
     {
         #region DHCP常量
-        public const int DHCP_SERVER_PORT = 67;
-        public const int DHCP_CLIENT_PORT = 68;
+        private const int DHCP_SERVER_PORT = 67;
+        private const int DHCP_CLIENT_PORT = 68;
 
         private const byte BOOTREQUEST = 1;
         private const byte BOOTREPLY = 2;
@@ -55,17 +51,12 @@ namespace SelmeTro.SelmeTroDHCP
         private const byte DHCPDISCOVER = 1;
         private const byte DHCPOFFER = 2;
         private const byte DHCPREQUEST = 3;
-        private const byte DHCPDECLINE = 4;
         private const byte DHCPACK = 5;
-        private const byte DHCPNAK = 6;
-        private const byte DHCPRELEASE = 7;
-        private const byte DHCPINFORM = 8;
 
         private const byte OPT_PAD = 0;
         private const byte OPT_SUBNET_MASK = 1;
         private const byte OPT_ROUTER = 3;
         private const byte OPT_DNS = 6;
-        private const byte OPT_HOST_NAME = 12;
         private const byte OPT_REQUESTED_IP = 50;
         private const byte OPT_LEASE_TIME = 51;
         private const byte OPT_MESSAGE_TYPE = 53;
@@ -80,6 +71,14 @@ namespace SelmeTro.SelmeTroDHCP
         /// 回复包最小长度（BOOTP要求300字节）
         /// </summary>
         private const int BOOTP_MIN_LEN = 300;
+        /// <summary>
+        /// 租期（秒）：一天
+        /// </summary>
+        private const uint LEASE_SECONDS = 86400;
+        /// <summary>
+        /// OFFER后等待REQUEST的保留时间（秒）
+        /// </summary>
+        private const int OFFER_HOLD_SECONDS = 60;
         #endregion
 
         private readonly object leaseLock = new object();
@@ -87,10 +86,6 @@ namespace SelmeTro.SelmeTroDHCP
         /// MAC -> 租约
         /// </summary>
         private readonly Dictionary<string, CDhcpLease> leases = new Dictionary<string, CDhcpLease>();
-        /// <summary>
-        /// 被DECLINE（地址冲突）的地址与解除时间
-        /// </summary>
-        private readonly Dictionary<uint, DateTime> declined = new Dictionary<uint, DateTime>();
 
         private UdpClient udpServer = null;
         private Thread rxThread = null;
@@ -127,19 +122,11 @@ namespace SelmeTro.SelmeTroDHCP
         /// </summary>
         public IPAddress Dns { get; set; }
         /// <summary>
-        /// 租期（秒），默认一天
-        /// </summary>
-        public uint LeaseSeconds { get; set; }
-        /// <summary>
-        /// OFFER后等待REQUEST的保留时间（秒）
-        /// </summary>
-        public int OfferHoldSeconds { get; set; }
-        /// <summary>
         /// 服务器名称，写入BOOTP sname字段（最多63字节）；null 不写
         /// </summary>
         public string ServerName { get; set; }
         /// <summary>
-        /// 只服务MAC以此十六进制前缀开头的客户端（如 "465444"）；null或空表示全部
+        /// 只服务MAC以此大写十六进制前缀开头的客户端（如 "465444"）；null或空表示全部
         /// </summary>
         public string ClientMacFilter { get; set; }
         /// <summary>
@@ -166,7 +153,7 @@ namespace SelmeTro.SelmeTroDHCP
         public Exception LastError { get; private set; }
 
         /// <summary>
-        /// 每次ACK/释放加1，刷新定时器比较此值判断是否要刷新
+        /// 每次ACK加1，刷新定时器比较此值判断是否要刷新
         /// </summary>
         public int LeaseVersion
         {
@@ -178,9 +165,8 @@ namespace SelmeTro.SelmeTroDHCP
         /// 创建DHCP服务器
         /// </summary>
         /// <param name="serverAdapterIp">本机网卡地址（服务器标识及绑定地址）</param>
-        /// <param name="startAddress">地址池起始地址</param>
-        /// <param name="count">地址池大小；&lt;=0 表示到本网段（按掩码255.255.255.0）的 .254 为止</param>
-        public CDhcpServer(IPAddress serverAdapterIp, IPAddress startAddress, int count = 0)
+        /// <param name="startAddress">地址池起始地址；地址池到本网段（按掩码255.255.255.0）的 .254 为止</param>
+        public CDhcpServer(IPAddress serverAdapterIp, IPAddress startAddress)
         {
             if (serverAdapterIp == null || serverAdapterIp.AddressFamily != AddressFamily.InterNetwork)
             {
@@ -193,19 +179,12 @@ namespace SelmeTro.SelmeTroDHCP
 
             ServerAddress = serverAdapterIp;
             StartAddress = startAddress;
-            if (count <= 0)
-            {
-                int last = startAddress.GetAddressBytes()[3];
-                count = Math.Max(254 - last + 1, 1);
-            }
-            PoolSize = count;
+            PoolSize = Math.Max(254 - startAddress.GetAddressBytes()[3] + 1, 1);
 
             BindAddress = serverAdapterIp;
             SubnetMask = IPAddress.Parse("255.255.255.0");
             Router = serverAdapterIp;
             Dns = null;
-            LeaseSeconds = 86400;
-            OfferHoldSeconds = 60;
             ServerPort = DHCP_SERVER_PORT;
             ClientPort = DHCP_CLIENT_PORT;
             BroadcastAddress = IPAddress.Broadcast;
@@ -294,18 +273,6 @@ namespace SelmeTro.SelmeTroDHCP
             {
                 leases.Remove(k);
             }
-            List<uint> freed = new List<uint>();
-            foreach (KeyValuePair<uint, DateTime> kv in declined)
-            {
-                if (kv.Value <= now)
-                {
-                    freed.Add(kv.Key);
-                }
-            }
-            foreach (uint a in freed)
-            {
-                declined.Remove(a);
-            }
         }
 
         private bool InPool(uint addr)
@@ -323,7 +290,7 @@ namespace SelmeTro.SelmeTroDHCP
             {
                 return false;
             }
-            uint mask = SubnetMask == null ? 0xFFFFFF00 : AddrToUint(SubnetMask);
+            uint mask = AddrToUint(SubnetMask);
             if (mask != 0xFFFFFFFF && mask != 0xFFFFFFFE)
             {
                 uint host = addr & ~mask;
@@ -337,10 +304,6 @@ namespace SelmeTro.SelmeTroDHCP
 
         private bool AddressTaken(uint addr, string exceptMac)
         {
-            if (declined.ContainsKey(addr))
-            {
-                return true;
-            }
             foreach (CDhcpLease l in leases.Values)
             {
                 if (l.MacAddress != exceptMac && AddrToUint(l.IpAddress) == addr)
@@ -417,7 +380,7 @@ namespace SelmeTro.SelmeTroDHCP
                 }
                 catch (Exception)
                 {
-                    // A malformed packet or a failing event handler must not stop the server.
+                    // A malformed packet must not stop the server.
                 }
             }
         }
@@ -425,7 +388,7 @@ namespace SelmeTro.SelmeTroDHCP
         /// <summary>
         /// 处理一个DHCP请求包。
         /// Returns true with the reply and where to send it; 'changed' is the lease that was
-        /// acknowledged or freed (null if none).
+        /// acknowledged (null if none).
         /// </summary>
         private bool ProcessPacket(byte[] rx, out byte[] reply, out IPEndPoint dest, out CDhcpLease changed)
         {
@@ -456,15 +419,12 @@ namespace SelmeTro.SelmeTroDHCP
             byte msgType = typeOpt[0];
 
             string mac = MacToString(rx, 28);
-            if (!string.IsNullOrEmpty(ClientMacFilter)
-                && !mac.StartsWith(ClientMacFilter.Replace(":", "").Replace("-", "").ToUpperInvariant(), StringComparison.Ordinal))
+            if (!string.IsNullOrEmpty(ClientMacFilter) && !mac.StartsWith(ClientMacFilter, StringComparison.Ordinal))
             {
                 return false;
             }
 
             uint ciaddr = ReadUInt32(rx, 12);
-            uint giaddr = ReadUInt32(rx, 24);
-            bool broadcastFlag = (rx[10] & 0x80) != 0;
 
             uint requested = 0;
             byte[] opt;
@@ -477,16 +437,9 @@ namespace SelmeTro.SelmeTroDHCP
             {
                 serverId = ReadUInt32(opt, 0);
             }
-            string hostName = "";
-            if (options.TryGetValue(OPT_HOST_NAME, out opt))
-            {
-                hostName = Encoding.ASCII.GetString(opt).TrimEnd('\0');
-            }
 
-            uint myId = AddrToUint(ServerAddress);
             byte replyType;
             uint yiaddr = 0;
-            bool sendLeaseOptions = true;
 
             lock (leaseLock)
             {
@@ -510,22 +463,17 @@ namespace SelmeTro.SelmeTroDHCP
                             leases[mac] = lease;
                         }
                         lease.IpAddress = UintToAddr(yiaddr);
-                        lease.HostName = hostName;
                         if (!lease.Bound)
                         {
-                            lease.Expires = DateTime.Now.AddSeconds(OfferHoldSeconds);
+                            lease.Expires = DateTime.Now.AddSeconds(OFFER_HOLD_SECONDS);
                         }
                         replyType = DHCPOFFER;
                         break;
 
                     case DHCPREQUEST:
-                        if (serverId != 0 && serverId != myId)
+                        if (serverId != 0 && serverId != AddrToUint(ServerAddress))
                         {
-                            // The client took another server's offer: drop ours.
-                            if (lease != null && !lease.Bound)
-                            {
-                                leases.Remove(mac);
-                            }
+                            // The client took another server's offer.
                             return false;
                         }
                         uint want = requested != 0 ? requested : ciaddr;
@@ -544,19 +492,8 @@ namespace SelmeTro.SelmeTroDHCP
                         }
                         if (!ok)
                         {
-                            if (serverId == 0 && !InPool(want))
-                            {
-                                // INIT-REBOOT/RENEW for an address this server does not manage:
-                                // stay silent (RFC 2131 4.3.2).
-                                return false;
-                            }
-                            replyType = DHCPNAK;
-                            sendLeaseOptions = false;
-                            if (lease != null && !lease.Bound)
-                            {
-                                leases.Remove(mac);
-                            }
-                            break;
+                            // Not this MAC's address, or not a free one of the pool: no answer.
+                            return false;
                         }
                         if (lease == null)
                         {
@@ -565,58 +502,11 @@ namespace SelmeTro.SelmeTroDHCP
                             leases[mac] = lease;
                         }
                         lease.IpAddress = UintToAddr(want);
-                        if (hostName.Length > 0)
-                        {
-                            lease.HostName = hostName;
-                        }
-                        else if (lease.HostName == null)
-                        {
-                            lease.HostName = "";
-                        }
                         lease.Bound = true;
-                        lease.Expires = DateTime.Now.AddSeconds(LeaseSeconds);
+                        lease.Expires = DateTime.Now.AddSeconds(LEASE_SECONDS);
                         yiaddr = want;
                         replyType = DHCPACK;
                         changed = lease;
-                        break;
-
-                    case DHCPDECLINE:
-                        if (serverId != myId || requested == 0)
-                        {
-                            return false;
-                        }
-                        // The address is in use by someone else: keep it out of the pool for a
-                        // while and forget this client's lease.
-                        declined[requested] = DateTime.Now.AddSeconds(Math.Max(LeaseSeconds, 600));
-                        if (lease != null)
-                        {
-                            leases.Remove(mac);
-                            changed = lease;
-                        }
-                        return false;
-
-                    case DHCPRELEASE:
-                        if (serverId != 0 && serverId != myId)
-                        {
-                            return false;
-                        }
-                        if (lease != null && AddrToUint(lease.IpAddress) == ciaddr)
-                        {
-                            leases.Remove(mac);
-                            lease.Bound = false;
-                            lease.Expires = DateTime.Now;
-                            changed = lease;
-                        }
-                        return false;
-
-                    case DHCPINFORM:
-                        if (ciaddr == 0)
-                        {
-                            return false;
-                        }
-                        replyType = DHCPACK;
-                        yiaddr = 0;
-                        sendLeaseOptions = false;
                         break;
 
                     default:
@@ -624,19 +514,10 @@ namespace SelmeTro.SelmeTroDHCP
                 }
             }
 
-            reply = BuildReply(rx, replyType, yiaddr, sendLeaseOptions, msgType == DHCPINFORM);
+            reply = BuildReply(rx, replyType, yiaddr);
 
             // 回复目的地 (RFC 2131 4.1)
-            if (giaddr != 0)
-            {
-                reply[10] |= (byte)(replyType == DHCPNAK ? 0x80 : 0);
-                dest = new IPEndPoint(UintToAddr(giaddr), ServerPort);
-            }
-            else if (replyType == DHCPNAK)
-            {
-                dest = new IPEndPoint(BroadcastAddress, ClientPort);
-            }
-            else if (ciaddr != 0)
+            if (ciaddr != 0)
             {
                 dest = new IPEndPoint(UintToAddr(ciaddr), ClientPort);
             }
@@ -652,29 +533,20 @@ namespace SelmeTro.SelmeTroDHCP
         /// <summary>
         /// 生成回复包
         /// </summary>
-        private byte[] BuildReply(byte[] rx, byte replyType, uint yiaddr, bool leaseOptions, bool inform)
+        private byte[] BuildReply(byte[] rx, byte replyType, uint yiaddr)
         {
             List<byte> opts = new List<byte>();
             AddOption(opts, OPT_MESSAGE_TYPE, new byte[] { replyType });
             AddOption(opts, OPT_SERVER_ID, ServerAddress.GetAddressBytes());
-            if (replyType != DHCPNAK)
+            AddOption(opts, OPT_LEASE_TIME, UInt32Bytes(LEASE_SECONDS));
+            AddOption(opts, OPT_SUBNET_MASK, SubnetMask.GetAddressBytes());
+            if (Router != null)
             {
-                if (leaseOptions)
-                {
-                    AddOption(opts, OPT_LEASE_TIME, UInt32Bytes(LeaseSeconds));
-                }
-                if (SubnetMask != null)
-                {
-                    AddOption(opts, OPT_SUBNET_MASK, SubnetMask.GetAddressBytes());
-                }
-                if (Router != null)
-                {
-                    AddOption(opts, OPT_ROUTER, Router.GetAddressBytes());
-                }
-                if (Dns != null)
-                {
-                    AddOption(opts, OPT_DNS, Dns.GetAddressBytes());
-                }
+                AddOption(opts, OPT_ROUTER, Router.GetAddressBytes());
+            }
+            if (Dns != null)
+            {
+                AddOption(opts, OPT_DNS, Dns.GetAddressBytes());
             }
             opts.Add(OPT_END);
 
@@ -688,18 +560,10 @@ namespace SelmeTro.SelmeTroDHCP
             // secs = 0
             tx[10] = rx[10];                                //flags
             tx[11] = rx[11];
-            if (inform)
-            {
-                Array.Copy(rx, 12, tx, 12, 4);              //ciaddr
-            }
             WriteUInt32(tx, 16, yiaddr);                    //yiaddr
-            if (replyType != DHCPNAK)
-            {
-                Array.Copy(ServerAddress.GetAddressBytes(), 0, tx, 20, 4);   //siaddr
-            }
-            Array.Copy(rx, 24, tx, 24, 4);                  //giaddr
+            Array.Copy(ServerAddress.GetAddressBytes(), 0, tx, 20, 4);   //siaddr
             Array.Copy(rx, 28, tx, 28, 16);                 //chaddr
-            if (!string.IsNullOrEmpty(ServerName) && replyType != DHCPNAK)
+            if (!string.IsNullOrEmpty(ServerName))
             {
                 byte[] sname = Encoding.ASCII.GetBytes(ServerName);
                 Array.Copy(sname, 0, tx, 44, Math.Min(sname.Length, 63));

@@ -17,12 +17,12 @@ namespace SelmeTro.WavToMp3
         /// <summary>
         /// MP3码率(kbps)
         /// </summary>
-        public int BitRate = 128;
+        private const int BitRate = 128;
 
         /// <summary>
         /// LAME质量 0(最好,最慢)..9(最差,最快)
         /// </summary>
-        public int Quality = 5;
+        private const int Quality = 5;
 
         /// <summary>
         /// 每次送给编码器的采样数（每声道）

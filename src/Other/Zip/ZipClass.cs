@@ -12,7 +12,7 @@ namespace SelmeTro.Other.Zip
         /// <summary>
         /// 压缩级别 0-9
         /// </summary>
-        public int CompressionLevel = 6;
+        private const int CompressionLevel = 6;
 
         /// <summary>
         /// 把文件夹 dirPath 下的所有文件（含子文件夹，保持相对路径）压缩成 zipFileName。
