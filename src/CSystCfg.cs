@@ -64,16 +64,10 @@ namespace SelmeTro
     }
 
     /// <summary>
-    /// 电话接口分组：名称及组内终端
+    /// 电话接口分组：名称及组内终端（成员与话放分组相同）
     /// </summary>
-    public class CSystCfgPIGrp : CNotifyObject
+    public class CSystCfgPIGrp : CSystCfgMicGrp
     {
-        //分组名称
-        private string m_GrpName;
-        public string GrpName { get { return m_GrpName; } set { SetField(ref m_GrpName, value); } }
-        //组内终端
-        private ObservableCollection<CEqtIndex> m_GrpEqtIdList = new ObservableCollection<CEqtIndex>();
-        public ObservableCollection<CEqtIndex> GrpEqtIdList { get { return m_GrpEqtIdList; } set { SetField(ref m_GrpEqtIdList, value); } }
     }
 
     /// <summary>
