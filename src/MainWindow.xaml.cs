@@ -697,7 +697,7 @@ namespace SelmeTro
             {
                 if (CCommParameter.gGrpFullDuplex != null)
                 {
-                    CCommParameter.gGrpFullDuplex.DropMulticastGroup(CCommParameter.netPar.grpIPAdr);
+                    CCommParameter.gGrpFullDuplex.DropMulticastGroup(CCommParameter.grpEP.Address);
                     CCommParameter.gGrpFullDuplex.Close();
                     CCommParameter.gGrpFullDuplex = null;
                 }
@@ -1231,7 +1231,7 @@ namespace SelmeTro
                 if (CCommParameter.gGrpFullDuplex != null)
                 {
                     //对MSE的组播进行释放
-                    CCommParameter.gGrpFullDuplex.DropMulticastGroup(CCommParameter.netPar.grpIPAdr);
+                    CCommParameter.gGrpFullDuplex.DropMulticastGroup(CCommParameter.grpEP.Address);
                     CCommParameter.gGrpFullDuplex.Close();
                     CCommParameter.gGrpFullDuplex = null;
                 }
@@ -1421,7 +1421,7 @@ namespace SelmeTro
             if (CCommParameter.gGrpFullDuplex != null)
             {
                 //对MSE的组播进行释放
-                CCommParameter.gGrpFullDuplex.DropMulticastGroup(CCommParameter.netPar.grpIPAdr);
+                CCommParameter.gGrpFullDuplex.DropMulticastGroup(CCommParameter.grpEP.Address);
                 CCommParameter.gGrpFullDuplex.Close();
                 CCommParameter.gGrpFullDuplex = null;
             }

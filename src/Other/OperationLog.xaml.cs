@@ -339,13 +339,13 @@ namespace SelmeTro.Other
                         {
                             File.Delete(logFullFiles[i]);
                             logFullFiles.RemoveAt(i);
-                            logFiles.RemoveAt(i);
                         }
                         else
                         {
                             i++;
                         }
                     }
+                    logFiles.Clear();
                     //记录清空日志操作
                     if (CCommParameter.enableRecLogFlag)
                         CCommParameter.LogInstance.WriteLog("[ " + (CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName) + " ] " + this.TryFindResource("panel_logdeleteClearMsg"));

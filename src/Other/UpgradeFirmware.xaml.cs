@@ -262,6 +262,8 @@ namespace SelmeTro.Other
             int hadRead;
             Byte reTryNum;
             bool waitOK = true;
+            // Set when a terminal fails in the data or restart step and is dropped from the queue.
+            bool anyFailed = false;
             // While this flag is set, double-click adding is ignored and the window refuses to
             // close.
             firmUpFlag = true;
@@ -434,6 +436,7 @@ namespace SelmeTro.Other
                         if (!waitOK)
                         {
                             fsRead.Close();
+                            anyFailed = true;
                         }
                     }
                 }
@@ -446,7 +449,7 @@ namespace SelmeTro.Other
                 }
             }
 
-            if (!waitOK)
+            if (!waitOK || anyFailed)
             {
                 // TryFindResource checks the calling thread, so the lookup runs on the window's.
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new ThreadStart(delegate { MessageBox.Show(TryFindResource("terminal_sft_dwerror") as string, TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Error); }));
