@@ -621,9 +621,10 @@ namespace SelmeTro
         /// <summary>
         /// Removes the task with the given taskID. It releases its function-key run flag, stops its
         /// play thread, then removes it from the list, the panel and the XML settings. The
-        /// permission check runs only when there are tasks.
+        /// permission check runs only when there are tasks. A function key's player (fkPlayer) is
+        /// found by reference and has no XML node, so no saved task with the same id is touched.
         /// </summary>
-        public void DelNetTask(int taskid)
+        public void DelNetTask(int taskid, NetPlayer fkPlayer = null)
         {
             if (netTaskList.Count > 0)
             {
@@ -634,7 +635,7 @@ namespace SelmeTro
                 }
                 for (int i = 0; i < netTaskList.Count; i++)
                 {
-                    if (taskid == netTaskList[i].comParam.attirbule.taskID)
+                    if (fkPlayer == null ? taskid == netTaskList[i].comParam.attirbule.taskID : fkPlayer == netTaskList[i])
                     {
                         if (netTaskList[i].fkPlayParameter != null)
                         {
@@ -683,7 +684,10 @@ namespace SelmeTro
                             CreateLogFiles createLogInstance = new CreateLogFiles();
                             createLogInstance.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " + ex.StackTrace + "  " + ex.Source);
                         }
-                        XmlOperation.DelNetPlayNode(taskid);
+                        if (fkPlayer == null)
+                        {
+                            XmlOperation.DelNetPlayNode(taskid);
+                        }
                         labTaskCtnCtl.Content = netTaskList.Count.ToString();
                         break;
                     }

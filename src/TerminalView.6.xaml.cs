@@ -846,9 +846,9 @@ namespace SelmeTro
                 {
                     for (int i = 0; i < netTaskList.Count; i++)
                     {
-                        if (netTaskList[i].comParam.attirbule.taskID == ti.EqtNum)
+                        if (netTaskList[i].comParam.attirbule.taskID == ti.EqtNum && netTaskList[i].fkPlayParameter != null)
                         {
-                            DelNetTask(netTaskList[i].comParam.attirbule.taskID);
+                            DelNetTask(netTaskList[i].comParam.attirbule.taskID, netTaskList[i]);
                             break;
                         }
                     }
@@ -937,14 +937,14 @@ namespace SelmeTro
                     }
                     player.RemoveSpeicyNetTaskMsg += (object msg, EventArgs evn) =>
                     {
-                        DelNetTask(player.comParam.attirbule.taskID);
+                        DelNetTask(player.comParam.attirbule.taskID, player);
                     };
                     spNetPlayList.Children.Add(player);
 
                     player.SetFnKeyPlayerSpecialParameter(player.comParam.attirbule.taskName, ti, index);
                     player.FunctionKeyStopNetTaskMsg += (object msg, EventArgs evn) =>
                     {
-                        DelNetTask(player.comParam.attirbule.taskID);
+                        DelNetTask(player.comParam.attirbule.taskID, player);
                     };
                     player.StartUpCurPlayWork();
 
