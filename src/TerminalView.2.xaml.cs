@@ -677,6 +677,7 @@ namespace SelmeTro
                             this.Dispatcher.Invoke(DispatcherPriority.Send, (ThreadStart)delegate()
                             {
                                 spNetPlayList.Children.RemoveAt(i);
+                                labTaskCtnCtl.Content = netTaskList.Count.ToString();
                             });
                         }
                         catch (Exception ex)
@@ -688,7 +689,6 @@ namespace SelmeTro
                         {
                             XmlOperation.DelNetPlayNode(taskid);
                         }
-                        labTaskCtnCtl.Content = netTaskList.Count.ToString();
                         break;
                     }
                 }
