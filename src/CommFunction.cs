@@ -1136,15 +1136,15 @@ namespace SelmeTro
                 }
                 else if (terInfo.EqtType == (int)eProductIdTable.PID_DVP9000S)
                 {
-                    // The FA1 decoder variant writes 9 bytes here. Other DVP9000 variants write 17
-                    // bytes: 6 common plus 11 decoder fields.
+                    // The FA1 decoder variant writes 15 bytes here: 6 common plus 9 key fields.
+                    // Other DVP9000 variants write 17 bytes: 6 common plus 11 decoder fields.
                     if (terInfo.EqtExType != (int)DVP9000EquipmentType.DVP_FA1)
                     {
                         len += 17;
                     }
                     else
                     {
-                        len += 9;
+                        len += 15;
                     }
                 }
                 else if (terInfo.EqtType == (int)eProductIdTable.PID_DVP5000S)

@@ -86,6 +86,24 @@ namespace SelmeTro.Tests
         }
 
         [Fact]
+        public void IntercomKeyApplyOnAnIntercomKeyDecoderSendsCommonAndKeyFieldsUnderFlag08()
+        {
+            // DecoderCfg.btnAppKeyAudioParCfg_Click after the target, ACK and group were changed.
+            CTerminalInfo tBuf = Terminal(eSysEqtType.TYPE_AUDIO_DECODER, eSysEqtType.EX_TYPE_DEC_FULL);
+            tBuf.decoderCfg.fnKey.SelEqtId = 0x0456;
+            tBuf.decoderCfg.fnKey.AckCtlFlag = true;
+            tBuf.decoderCfg.fnKey.GrpIpAdr = IPAddress.Parse("234.5.6.7");
+            tBuf.decoderCfg.fnKey.GrpPort = 5004;
+
+            byte[] f = Run(() => CommFunction.SendEqtCfgCmd(tBuf, tBuf.EqtIpAdr, tBuf.EqtPort, CCmd.EQT_CTL_FLAG_MONITOR));
+
+            Assert.Equal(17 + 15, f.Length);
+            CfgHead(f, tBuf, 0x08);
+            // id LE, priority, life time, DHCP control, DHCP save; ACK, target id LE, group, port LE
+            Assert.Equal(new byte[] { 0x23, 0x01, 7, 4, 0, 0, 1, 0x56, 0x04, 234, 5, 6, 7, 0x8C, 0x13 }, f.Skip(17).ToArray());
+        }
+
+        [Fact]
         public void NetworkChangeSendsAddressesThenCommonAndAmpFieldsUnderFlags09()
         {
             // EqtNetworkAttributes.btnAppNetParCfg_Click on an amplifier: static IP chosen (8),
