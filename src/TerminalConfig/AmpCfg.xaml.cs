@@ -184,8 +184,8 @@ namespace SelmeTro.TerminalConfig
             // InitTerminalAmp has set tBuf.
             if (tBuf != null)
             {
-                // Compares before writing so that binding refreshes and sub-step drags do not
-                // resend the same value to the device.
+                // Compares before writing so that binding refreshes do not resend the same
+                // value to the device.
                 if (tBuf.ampCfg.Bass_nvol != (byte)sliderNetBassCtl.Value)
                 {
                     tBuf.ampCfg.Bass_nvol = (byte)sliderNetBassCtl.Value;

@@ -312,7 +312,6 @@ namespace SelmeTro.TerminalConfig
             if (tBuf == null)
                 return;
             // Treble is cast to SByte, so it may be negative. The other levels are cast to Byte.
-            // Fractions are truncated, so 3.7 becomes 3.
             if (tBuf.phoneInterfce.Treb_vol != (SByte)sliderTreblCtl.Value)
             {
                 tBuf.phoneInterfce.Treb_vol = (SByte)sliderTreblCtl.Value;

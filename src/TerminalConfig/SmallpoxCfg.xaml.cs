@@ -82,8 +82,8 @@ namespace SelmeTro.TerminalConfig
             // Slider and combo events can fire while the XAML loads, before a terminal is
             // assigned.
             if (tBuf == null) return;
-            // The value is compared after the same byte cast that is stored, so slider moves
-            // within one whole step send nothing.
+            // The value is compared after the same byte cast that is stored, so a binding
+            // refresh of the same value sends nothing.
             if (tBuf.EqBassf != (byte)sliderBassfCtl.Value)
             {
                 tBuf.EqBassf = (byte)sliderBassfCtl.Value;

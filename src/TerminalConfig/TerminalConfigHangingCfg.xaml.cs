@@ -149,7 +149,6 @@ namespace SelmeTro.TerminalConfig
             // device, so a command goes out only when the user actually moves the slider.
             if (tBuf.wallCfg.Bass_nvol != (byte)this.sliderNetBassCtl.Value)
             {
-                // The byte cast also drops the fraction, so 5.8 is stored and sent as 5.
                 tBuf.wallCfg.Bass_nvol = (byte)this.sliderNetBassCtl.Value;
                 CommFunction.SendEqtCfgCmd(tBuf, tBuf.EqtIpAdr, (int)tBuf.EqtPort, CfgAudioToneParam);
             }
@@ -158,8 +157,7 @@ namespace SelmeTro.TerminalConfig
         private void sliderNetTreblCtl_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             if (tBuf == null) return;
-            // The sbyte cast drops the fractional part toward zero: a slider value of -3.7 becomes
-            // -3, and 4.9 becomes 4. Tone values are signed on this path.
+            // Tone values are signed on this path.
             if (tBuf.wallCfg.Treb_nvol != (sbyte)this.sliderNetTreblCtl.Value)
             {
                 tBuf.wallCfg.Treb_nvol = (sbyte)this.sliderNetTreblCtl.Value;
