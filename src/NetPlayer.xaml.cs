@@ -1606,7 +1606,7 @@ namespace SelmeTro
                         {
                             sdProcessCtl.Value = 0;
                             sdProcessCtl.Minimum = 0;
-                            sdProcessCtl.Maximum = totalLength * 1024;
+                            sdProcessCtl.Maximum = totalLength;
                             curProcessPos = 0;
                             curPlayTime = 0;
                             lbPlayTime.Content = "00:00:00" + " / " + fileInfo.TotalPlayTime + strBitsRate;
@@ -1692,7 +1692,7 @@ namespace SelmeTro
                                         #region 显示播放完成
                                         this.Dispatcher.Invoke(DispatcherPriority.Send, new System.Threading.ThreadStart(() =>
                                             {
-                                                sdProcessCtl.Value = totalLength * comParam.packetSize;
+                                                sdProcessCtl.Value = totalLength;
                                                 lbPlayTime.Content = fileInfo.TotalPlayTime + " / " + fileInfo.TotalPlayTime;
                                             }));
                                         #endregion

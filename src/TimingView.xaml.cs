@@ -675,12 +675,16 @@ namespace SelmeTro
         }
 
         /// <summary>
-        /// Pushes one program's fields into the edit panel. Setting SelectedIndex on the combo
-        /// boxes raises their SelectionChanged handlers, which compare with the stored value and so
-        /// write nothing back.
+        /// Pushes one program's fields into the edit panel. The combo boxes are set without their
+        /// SelectionChanged handlers, which write into the program selected in the tree, and that
+        /// can be another one (a program just added or imported).
         /// </summary>
         private void UpdateUI(CUserTimingContext upr)
         {
+            cboxSoundSrcCtl.SelectionChanged -= cboxSoundSrcCtl_SelectionChanged;
+            cboxInDevListCtl.SelectionChanged -= cboxInDevListCtl_SelectionChanged;
+            tboxPorgramExeModeCtl.SelectionChanged -= tboxPorgramExeModeCtl_SelectionChanged;
+            tboxPorgramPlayModeCtl.SelectionChanged -= tboxPorgramPlayModeCtl_SelectionChanged;
             tboxPorgramNameCtl.Text = upr.ProgramName;
             tboxPorgramSTimeCtl.Text = upr.StrStartupTime;
             cboxSoundSrcCtl.SelectedIndex = upr.SIndex;
@@ -753,6 +757,10 @@ namespace SelmeTro
                 checboxSatDayCtl.IsChecked = ((upr.WeekSel & (1 << 6)) > 0) ? true : false; 
             }
             tboxPorgramPlayModeCtl.SelectedIndex = upr.PlayMode;
+            cboxSoundSrcCtl.SelectionChanged += cboxSoundSrcCtl_SelectionChanged;
+            cboxInDevListCtl.SelectionChanged += cboxInDevListCtl_SelectionChanged;
+            tboxPorgramExeModeCtl.SelectionChanged += tboxPorgramExeModeCtl_SelectionChanged;
+            tboxPorgramPlayModeCtl.SelectionChanged += tboxPorgramPlayModeCtl_SelectionChanged;
             tboxProgramAudioPriCtl.Text = upr.AudioPri.ToString();
             tboxProgramVolCtl.Text = upr.Vol.ToString();
             sderVolueCtl.ValueChanged -= sderVolueCtl_ValueChanged;
@@ -1441,8 +1449,11 @@ namespace SelmeTro
         {
             if (e.Key == Key.Return || e.Key == Key.Tab)
             {
-                TimeMdfProcess();
-                ckboxStopTimeEnalbeCtl.Focus();
+                if (GetNewlyTimeValue(tboxPorgramSTimeCtl) == true)
+                {
+                    TimeMdfProcess();
+                    ckboxStopTimeEnalbeCtl.Focus();
+                }
             }
         }
 
@@ -1525,7 +1536,7 @@ namespace SelmeTro
                 return;
             }
 
-            // Returns early when the box only shows the stored value, e.g. while UpdateUI sets it.
+            // Returns early when the box only shows the stored value.
             if (timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].SIndex == cboxSoundSrcCtl.SelectedIndex)
             {
                 return;
@@ -3408,8 +3419,8 @@ namespace SelmeTro
         }
 
         /// <summary>
-        /// Validates one imported program and adds it to the last task, which is the task the
-        /// import added most recently. Rows failing a check are logged and skipped.
+        /// Validates one imported program and adds it to the task of its own name. Rows failing a
+        /// check are logged and skipped.
         /// </summary>
         private void ImportCallAddProgram(ref object obj)
         {
@@ -3418,9 +3429,13 @@ namespace SelmeTro
             string logmsg;
             logmsg = logmsg = "[ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] " + this.TryFindResource("panel_importprogramp") + " ' " + nprogram.fileName + " ' -> ' " + nprogram.programIndex.ToString() + " ' => [ ";
             
-            // The selection is pointed at the last task so the edit calls below and the XML write
-            // use that task.
+            // The selection is pointed at the task of the program's name so the edit calls below
+            // and the XML write use that task.
             treeSelItem.pPos = timingTask.Count - 1;
+            while (treeSelItem.pPos > 0 && timingTask[treeSelItem.pPos].TaskName != nprogram.taskName)
+            {
+                treeSelItem.pPos--;
+            }
             treeSelItem.pFlag = true;
             treeSelItem.subPos = 0;
             treeSelItem.subFlag = false;
@@ -3445,7 +3460,7 @@ namespace SelmeTro
                     isRightData = false;
                 }
 
-                if (isRightData && nprogram.utC.SIndex > 1)
+                if (isRightData && nprogram.utC.SIndex > 2)
                 {
                     logmsg += (this.TryFindResource("timingtaske_htitleas") as string).ToLower();
                     isRightData = false;

@@ -580,12 +580,13 @@ namespace SelmeTro.TerminalConfig
         //输入时间后，时间在变化点坚睛编码器启动时间
         private void tboxSTimeCtl_KeyDown(object sender, KeyEventArgs e)
         {
-            // Enter and Tab store the value without the range check. Moving focus then fires
-            // LostFocus, and that runs the check.
             if (e.Key == Key.Return || e.Key == Key.Tab)
             {
-                TimeMdfProcess(tboxSTimeCtl.Text, true);
-                tboxStopTimeCtl.Focus();
+                if (GetNewlyTimeValue(tboxSTimeCtl))
+                {
+                    TimeMdfProcess(tboxSTimeCtl.Text, true);
+                    tboxStopTimeCtl.Focus();
+                }
             }
         }
 
@@ -601,8 +602,11 @@ namespace SelmeTro.TerminalConfig
         {
             if (e.Key == Key.Return || e.Key == Key.Tab)
             {
-                TimeMdfProcess(tboxStopTimeCtl.Text, false);
-                tboxSTimeCtl.Focus();
+                if (GetNewlyTimeValue(tboxStopTimeCtl))
+                {
+                    TimeMdfProcess(tboxStopTimeCtl.Text, false);
+                    tboxSTimeCtl.Focus();
+                }
             }
         }
 

@@ -336,9 +336,10 @@ namespace SelmeTro.UserProgramTiming
                         //Initialization the Timing Task
                         CUserTimingContext tempUTC = new CUserTimingContext();
                         iXParam.utC = tempUTC;
+                        iXParam.taskName = tmepTaskName;
                         iXParam.fileName = oPenDlg.FileName;
-                        // iXParam is one shared object reused for every row; only utC, fileName
-                        // and programIndex change between rows.
+                        // iXParam is one shared object reused for every row; only utC, taskName,
+                        // fileName and programIndex change between rows.
                         iXParam.programIndex = programIndex++;
 
                         int iCount = dr.ItemArray.Count();

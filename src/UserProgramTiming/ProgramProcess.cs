@@ -20,6 +20,7 @@ namespace SelmeTro.UserProgramTiming
 
         int tTimes;          
         int curTimes;       
+        int lastTimes = -1;
         public ObservableCollection<CUserTimingContext> exeProgram;
         ObservableCollection<CUserTimingContext> exeProgramBuf;
         ObservableCollection<CTImProgramEndParameter> exeEndProgramBuf;
@@ -65,6 +66,7 @@ namespace SelmeTro.UserProgramTiming
             localIP = ipadr;
             lock (synlock)
             {
+                lastTimes = -1;
                 exeProgram.Clear();
                 foreach (CUserTimingContext ctc in newPragrams)
                 {
@@ -103,6 +105,16 @@ namespace SelmeTro.UserProgramTiming
             {
                 if (exeProgram != null)
                 {
+                    curTimes = (DateTime.Now.Hour) * 3600 + (DateTime.Now.Minute) * 60 + DateTime.Now.Second;
+
+                    // Adds one second, so a start time of 30615 matches when the clock reads
+                    // 30614, one tick early.
+                    curTimes += TIM_MDF;
+                    // Starts run for every second after the last one checked, so a tick that
+                    // drifts past a second still starts its programs. The first tick, and the
+                    // first after midnight, checks only the current second.
+                    if (lastTimes < 0 || curTimes < lastTimes)
+                        lastTimes = curTimes - 1;
                     foreach (var od in exeProgram)
                     {
                         // ExeMode 0 means never auto-start; a RunningFlag of 1 skips the program.
@@ -117,13 +129,7 @@ namespace SelmeTro.UserProgramTiming
                             }
 
                             tTimes = TimesGetSec(od.StrStartupTime);
-                            curTimes = (DateTime.Now.Hour) * 3600 + (DateTime.Now.Minute) * 60 + DateTime.Now.Second;
-
-                            // Adds one second, so a start time of 30615 matches when the clock
-                            // reads 30614, one tick early. Since equality is exact, a missed tick
-                            // skips that day's start.
-                            curTimes += TIM_MDF;
-                            if (tTimes == curTimes)
+                            if (tTimes > lastTimes && tTimes <= curTimes)
                             {
                                 if (CCommParameter.netPar.netCard.adapterInformation.Count == 0)
                                     CCommParameter.LogInstance.WriteLog("When executing the timing program, the network card was found to be out of order.");
@@ -143,6 +149,7 @@ namespace SelmeTro.UserProgramTiming
                             }
                         }
                     }
+                    lastTimes = curTimes;
 
                     // Each start gets a fresh TimingProgramPara with its own copy of the context,
                     // marked automatic (0), and is registered before it starts so status callbacks
