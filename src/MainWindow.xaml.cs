@@ -697,7 +697,6 @@ namespace SelmeTro
             {
                 if (CCommParameter.gGrpFullDuplex != null)
                 {
-                    CCommParameter.gGrpFullDuplex.DropMulticastGroup(CCommParameter.grpEP.Address);
                     CCommParameter.gGrpFullDuplex.Close();
                     CCommParameter.gGrpFullDuplex = null;
                 }
@@ -1231,19 +1230,19 @@ namespace SelmeTro
                 if (CCommParameter.gGrpFullDuplex != null)
                 {
                     //对MSE的组播进行释放
-                    CCommParameter.gGrpFullDuplex.DropMulticastGroup(CCommParameter.grpEP.Address);
                     CCommParameter.gGrpFullDuplex.Close();
                     CCommParameter.gGrpFullDuplex = null;
                 }
                 try
                 {
+                    // grpEP is the multicast destination, set before the bind so the receive
+                    // thread has it when the bind fails. The socket itself is bound to the
+                    // adapter IP and the group port.
+                    CCommParameter.grpEP = new IPEndPoint(CCommParameter.netPar.grpIPAdr, CCommParameter.netPar.grpPort);
                     CCommParameter.gGrpFullDuplex = new UdpClient(AddressFamily.InterNetwork);
                     CCommParameter.localEP = new IPEndPoint(IPAddress.Parse(CCommParameter.netPar.netCard.adapterInformation[CCommParameter.netPar.chooseAdatpter].ip), CCommParameter.netPar.grpPort);
                     CCommParameter.gGrpFullDuplex.Client.Bind(CCommParameter.localEP);
 
-                    // grpEP is the multicast destination. The socket itself is bound to the
-                    // adapter IP and the group port.
-                    CCommParameter.grpEP = new IPEndPoint(CCommParameter.netPar.grpIPAdr, CCommParameter.netPar.grpPort);
                     //开启组播重用
                     CCommParameter.gGrpFullDuplex.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 
@@ -1416,12 +1415,10 @@ namespace SelmeTro
                 udpthreadNetTaskRx.Join();
                 udpthreadNetTaskRx = null;
             }
-            // The group membership is dropped before Close so the interface leaves the multicast
-            // group.
+            // Close releases the group membership, also of a socket whose bind or join failed.
             if (CCommParameter.gGrpFullDuplex != null)
             {
                 //对MSE的组播进行释放
-                CCommParameter.gGrpFullDuplex.DropMulticastGroup(CCommParameter.grpEP.Address);
                 CCommParameter.gGrpFullDuplex.Close();
                 CCommParameter.gGrpFullDuplex = null;
             }
@@ -1951,7 +1948,10 @@ namespace SelmeTro
                                                     " = " + viewTerminalPage.netTaskList[viewTerminalPage.netTaskList.Count - 1].comParam.attirbule.taskName + " ]";
                             CCommParameter.LogInstance.WriteLog(netpalyLog);
                         }
-                        viewTerminalPage.DelNetTask(viewTerminalPage.netTaskList[viewTerminalPage.netTaskList.Count - 1].comParam.attirbule.taskID);
+                        // A function key's player is handed on itself, so a saved paging task with
+                        // the same id is left alone.
+                        NetPlayer lastPlayer = viewTerminalPage.netTaskList[viewTerminalPage.netTaskList.Count - 1];
+                        viewTerminalPage.DelNetTask(lastPlayer.comParam.attirbule.taskID, lastPlayer.fkPlayParameter != null ? lastPlayer : null);
                         return;
                     }
                     MessageBox.Show(this.TryFindResource("panel_delallplaytaskp") as string, this.TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -846,7 +846,10 @@ namespace SelmeTro
                 {
                     for (int i = 0; i < netTaskList.Count; i++)
                     {
-                        if (netTaskList[i].comParam.attirbule.taskID == ti.EqtNum && netTaskList[i].fkPlayParameter != null)
+                        // A pressed key that is running stops its own player; any other key stops
+                        // the mic's running key player.
+                        if (netTaskList[i].comParam.attirbule.taskID == ti.EqtNum && netTaskList[i].fkPlayParameter != null
+                            && (!fnKey.CurFkRunFlag || netTaskList[i].fkPlayParameter.fkIndex == index))
                         {
                             DelNetTask(netTaskList[i].comParam.attirbule.taskID, netTaskList[i]);
                             break;
@@ -949,6 +952,7 @@ namespace SelmeTro
                     player.StartUpCurPlayWork();
 
                     netTaskList.Add(player as NetPlayer);
+                    labTaskCtnCtl.Content = netTaskList.Count.ToString();
 
                     return;
                 }));
