@@ -3429,16 +3429,14 @@ namespace SelmeTro
             string logmsg;
             logmsg = logmsg = "[ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] " + this.TryFindResource("panel_importprogramp") + " ' " + nprogram.fileName + " ' -> ' " + nprogram.programIndex.ToString() + " ' => [ ";
             
-            // The selection is pointed at the task of the program's name so the edit calls below
-            // and the XML write use that task.
-            treeSelItem.pPos = timingTask.Count - 1;
-            while (treeSelItem.pPos > 0 && timingTask[treeSelItem.pPos].TaskName != nprogram.taskName)
+            // The task of the program's name. The selection is pointed at it only when the
+            // program is added, so the edit calls below and the XML write use that task, and a
+            // refused or repeated row leaves the selection as it was.
+            int taskPos = timingTask.Count - 1;
+            while (taskPos > 0 && timingTask[taskPos].TaskName != nprogram.taskName)
             {
-                treeSelItem.pPos--;
+                taskPos--;
             }
-            treeSelItem.pFlag = true;
-            treeSelItem.subPos = 0;
-            treeSelItem.subFlag = false;
 
             if (timingTask.Count > 0)
             {
@@ -3522,13 +3520,17 @@ namespace SelmeTro
                 }
                 // A program whose name already exists in the task is skipped, keeping names
                 // unique.
-                foreach (var item in timingTask[treeSelItem.pPos].TimingTask)
+                foreach (var item in timingTask[taskPos].TimingTask)
                 {
                     if (item.ProgramName == nprogram.utC.ProgramName)
                     {
                         return;
                     }
                 }
+                treeSelItem.pPos = taskPos;
+                treeSelItem.pFlag = true;
+                treeSelItem.subPos = 0;
+                treeSelItem.subFlag = false;
                 this.Dispatcher.Invoke(DispatcherPriority.Send, (ThreadStart)(() =>
                 {
                     timingTask[treeSelItem.pPos].TreeNode.Items.Add(CommFunction.GetTreeView(nprogram.utC.ProgramName, Properties.Settings.Default.strDfSTIconPath, PSubActiveEnum.SUB_TITLE_ITEM, eDisplayImageSize.IMAGE_SIZE_32));

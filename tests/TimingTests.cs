@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using SelmeTro;
 using SelmeTro.SysCfg;
 using SelmeTro.TermianlEqtInfo;
@@ -106,6 +107,52 @@ namespace SelmeTro.Tests
             {
                 Directory.Delete(dir, true);
             }
+        }
+
+        [Fact]
+        public void SchedulerCatchesUpOverALateTickButNotOverALongGap()
+        {
+            TestTerminal.UseLoopbackAdapter();
+            // The constructor starts a DispatcherTimer, which this runtime cannot load, so the
+            // scheduler is set up as its constructor and field initializers set it up.
+            ProgramProcess pp = (ProgramProcess)RuntimeHelpers.GetUninitializedObject(typeof(ProgramProcess));
+            foreach (string name in new[] { "exeProgram", "exeProgramBuf", "exeEndProgramBuf", "programPara" })
+            {
+                FieldInfo f = typeof(ProgramProcess).GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                f.SetValue(pp, Activator.CreateInstance(f.FieldType));
+            }
+            SetField(pp, "TIM_MDF", 1);
+            SetField(pp, "MAX_CATCH_UP", 5);
+            SetField(pp, "synlock", new object());
+
+            while (DateTime.Now.Millisecond > 500)
+                Thread.Sleep(10);
+            DateTime now = DateTime.Now;
+            // Daily programs: one due 2 s ago (a late tick still starts it), one due 30 min ago.
+            foreach (int ago in new[] { 2, 1800 })
+            {
+                CUserTimingContext c = new CUserTimingContext();
+                c.ProgramName = "due " + ago;
+                c.ExeMode = 1;
+                c.StrStartupTime = now.AddSeconds(-ago).ToString("HH:mm:ss");
+                pp.exeProgram.Add(c);
+            }
+
+            // The last tick was an hour ago: only the current second is checked.
+            SetField(pp, "lastTimes", (int)(now.AddSeconds(1 - 3600).TimeOfDay.TotalSeconds));
+            pp.ProgramStartupDet(null, EventArgs.Empty);
+            Assert.Empty(pp.programPara);
+
+            // The last tick was 4 s ago: the program due 2 s ago starts. Its start needs WPF, so
+            // it is seen in programPara, which gets it before it starts.
+            SetField(pp, "lastTimes", (int)(now.AddSeconds(1 - 4).TimeOfDay.TotalSeconds));
+            Assert.ThrowsAny<Exception>(() => pp.ProgramStartupDet(null, EventArgs.Empty));
+            Assert.Equal(new[] { "due 2" }, pp.programPara.Select(p => p.programName));
+        }
+
+        static void SetField(object o, string name, object value)
+        {
+            o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
         }
     }
 }

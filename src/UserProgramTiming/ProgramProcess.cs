@@ -35,6 +35,7 @@ namespace SelmeTro.UserProgramTiming
         /// </summary>
         private readonly int EATCH_DETECTION_TIME = 1;
         private readonly int TIM_MDF = 1;
+        private readonly int MAX_CATCH_UP = 5;
         private Object synlock = new Object();
 
         /// <summary>
@@ -105,16 +106,18 @@ namespace SelmeTro.UserProgramTiming
             {
                 if (exeProgram != null)
                 {
-                    curTimes = (DateTime.Now.Hour) * 3600 + (DateTime.Now.Minute) * 60 + DateTime.Now.Second;
-
-                    // Adds one second, so a start time of 30615 matches when the clock reads
-                    // 30614, one tick early.
-                    curTimes += TIM_MDF;
-                    // Starts run for every second after the last one checked, so a tick that
-                    // drifts past a second still starts its programs. The first tick, and the
-                    // first after midnight, checks only the current second.
-                    if (lastTimes < 0 || curTimes < lastTimes)
-                        lastTimes = curTimes - 1;
+                    // Looks one second ahead, so a start time of 30615 matches when the clock reads
+                    // 30614, one tick early; at 23:59:59 it checks 00:00:00 of the next day.
+                    DateTime ahead = DateTime.Now.AddSeconds(TIM_MDF);
+                    curTimes = ahead.Hour * 3600 + ahead.Minute * 60 + ahead.Second;
+                    // Starts run for every second after the last one checked, also across
+                    // midnight, so a tick that drifts past a second still starts its programs.
+                    // The first tick, and the first after a gap longer than MAX_CATCH_UP seconds
+                    // (sleep, a clock change, a held-up UI thread), checks only the current second.
+                    int gap = (curTimes - lastTimes + 24 * 3600) % (24 * 3600);
+                    if (lastTimes < 0 || gap > MAX_CATCH_UP)
+                        gap = 1;
+                    lastTimes = curTimes - gap;
                     foreach (var od in exeProgram)
                     {
                         // ExeMode 0 means never auto-start; a RunningFlag of 1 skips the program.
@@ -124,7 +127,7 @@ namespace SelmeTro.UserProgramTiming
                             {
                                 // WeekSel bit n is set for DayOfWeek n with Sunday as 0, so 0x02
                                 // allows Monday only.
-                                if ((od.WeekSel & (byte)(1 << ((byte)DateTime.Now.DayOfWeek))) == 0)
+                                if ((od.WeekSel & (byte)(1 << ((byte)ahead.DayOfWeek))) == 0)
                                     continue;
                             }
 
