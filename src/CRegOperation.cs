@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Management;
+using System.Security.AccessControl;
+using System.Security.Principal;
 using System.Windows;
 using System.Linq;
 #endregion
@@ -235,6 +237,10 @@ namespace SelmeTro
                     File.SetAttributes(startupfilepath, FileAttributes.Hidden);
                     tmpfile.Close();
                 }
+                var startupSecurity = new FileSecurity();
+                startupSecurity.SetAccessRuleProtection(true, false);
+                startupSecurity.AddAccessRule(new FileSystemAccessRule(WindowsIdentity.GetCurrent().User, FileSystemRights.FullControl, AccessControlType.Allow));
+                File.SetAccessControl(startupfilepath, startupSecurity);
                 File.SetAttributes(startupfilepath, FileAttributes.Normal);
                 var sw = new StreamWriter(startupfilepath);
                 if (sw != null)
