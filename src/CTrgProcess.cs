@@ -19,6 +19,8 @@ namespace SelmeTro
 
         private int curTimes;
 
+        private readonly DateTime timeBase = DateTime.Now;
+
         private IPAddress localIP;
 
         private DispatcherTimer trgTaskTimer;
@@ -40,11 +42,10 @@ namespace SelmeTro
         {
             this.trgTemp.Add(trgBuf);
             // Delays of 2 seconds or less start at once. Longer ones become a deadline counted in
-            // seconds since midnight, so a deadline that falls past midnight never compares as
-            // reached.
+            // seconds since this object was created.
             if (trgBuf.DelayTime > 2)
             {
-                trgBuf.delayEndTime = DateTime.Now.Hour * 3600 + DateTime.Now.Minute * 60 + DateTime.Now.Second + trgBuf.DelayTime;
+                trgBuf.delayEndTime = (int)(DateTime.Now - timeBase).TotalSeconds + trgBuf.DelayTime;
                 if (!trgTaskTimer.IsEnabled)
                 {
                     trgTaskTimer.Start();
@@ -63,6 +64,7 @@ namespace SelmeTro
                     CTrgExecute trgTask = new CTrgExecute(trgBuf, this.localIP);
                     this.exeTrg.Add(trgTask);
                     trgTask.ExecuteTrgTask();
+                    this.trgTemp.Remove(trgBuf);
                 }
             }
         }
@@ -75,7 +77,7 @@ namespace SelmeTro
         {
             if (this.trgTemp.Count > 0)
             {
-                curTimes = DateTime.Now.Hour * 3600 + DateTime.Now.Minute * 60 + DateTime.Now.Second;
+                curTimes = (int)(DateTime.Now - timeBase).TotalSeconds;
                 // The index goes up only when nothing is removed, because RemoveAt moves the next
                 // item into the current place.
                 for (int det = 0; det < this.trgTemp.Count; )
