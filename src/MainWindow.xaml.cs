@@ -1645,7 +1645,7 @@ namespace SelmeTro
         }
         private void epSysCfgItemCtl_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (CLogonInfo.curUsers[CLogonInfo.CurUserIndex].LevelEditTimingProgram == 0)
+            if (((cfgSelViewIndex == 1) ? CLogonInfo.curUsers[CLogonInfo.CurUserIndex].LevelMdfTerminalCfg : CLogonInfo.curUsers[CLogonInfo.CurUserIndex].LevelServerCfg) == 0)
             {
                 MessageBox.Show(this.TryFindResource("panel_userlowlevelp") as string, this.TryFindResource("panel_logdlgprompt") as string, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
