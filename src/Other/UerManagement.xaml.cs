@@ -88,6 +88,15 @@ namespace SelmeTro.Other
         /// </summary>
         private void lstViewSysUserList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // Changes still pending for the user being left are sent for that user before the
+            // page-wide flag can be taken over by the next one.
+            if (tManagerMdfFlag && e.RemovedItems.Count > 0)
+            {
+                int prevIndex = userInfo.IndexOf(e.RemovedItems[0] as CUserInfo);
+                tManagerMdfFlag = false;
+                if (prevIndex > 0)
+                    CommFunction.SynMicTerminalManagerCfgCmd(null, eServerCmd.GRP_STREAM_TAUDIO, (byte)prevIndex);
+            }
             if (lstViewSysUserList.SelectedIndex >= 0)
             {
                 // Puts back the heights saved in the constructor; without the saved values the
@@ -257,6 +266,7 @@ namespace SelmeTro.Other
             bool flag = (true == checkAllTerminal.IsChecked) ? true : false;
             lstMangerTerminalList.IsEnabled = (flag == true) ? false : true;
             userInfo[lstViewSysUserList.SelectedIndex].AllTerminal = flag;
+            tManagerMdfFlag = true;
             if (flag)
             {
                 lstMangerTerminalList.ItemsSource = null;
