@@ -22,6 +22,7 @@ namespace SelmeTro.Terminal
         private CTerminalInfo curDecodrEqt;
         private CGrpEqtInfo curgDecodrEqt;
         private byte selZoneBak;
+        private int displayedGroupIndex = -1;
 
 
         private void SystemGroupDisplay()
@@ -501,11 +502,13 @@ namespace SelmeTro.Terminal
             {
                 if (listboxSysGroup.SelectionMode == SelectionMode.Single)
                 {
+                    displayedGroupIndex = listboxSysGroup.SelectedIndex;
                     this.lstViewGrouIncludeTerminalList.ItemsSource = CommFunction.terminalGroup[listboxSysGroup.SelectedIndex].GrpTerminalInfo;
                 }
                 else
                 {
-                    this.lstViewGrouIncludeTerminalList.ItemsSource = CommFunction.terminalGroup[listboxSysGroup.SelectedItems.Count-1].GrpTerminalInfo;
+                    displayedGroupIndex = listboxSysGroup.Items.IndexOf(listboxSysGroup.SelectedItems[listboxSysGroup.SelectedItems.Count - 1]);
+                    this.lstViewGrouIncludeTerminalList.ItemsSource = CommFunction.terminalGroup[displayedGroupIndex].GrpTerminalInfo;
                 }
             }
         }
@@ -727,12 +730,16 @@ namespace SelmeTro.Terminal
                 }
                 else
                 {
-                    node.pPos = listboxSysGroup.SelectedItems.Count - 1;
+                    node.pPos = displayedGroupIndex;
                 }
                 node.subFlag = true;
                 // subPos is the row selected in the member list, which is the row whose mask is
                 // being edited.
                 node.subPos = lstViewGrouIncludeTerminalList.SelectedIndex;
+                if (node.pPos < 0 || node.subPos < 0)
+                {
+                    return;
+                }
                 // The stored text is the decimal form of the byte, for example zones 1 and 3 give
                 // 0x05 and are written as "5".
                 XmlOperation.ModifyAttribute(node, CommFunction.terminalGroup[node.pPos].GrpTerminalInfo[node.subPos].ZoneSelStatuse.ToString(),
