@@ -109,8 +109,8 @@ namespace SelmeTro.TerminalConfig
             {
                 // The range check below keeps the later byte cast from wrapping. For example, 100
                 // stays 100, while 300 would become 44.
-                int curScopVal = int.Parse(tbox.Text);
-                if (curScopVal < 0 || curScopVal > 100)
+                int curScopVal;
+                if (!int.TryParse(tbox.Text, out curScopVal) || curScopVal < 0 || curScopVal > 100)
                 {
                     MessageBox.Show(TryFindResource("cfg_eqt_audio_delay_p") as string, TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Error);
                     if (index == 0)
