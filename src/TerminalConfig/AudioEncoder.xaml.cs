@@ -57,6 +57,7 @@ namespace SelmeTro.TerminalConfig
                         if (itm.EqtType == 17 && itm.EqtExType == 1 && tBuf.encodeCfg.GrpEqtIdList[i].EqtOutZoneStatuse != itm.SelZone)
                         {
                             tBuf.encodeCfg.GrpEqtIdList[i].EqtOutZoneStatuse = itm.SelZone;
+                            SetMdfFlag(true);
                         }
                         existFlag = true;
                         break;
@@ -149,6 +150,7 @@ namespace SelmeTro.TerminalConfig
 
             // The list holds 3 S to 20 S, so the index is the stored delay minus 3. A delay of 3
             // selects index 0.
+            cbNoneSignalTime.Items.Clear();
             for (int i = 3; i < 21; i++)
             {
                 cbNoneSignalTime.Items.Add(i.ToString() + " S");
@@ -175,11 +177,16 @@ namespace SelmeTro.TerminalConfig
             {
                 spWeekSelCtl.Visibility = Visibility.Hidden; //如果只是执行一次，那么周选择控件隐藏
             }
+            else
+            {
+                spWeekSelCtl.Visibility = Visibility.Visible;
+            }
 
             tboxSTimeCtl.DataContext = tBuf.encodeCfg;
             tboxStopTimeCtl.DataContext = tBuf.encodeCfg;
 
             //呼叫增益
+            comCallGain.Items.Clear();
             for (int i = 1; i <= 12; i++)
             {
                 comCallGain.Items.Add(i.ToString());
