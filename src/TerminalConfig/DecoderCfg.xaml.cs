@@ -41,6 +41,16 @@ namespace SelmeTro.TerminalConfig
         {
             tBuf = tinfo;
             sysTerminalList = stermlist;
+            // A page reused for another terminal first shows again what an earlier type hid; the
+            // rows are Auto in the XAML.
+            this.spEqtWorkModeCtl.Visibility = Visibility.Visible;
+            spMonitrolEqtIdCfg.Visibility = Visibility.Visible;
+            this.epTrgDispalyCtl.Visibility = Visibility.Visible;
+            this.gridDecCfgStCtl.RowDefinitions[1].Height = GridLength.Auto;
+            this.gridDecCfgStCtl.RowDefinitions[4].Height = GridLength.Auto;
+            this.gridDecCfgStCtl.RowDefinitions[7].Height = GridLength.Auto;
+            gdFullDisplayCtl.RowDefinitions[7].Height = GridLength.Auto;
+            gdFullDisplayCtl.RowDefinitions[8].Height = GridLength.Auto;
 
             //控制解码器只有扩为2时才能配置音频输出与选择输出
             if (tBuf.EqtExType != 2)//如果此解码器类型为非双声道解码器，则disableset
@@ -885,14 +895,18 @@ namespace SelmeTro.TerminalConfig
         /// Validates and applies a silence delay typed into tbox; index 0 targets the mic delay,
         /// any other value the line delay. Accepts 0 to 100, sends EQT_CTL_FLAG_CALL_PRI_DLY on
         /// success and returns true. An empty box or an out-of-range number restores the stored
-        /// value and returns false. Text that is not an integer makes Int32.Parse throw, because
-        /// the KeyDown filter does not reject letters.
+        /// value and returns false. Text that is not an integer is treated like an out-of-range
+        /// number, because the KeyDown filter does not reject letters.
         /// </summary>
         private bool eqtNoneSingnaDelay(System.Windows.Controls.TextBox tbox, byte index)
         {
             if (tbox.Text != null && tbox.Text != "")
             {
-                int a = Int32.Parse(tbox.Text);
+                int a;
+                if (!Int32.TryParse(tbox.Text, out a))
+                {
+                    a = -1;
+                }
                 if (a < 0 || a > 100)
                 {
                     MessageBox.Show(this.TryFindResource("cfg_eqt_audio_delay_p") as string,
