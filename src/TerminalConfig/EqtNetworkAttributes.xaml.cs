@@ -221,6 +221,8 @@ namespace SelmeTro.TerminalConfig
             // apply changes its IP or port.
             System.Net.IPAddress op_IP = new System.Net.IPAddress(tBuf.EqtIpAdr.GetAddressBytes());
             int op_Port = tBuf.EqtPort;
+            var oldDhcpCtl = tBuf.CfgDHCPCtl;
+            var oldDhcpSave = tBuf.CfgDHCPSave;
 
             // CfgDHCPCtl above zero means static IP, matching the radio state set in
             // InitEqtNetworkAttributesUI. Flag 8 marks a DHCP mode or DHCP save change, flag 1 an
@@ -270,6 +272,8 @@ namespace SelmeTro.TerminalConfig
                 {
                     MessageBox.Show(TryFindResource("panel_utimevalidaipp") as String, TryFindResource("pangel_TIPS") as String, MessageBoxButton.OK, MessageBoxImage.Error);
                     tboxEqtIpAdrCtl.Text = tBuf.EqtIpAdr.ToString();
+                    tBuf.CfgDHCPCtl = oldDhcpCtl;
+                    tBuf.CfgDHCPSave = oldDhcpSave;
                     return;
                 }
             }
