@@ -80,6 +80,8 @@ namespace SelmeTro.TerminalConfig
             
              //================function key====
             fukey = new ObservableCollection<TreeViewItem>();
+            tvIntercomFnkeyCtl.Items.Clear();
+            pmentAddFnkeyCtl.IsEnabled = true;
                 foreach (CSystCfgFn tem in tBuf.internetMic.fnKey)
                 {
                     TreeViewItem Sub_Assembly3 = CommFunction.GetTreeView(tem.FnName,
@@ -126,6 +128,7 @@ namespace SelmeTro.TerminalConfig
 
             //======================micGrp===================
             grpCfg = new ObservableCollection<TreeViewItem>();
+            tvIntercomMicGrpCtl.Items.Clear();
             foreach (CSystCfgMicGrp tem in tBuf.internetMic.micGrp)
             {
                 TreeViewItem Sub_Assembly3 = CommFunction.GetTreeView(tem.GrpName,
@@ -720,6 +723,7 @@ namespace SelmeTro.TerminalConfig
                 tvIntercomFnkeyCtl.Items.RemoveAt(pos);
                 tBuf.internetMic.fnKey.RemoveAt(pos);
                 fukey.RemoveAt(curSelFunctionKeyIndex);
+                curSelFunctionKeyIndex = -1;
                 if (fukey.Count > 0)
                     fukey[fukey.Count-1].IsSelected = true;//添加末尾显示为选中模式
                 else
@@ -1378,6 +1382,7 @@ namespace SelmeTro.TerminalConfig
                                          if (tBuf.trgCfg[0].OutTerminalList[i].ZoneSelStatuse != tem.SelZone)
                                          {
                                              tBuf.trgCfg[0].OutTerminalList[i].ZoneSelStatuse = tem.SelZone;
+                                             trgTerminalMfdFlag = true;
                                          }
                                      }
                                      tmpflag = true;
@@ -1407,6 +1412,7 @@ namespace SelmeTro.TerminalConfig
                                              if (tBuf.trgCfg[0].EqtIdList[i].EqtOutZoneStatuse != tem.SelZone)
                                              {
                                                  tBuf.trgCfg[0].EqtIdList[i].EqtOutZoneStatuse = tem.SelZone;
+                                                 trgMdfFlag = true;
                                              }
                                          }
                                          tmpflag = true;
@@ -1985,8 +1991,11 @@ namespace SelmeTro.TerminalConfig
                 tBuf.internetMic.micGrp.RemoveAt(curSelGrpIndex);
                 grpCfg.RemoveAt(curSelGrpIndex);
                 tvIntercomMicGrpCtl.Items.RemoveAt(curSelGrpIndex);
+                curSelGrpIndex = -1;
                 if (grpCfg.Count > 0)
                     grpCfg[grpCfg.Count - 1].IsSelected = true;
+                else
+                    ltviewMicGrpOutTICtl.ItemsSource = null;
                 pmentAddMicGrpCtl.IsEnabled = true;
                 grpMdfFlag = true;
                 GrpQtPopMenuUICtl();
