@@ -78,6 +78,7 @@ namespace SelmeTro.TerminalConfig
 
 			#region 话筒组
             grpCfg = new ObservableCollection<TreeViewItem>();
+            tvRmMicGrpCtl.Items.Clear();
             foreach (CSystCfgMicGrp it in tBuf.rmMic.micGrp)
             {
                 TreeViewItem myItem = CommFunction.GetTreeView(it.GrpName, Properties.Settings.Default.strTerminalGrp, PSubActiveEnum.TITLE_ITEMS, eDisplayImageSize.IMAGE_SIZE_16);
@@ -662,6 +663,7 @@ namespace SelmeTro.TerminalConfig
                 tBuf.rmMic.micGrp.RemoveAt(curSelGrpIndex);
                 grpCfg.RemoveAt(curSelGrpIndex);
                 tvRmMicGrpCtl.Items.RemoveAt(curSelGrpIndex);
+                curSelGrpIndex = -1;
 
                 if (grpCfg.Count > 0)
                 {
@@ -1289,6 +1291,7 @@ namespace SelmeTro.TerminalConfig
                                     if (tBuf.rmMic.micGrp[curSelGrpIndex].GrpEqtIdList[i].EqtOutZoneStatuse != upr.SelZone)
                                     {
                                         tBuf.rmMic.micGrp[curSelGrpIndex].GrpEqtIdList[i].EqtOutZoneStatuse = upr.SelZone;
+                                        grpMdfFlag = true;
                                     }
                                 }
                                 flag = true;
@@ -1340,6 +1343,8 @@ namespace SelmeTro.TerminalConfig
                                     if (tBuf.trgCfg[0].OutTerminalList[i].ZoneSelStatuse != upr.SelZone)
                                     {
                                         tBuf.trgCfg[0].OutTerminalList[i].ZoneSelStatuse = upr.SelZone;
+                                        trgMdfFlag = true;
+                                        trgTerminalMfdFlag = true;
                                     }
                                 }
                                 flag = true;
@@ -1369,6 +1374,7 @@ namespace SelmeTro.TerminalConfig
                                         if (tBuf.trgCfg[0].EqtIdList[i].EqtOutZoneStatuse != upr.SelZone)
                                         {
                                             tBuf.trgCfg[0].EqtIdList[i].EqtOutZoneStatuse = upr.SelZone;
+                                            trgMdfFlag = true;
                                         }
                                     }
                                     flag = true;
