@@ -63,6 +63,7 @@ namespace SelmeTro.TerminalConfig
             cboxPstnSamplingCtl.DataContext = tBuf.phoneInterfce;
             //====广播分组参数========
             grpCfg = new ObservableCollection<TreeViewItem>();
+            tvPIGrpCtl.Items.Clear();
             // The tree items and grpCfg are built in the same order as GrpParam, so one index
             // addresses all three.
             foreach (CSystCfgPIGrp cfg in tBuf.phoneInterfce.GrpParam)
@@ -152,6 +153,7 @@ namespace SelmeTro.TerminalConfig
                             tBuf.phoneInterfce.GrpParam[curSelGrpIndex].GrpEqtIdList[l].EqtOutZoneStatuse != tbuf.SelZone)
                         {
                             tBuf.phoneInterfce.GrpParam[curSelGrpIndex].GrpEqtIdList[l].EqtOutZoneStatuse = tbuf.SelZone;
+                            mdfFlag = true;
                         }
                         bExu = true;
                         break;
@@ -268,6 +270,11 @@ namespace SelmeTro.TerminalConfig
                     passdwordNCtl.Focus();
                     passdwordNCtl.SelectAll();
                     synFlag = false;
+                    passdwordOldCtl.Clear();
+                    passdwordOldCtl.IsEnabled = false;
+                    passdwordNCtl.IsEnabled = false;
+                    phone_mdfuser_nrcodr.IsEnabled = false;
+                    checkEnableMdfCtl.IsChecked = false;
                     return;
                 }
                 passdwordCtl.Password = phone_mdfuser_nrcodr.Password;
@@ -478,6 +485,8 @@ namespace SelmeTro.TerminalConfig
                 {
                     // After a removal, the last remaining group becomes selected.
                     grpCfg[(grpCfg.Count - 1)].IsSelected = true;
+                    curSelGrpIndex = grpCfg.Count - 1;
+                    ltviewPIGrpOutTICtl.ItemsSource = tBuf.phoneInterfce.GrpParam[curSelGrpIndex].GrpEqtIdList;
                 }
                 pmentAddPIGrpCtl.IsEnabled = true;
                 GrpQtPopMenuUICtl();
