@@ -69,11 +69,13 @@ namespace SelmeTro.TerminalConfig
             {
                 //监听终端
                 epTrgCfg.Visibility = Visibility.Hidden;
+                spMonitrolEqtIdCfg.Visibility = Visibility.Visible;
             }
             else
             {
                 // 非监听
                 spMonitrolEqtIdCfg.Visibility = Visibility.Hidden;
+                epTrgCfg.Visibility = Visibility.Visible;
             }
         }
 
