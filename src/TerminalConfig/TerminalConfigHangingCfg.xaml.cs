@@ -104,7 +104,8 @@ namespace SelmeTro.TerminalConfig
         {
             if (tbox.Text != null && tbox.Text != "")
             {
-                int dy = int.Parse(tbox.Text);
+                int dy;
+                if (!int.TryParse(tbox.Text, out dy)) dy = -1;
                 // Accepting only 0..100 keeps the later byte cast lossless.
                 if (dy < 0 || dy > 100)
                 {
