@@ -28,10 +28,10 @@ namespace SelmeTro
         /// <param name="rbuf"></param>
         public void IntercomRmFunctionKeyInfo(byte[] rbuf)
         {
-            // The frame must be at least 15 bytes long, and bytes 7 and 8 must be 0x89 and 0x09,
-            // or the report is ignored.
+            // The frame must be at least 15 bytes long, byte 7 must be 0x89 and byte 8 must be
+            // 0x09 or 0x0a, or the report is ignored. Byte 8 picks the key list.
             int tempPos = 7;
-            if ((rbuf.Length < 15) || (rbuf[tempPos] != 0x89) || (rbuf[tempPos + 1] != 0x09))
+            if ((rbuf.Length < 15) || (rbuf[tempPos] != 0x89) || (rbuf[tempPos + 1] != 0x09 && rbuf[tempPos + 1] != 0x0a))
                 return;
 
             tempPos = 9;
