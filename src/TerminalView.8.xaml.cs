@@ -362,9 +362,8 @@ namespace SelmeTro
         //双击终端弹出参数设置窗体
         private void tvSysGroupCtl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            // A new selection object is created for each double-click. The close callback reads
-            // this shared field, so a later double-click replaces what an earlier window will
-            // compare against.
+            // A new selection object is created for each double-click. Each window restores its
+            // own selection and snapshot into the shared fields before the close callback runs.
             UseZoneSelSelinfo = new CSelParentOrSubNode();
             // 查找选中的终端
             LookforSelGroupAndSubTerminal(ref UseZoneSelSelinfo);
@@ -372,7 +371,9 @@ namespace SelmeTro
             if(UseZoneSelSelinfo.subFlag == true )
 			{
                 ExZoneSelWd newwnd = new ExZoneSelWd();
-                newwnd.ClosedUseSelZoneWndEventMsg += (m, evm) => { this.UserSelZoneEndCallBackFn(m); };
+                var wndSelInfo = UseZoneSelSelinfo;
+                var wndZoneSel = CommFunction.terminalGroup[UseZoneSelSelinfo.pPos].GrpTerminalInfo[UseZoneSelSelinfo.subPos].ZoneSelStatuse;
+                newwnd.ClosedUseSelZoneWndEventMsg += (m, evm) => { UseZoneSelSelinfo = wndSelInfo; UserZoneSel = wndZoneSel; this.UserSelZoneEndCallBackFn(m); };
                 // Snapshot of the value before editing. The close callback compares against it to
                 // decide whether to save.
                 UserZoneSel = CommFunction.terminalGroup[UseZoneSelSelinfo.pPos].GrpTerminalInfo[UseZoneSelSelinfo.subPos].ZoneSelStatuse;
