@@ -64,11 +64,13 @@ namespace SelmeTro.Tests
                 exe.programName = program.ProgramName;
                 exe.localIP = IPAddress.Loopback;
                 exe.runningSt.manualOrAutoProgram = 0;
-                // StartUpCurProgramTask checks the lists, reports PROGRAM_RUNNING and starts
-                // UserTimingRtcpThread, which starts the file thread. Its device branch builds a
-                // DispatcherTimer, which this runtime cannot load, so the method cannot be compiled
-                // here and the test starts that thread itself.
+                // StartUpCurProgramTask checks the lists, reports PROGRAM_RUNNING, sets
+                // programRtcpRunFlag and starts UserTimingRtcpThread, which starts the file
+                // thread. Its device branch builds a DispatcherTimer, which this runtime cannot
+                // load, so the method cannot be compiled here and the test starts that thread
+                // itself.
                 exe.runningSt.pesE = ProgramExeStEnum.PROGRAM_RUNNING;
+                exe.programRtcpRunFlag = true;
                 MethodInfo rtcpThread = typeof(TimingProgramPara).GetMethod("UserTimingRtcpThread", BindingFlags.NonPublic | BindingFlags.Instance);
                 Thread rtcp = new Thread(() => rtcpThread.Invoke(exe, null));
                 rtcp.Start();
@@ -102,6 +104,14 @@ namespace SelmeTro.Tests
                 Assert.Equal(new byte[] { 0x5a, 0xa5, 0, CCommParameter.serverGrpNumber, 0, 0, 4, 4, (byte)eServerCmd.AUDIO_STREAM_RTCP_STOP_MARK, 1, 0 }, stop.Take(11).ToArray());
                 Assert.Equal(new byte[] { 0x02, 0x01, 0 }, stop.Skip(25).ToArray());
                 Assert.All(ctl.Skip(4), f => Assert.Equal(stop, f));
+
+                // A Stop that comes before the control thread reaches its loop has already
+                // cleared the flag: the thread ends and no file is streamed.
+                exe.programRtcpRunFlag = false;
+                Thread stoppedEarly = new Thread(() => rtcpThread.Invoke(exe, null));
+                stoppedEarly.Start();
+                Assert.True(stoppedEarly.Join(3000));
+                Assert.Empty(TestTerminal.ReadAll(rtpRx));
             }
             finally
             {

@@ -184,6 +184,7 @@ namespace SelmeTro.UserProgramTiming
             exeStHandlerMsg(runningSt);
             // The RTCP thread opens the control socket and then starts the transmit thread itself,
             // so the two always start in that order.
+            programRtcpRunFlag = true;
             programRtcpThread = new Thread(() => UserTimingRtcpThread());//定时任务处理线程
             programRtcpThread.Start();
             // Only device sources get the stall watchdog. DispatcherTimer ticks run on the
@@ -578,7 +579,7 @@ namespace SelmeTro.UserProgramTiming
                     // Opens with the default share mode, which allows reads only. A file another
                     // process holds for writing fails to open, and that track is logged and
                     // skipped.
-                    FileStream fs = new FileStream(filename, FileMode.Open);
+                    FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
                     try
                     {
                         fs.Seek(0, SeekOrigin.Begin);
@@ -871,12 +872,26 @@ namespace SelmeTro.UserProgramTiming
                 tRtcpEndPoint = null;
             tRtcpEndPoint = new IPEndPoint(userTContext.GrpIP, userTContext.GrpPort + 1);
             tRtpEndPoint = new IPEndPoint(userTContext.GrpIP, userTContext.GrpPort);
-            timeTxRtp = new UdpClient(AddressFamily.InterNetwork);
-            timeTxRtp.Client.Bind((EndPoint)new IPEndPoint(localIP, userTContext.GrpPort));
-            timeTxRtp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            timeTxRtp.Ttl = (short)128;
-            timeTxRtp.MulticastLoopback = false;
-            timeTxRtp.JoinMulticastGroup(userTContext.GrpIP, localIP);
+            try
+            {
+                timeTxRtp = new UdpClient(AddressFamily.InterNetwork);
+                timeTxRtp.Client.Bind((EndPoint)new IPEndPoint(localIP, userTContext.GrpPort));
+                timeTxRtp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                timeTxRtp.Ttl = (short)128;
+                timeTxRtp.MulticastLoopback = false;
+                timeTxRtp.JoinMulticastGroup(userTContext.GrpIP, localIP);
+            }
+            catch (Exception ex)
+            {
+                if (timeTxRtp != null)
+                {
+                    timeTxRtp.Close();
+                    timeTxRtp = null;
+                }
+                CreateLogFiles log3 = new CreateLogFiles();
+                log3.ErrorLog(System.AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " + ex.StackTrace + "  " + ex.Source);
+                return;
+            }
             this.writeHeadFlag = true;    //采样发送的时候需要将前几个包按一定规则发送,这是该标记的作用
 
             // All three buffers hold exactly one packet. The callback relies on that size for
@@ -937,20 +952,22 @@ namespace SelmeTro.UserProgramTiming
                 timeRtcp.Ttl = (short)128;
                 timeRtcp.MulticastLoopback = false;
                 timeRtcp.JoinMulticastGroup(userTContext.GrpIP, localIP);
-                if (userTContext.SIndex == 0)
+                if (programRtcpRunFlag)
                 {
-                    programTxThread = new Thread(() => UserTimingExecuteTuneThread());//定时任务处理线程
-                }
-                else
-                {
-                    programTxThread = new Thread(() => UserTimingExecuteCapThread());//定时任务处理线程
+                    if (userTContext.SIndex == 0)
+                    {
+                        programTxThread = new Thread(() => UserTimingExecuteTuneThread());//定时任务处理线程
+                    }
+                    else
+                    {
+                        programTxThread = new Thread(() => UserTimingExecuteCapThread());//定时任务处理线程
+                    }
+
+                    programTxThread.Start();
                 }
 
-                programTxThread.Start();
-
-                // Set only after the transmit thread has started. A Stop that clears it before
-                // this line is overwritten, and the loop keeps running.
-                programRtcpRunFlag = true;
+                // The flag is set before this thread starts, so a Stop that clears it at any time
+                // ends the loop.
                 while (programRtcpRunFlag)
                 {
                     if (timeRtcp.Available > 0)
