@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
+using System.Globalization;
 
 namespace SelmeTro.UsreTimingControl
 {
@@ -15,7 +16,7 @@ namespace SelmeTro.UsreTimingControl
         /// Default value in "HH:mm:ss yyyy/MM/dd" form. The constructors and the fallback parse it
         /// as time, one space, then date.
         /// </summary>
-        public string dateTime = DateTime.Now.ToString("HH:mm:ss yyyy/MM/dd");
+        public string dateTime = DateTime.Now.ToString("HH:mm:ss yyyy/MM/dd", CultureInfo.InvariantCulture);
 
         /// <summary>
         /// Tells which field the up/down buttons step. MDF_DAY matches no branch in AddCtl or
@@ -79,8 +80,8 @@ namespace SelmeTro.UsreTimingControl
         /// <summary>
         /// Expects "H:m:s date", separated by a single space, the date in the current culture's
         /// format (callers pass DateTime.Now.ToShortDateString()). Returns true if any part fails
-        /// to parse or is out of range. The input must contain a space and three ':' parts before
-        /// it, or the indexing below throws.
+        /// to parse or is out of range. The input must contain a space, or the indexing below
+        /// throws.
         /// </summary>
         private bool InitialParameter(string str)
         {
@@ -95,7 +96,7 @@ namespace SelmeTro.UsreTimingControl
             if (DateTime.TryParse(tempSta[1], out ymd) == false)
                 return true;
 
-            if (int.TryParse(hmsSta[0], out timeVal) == false)
+            if (hmsSta.Length < 3 || int.TryParse(hmsSta[0], out timeVal) == false)
                 return true;
 
             if (int.TryParse(hmsSta[1], out montVal) == false)
@@ -446,9 +447,14 @@ namespace SelmeTro.UsreTimingControl
                 return;
             }
 
+            eMdfTimeIndex savedPos = indexPos;
+            indexPos = eMdfTimeIndex.MDF_HOUR;
             tboxHourCtl.Text = string.Format("{0:D2}", int.Parse(mdfSta[0]));
+            indexPos = eMdfTimeIndex.MDF_MINUTE;
             tboxMinuteCtl.Text = string.Format("{0:D2}", int.Parse(mdfSta[1]));
+            indexPos = eMdfTimeIndex.MDF_SEC;
             tboxSecCtl.Text = string.Format("{0:D2}", int.Parse(mdfSta[2]));
+            indexPos = savedPos;
 
         }
 
