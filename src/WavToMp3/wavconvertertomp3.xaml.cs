@@ -21,6 +21,8 @@ namespace SelmeTro.WavToMp3
 
         string outputPath;
 
+        bool isConverting;
+
         public WavConverterToMp3()
         {
             this.InitializeComponent();
@@ -46,6 +48,7 @@ namespace SelmeTro.WavToMp3
 
         private void btnCtlEnterFilesPath_Click(object sender, RoutedEventArgs e)
         {
+            if (isConverting) return;
             System.Windows.Forms.FolderBrowserDialog displayPath = new System.Windows.Forms.FolderBrowserDialog();
             displayPath.Description = (this.TryFindResource("btnTextWavToMp3InPath") as string).Replace("...", "");
             displayPath.ShowDialog();
@@ -179,15 +182,22 @@ namespace SelmeTro.WavToMp3
             {
                 CreateLogFiles createLogFile = new CreateLogFiles();
                 createLogFile.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, error.ToString() + " " + error.StackTrace + "  " + error.Source);
+                this.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(delegate
+                {
+                    this.gridHightCtl.RowDefinitions[4].Height = new GridLength(0, GridUnitType.Pixel);
+                    MessageBox.Show(error.Message, this.TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Error);
+                }));
             }
             finally
             {
+                this.Dispatcher.Invoke(new ThreadStart(delegate { isConverting = false; }));
                 GC.SuppressFinalize(wavConv);
             }
         }
 
         private void btnCtlWavtomp3Start_Click(object sender, RoutedEventArgs e)
         {
+            if (isConverting) return;
             if (wavFiles.Count == 0)
             {
                 MessageBox.Show(this.TryFindResource("strWavToMp3FileNull") as string, this.TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Question);
@@ -206,6 +216,7 @@ namespace SelmeTro.WavToMp3
                 // Conversion runs off the UI thread so the window stays responsive while the
                 // progress bar updates.
                 Thread thread = new Thread(new ThreadStart(delegate { WavToMp3ProcessThread(); }));
+                isConverting = true;
                 thread.Start();
             }
         }
@@ -218,7 +229,7 @@ namespace SelmeTro.WavToMp3
             {
                 btnCtlEnterFilesPath_Click(null, null);
             }
-            else
+            else if (!isConverting)
             {
                 wavFiles.RemoveAt(lvCtlWavFileLst.SelectedIndex);
                 pmentAudioFileRemoveCtl.IsEnabled = wavFiles.Count > 0;
@@ -245,7 +256,7 @@ namespace SelmeTro.WavToMp3
 
         private void pmentAudioFileRemoveCtl_Click(object sender, RoutedEventArgs e)
         {
-            if (lvCtlWavFileLst.SelectedIndex != -1)
+            if (lvCtlWavFileLst.SelectedIndex != -1 && !isConverting)
             {
                 wavFiles.RemoveAt(lvCtlWavFileLst.SelectedIndex);
             }
