@@ -118,6 +118,7 @@ namespace SelmeTro.TerminalConfig
                                     if (tBuf.trgCfg[0].OutTerminalList[i].ZoneSelStatuse != tbuf.SelZone)
                                     {
                                         tBuf.trgCfg[0].OutTerminalList[i].ZoneSelStatuse = tbuf.SelZone;
+                                        trgOutTerminalMdfFlag = true;
                                     }
                                 }
                                 isExistFlag = true;

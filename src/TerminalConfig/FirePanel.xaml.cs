@@ -658,6 +658,9 @@ namespace SelmeTro.TerminalConfig
             }
             else
             {
+                // A page reused after a 16-channel panel shows the upper labels again.
+                for (int ch = 17; ch <= 32; ch++)
+                    ((Label)FindName("labCh" + ch)).Visibility = System.Windows.Visibility.Visible;
                 imageCh17St.DataContext = tBuf.faCfg.strFireChSt[16];
                 imageCh18St.DataContext = tBuf.faCfg.strFireChSt[17];
                 imageCh19St.DataContext = tBuf.faCfg.strFireChSt[18];
@@ -792,6 +795,7 @@ namespace SelmeTro.TerminalConfig
                             if (trgBuf[curContactIndex].OutTerminalList[cnt].ZoneSelStatuse != temp.SelZone)
                             {
                                 trgBuf[curContactIndex].OutTerminalList[cnt].ZoneSelStatuse = temp.SelZone;
+                                bTerminalMdfFlag |= 1 << curContactIndex;
                             }
                         }
 
