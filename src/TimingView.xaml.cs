@@ -534,7 +534,7 @@ namespace SelmeTro
         /// </summary>
         private void SetDefaultProgramPrarameter(ref CUserTimingContext upr,int tindex,int ctn)
         {
-            upr.StrStartupTime = System.DateTime.Now.ToString("HH:mm:ss");
+            upr.StrStartupTime = System.DateTime.Now.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
             string sotptime = upr.StrStartupTime;
             // Stop time is start plus autoTimeAddinc seconds, e.g. start 14:00:00 gives stop
             // 14:00:05.
@@ -1355,7 +1355,7 @@ namespace SelmeTro
             if (timeerrflag == true)
             {
                 MessageBox.Show(this.FindResource("panel_utimevalidap") as string, this.TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Warning);
-                obj.Text = System.DateTime.Now.ToString("HH:mm:ss");
+                obj.Text = System.DateTime.Now.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 obj.SelectAll();
                 obj.Focus();
                 return false;

@@ -819,7 +819,7 @@ namespace SelmeTro.SysCfg
             if (startupOrStop)
             {
                 //将设置参数与系统时间进行判断是否需要马上执行
-                string[] leftArry = DateTime.Now.ToString("HH:mm:ss").Split(':');
+                string[] leftArry = DateTime.Now.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture).Split(':');
                 // Converts the current wall-clock time to seconds since midnight so it can be
                 // compared with the configured time. For example, 13:05:20 gives 13*3600 + 5*60 +
                 // 20 = 47120.
@@ -1093,7 +1093,7 @@ namespace SelmeTro.SysCfg
                     this.TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Warning);
                 // An invalid entry is replaced by the current time and keeps focus. Nothing is
                 // saved in that case.
-                obj.Text = DateTime.Now.ToString("HH:mm:ss");
+                obj.Text = DateTime.Now.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 obj.SelectAll();
                 obj.Focus();
                 return false;

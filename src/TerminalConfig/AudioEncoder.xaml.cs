@@ -577,7 +577,7 @@ namespace SelmeTro.TerminalConfig
             if (hasvalue)
             {
                 MessageBox.Show(this.FindResource("panel_utimevalidap") as string, this.TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Warning);
-                obj.Text = DateTime.Now.ToString("HH:mm:ss");
+                obj.Text = DateTime.Now.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 obj.SelectAll();
                 obj.Focus();
                 return false;
