@@ -19,7 +19,7 @@ namespace SelmeTro.Tests
             CCommParameter.netPar.udpPort = 27270;
             try
             {
-                // As TerminalView.3 asks one terminal (id 0x0102) for its configuration.
+                // As TerminalView.ServerTerminalState asks one terminal (id 0x0102) for its configuration.
                 CCommParameter.SendCtlCmd(eGrpCmd.CMD_GET_All_OR_SP_EQT_CFG, 0x0102);
 
                 List<byte[]> frames = t.ReceiveAll();
@@ -132,7 +132,8 @@ namespace SelmeTro.Tests
         public void DhcpServerOffersFromItsRangeAndAcksTheRequestOfATerminalOnly()
         {
             const int serverPort = 46767, clientPort = 46768;
-            // As TerminalView.1's CreateDhcpServer sets it up, on loopback with the test's ports.
+            // As TerminalView.DhcpAndTriggers' CreateDhcpServer sets it up, on loopback with the
+            // test's ports.
             using CDhcpServer server = new CDhcpServer(IPAddress.Loopback, IPAddress.Parse("127.0.0.10"))
             {
                 SubnetMask = IPAddress.Parse("255.0.0.0"),
@@ -165,7 +166,8 @@ namespace SelmeTro.Tests
             Assert.Equal(5, Option(ack, 53)[0]);
             Assert.Equal(yiaddr, ack.Skip(16).Take(4));
             Assert.Equal(new byte[] { 0, 1, 0x51, 0x80 }, Option(ack, 51));
-            // TerminalView.1's timer asks the terminals for their configuration when this changes.
+            // TerminalView.DhcpAndTriggers' timer asks the terminals for their configuration when
+            // this changes.
             Assert.Equal(1, server.LeaseVersion);
         }
 

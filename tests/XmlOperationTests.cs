@@ -183,7 +183,8 @@ namespace SelmeTro.Tests
             XmlOperation.MdfTrgTuneOrTerminalList(mac, 3, Tunes("fire.mp3"), new ObservableCollection<CGrpEqtInfo> { Terminal(6, "Stairs", 255) }, eXmlTrgMdfType.TUNE_LIST);
             XmlOperation.MdfTrgTuneOrTerminalList(mac, 3, Tunes("fire.mp3"), new ObservableCollection<CGrpEqtInfo> { Terminal(6, "Stairs", 255), Terminal(7, "Exit", 1) }, eXmlTrgMdfType.TERMINAL_LIST);
 
-            // TerminalView.4 / .8: each contact is read into trgCfg[number - 1].
+            // TerminalView.IntercomMicAmpState / .ManualAddAndZones: each contact is read into
+            // trgCfg[number - 1].
             CTerminalInfo tinfo = new CTerminalInfo { EqtMac = mac };
             XmlOperation.GetSpecifyTrgInfo(1, ref tinfo);
             XmlOperation.GetSpecifyTrgInfo(3, ref tinfo);
@@ -206,7 +207,7 @@ namespace SelmeTro.Tests
             }
             Assert.Equal(2, XmlOperation.GetFnKeyCtn(mac));
 
-            // TerminalView.7: key number = count after adding the key.
+            // TerminalView.KeysSdCardAndMenus: key number = count after adding the key.
             CSystCfgFn fk = new CSystCfgFn();
             XmlOperation.FnKeyGetSpecifyFNInfo(mac, 2, ref fk);
             Assert.Equal(new[] { "k2a.mp3", "k2b.mp3" }, fk.TuneList.Select(a => a.Name));
@@ -217,8 +218,8 @@ namespace SelmeTro.Tests
         [Fact]
         public void PagingTaskAndTerminalGroupAreReadBack()
         {
-            // TerminalView.2 CreateNetTask: the 15 attributes in npAttirbue order, empty lists,
-            // id 1.
+            // TerminalView.GroupsAndPagingTasks CreateNetTask: the 15 attributes in npAttirbue
+            // order, empty lists, id 1.
             CNetPlayGroupAttirbule a = new CNetPlayTaskParam().attirbule;
             a.taskName = "Play task 1";
             a.grpAdr = IPAddress.Parse("239.255.7.30");
