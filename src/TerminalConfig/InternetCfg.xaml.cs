@@ -84,10 +84,10 @@ namespace SelmeTro.TerminalConfig
             pmentAddFnkeyCtl.IsEnabled = true;
                 foreach (CSystCfgFn tem in tBuf.internetMic.fnKey)
                 {
-                    TreeViewItem Sub_Assembly3 = CommFunction.GetTreeView(tem.FnName,
+                    TreeViewItem treeItem = CommFunction.GetTreeView(tem.FnName,
                                                    Properties.Settings.Default.strFukey, PSubActiveEnum.TITLE_ITEMS, eDisplayImageSize.IMAGE_SIZE_16);
-                    tvIntercomFnkeyCtl.Items.Add(Sub_Assembly3);
-                    fukey.Add(Sub_Assembly3);
+                    tvIntercomFnkeyCtl.Items.Add(treeItem);
+                    fukey.Add(treeItem);
 
                 }
             if (fukey.Count > 0)
@@ -131,11 +131,11 @@ namespace SelmeTro.TerminalConfig
             tvIntercomMicGrpCtl.Items.Clear();
             foreach (CSystCfgMicGrp tem in tBuf.internetMic.micGrp)
             {
-                TreeViewItem Sub_Assembly3 = CommFunction.GetTreeView(tem.GrpName,
+                TreeViewItem treeItem = CommFunction.GetTreeView(tem.GrpName,
                                                Properties.Settings.Default.strTerminalGrp, 
                                                PSubActiveEnum.TITLE_ITEMS, eDisplayImageSize.IMAGE_SIZE_16);
-                tvIntercomMicGrpCtl.Items.Add(Sub_Assembly3);
-                grpCfg.Add(Sub_Assembly3);
+                tvIntercomMicGrpCtl.Items.Add(treeItem);
+                grpCfg.Add(treeItem);
             }
             if (tBuf.internetMic.micGrp.Count > 0)
             {
@@ -687,17 +687,17 @@ namespace SelmeTro.TerminalConfig
                 // The name suffix is the 1-based position at creation time. After a removal two
                 // keys can share a suffix, because the count drops.
                 string name = (TryFindResource("intercommic_fn_name_cfg") as string) + string.Format("{0}",(fukey.Count+1));
-                TreeViewItem Sub_Assembly3 = CommFunction.GetTreeView(name,
+                TreeViewItem treeItem = CommFunction.GetTreeView(name,
                                                Properties.Settings.Default.strFukey, PSubActiveEnum.TITLE_ITEMS, eDisplayImageSize.IMAGE_SIZE_16);
-                tvIntercomFnkeyCtl.Items.Add(Sub_Assembly3);
-                fukey.Add(Sub_Assembly3);
+                tvIntercomFnkeyCtl.Items.Add(treeItem);
+                fukey.Add(treeItem);
                 // The tree item and the fnKey entry are appended together. fukey,
                 // tvIntercomFnkeyCtl.Items and fnKey must stay index-aligned, since
                 // curSelFunctionKeyIndex indexes all three.
                 InitNewFunctionKeyParameter(name);
                 // Selecting the new item raises SelectedItemChanged, which can move
                 // curSelFunctionKeyIndex before SearchCureSelFnkey runs below.
-                Sub_Assembly3.IsSelected = true;
+                treeItem.IsSelected = true;
                 fkMfdFlag = true;
                 SearchCureSelFnkey();
                 BassSelectionFuKeySetUI(curSelFunctionKeyIndex);
@@ -1955,12 +1955,12 @@ namespace SelmeTro.TerminalConfig
                 // The group name suffix is the 1-based count at creation time, the same scheme as
                 // the key names.
                 string name = (TryFindResource("intercommic_default_grp_name") as string) + string.Format(" {0}", (grpCfg.Count + 1));
-                TreeViewItem Sub_Assembly3 = CommFunction.GetTreeView(name,
+                TreeViewItem treeItem = CommFunction.GetTreeView(name,
                                                Properties.Settings.Default.strDefaultGrpPatch, PSubActiveEnum.TITLE_ITEMS, eDisplayImageSize.IMAGE_SIZE_16);
-                tvIntercomMicGrpCtl.Items.Add(Sub_Assembly3);
-                grpCfg.Add(Sub_Assembly3);
+                tvIntercomMicGrpCtl.Items.Add(treeItem);
+                grpCfg.Add(treeItem);
                 GrpInitNewFunctionKeyParameter(name);
-                Sub_Assembly3.IsSelected = true;
+                treeItem.IsSelected = true;
                 grpMdfFlag = true;
                 // Only the first group gets its list bound here. curSelGrpIndex was updated by the
                 // selection handler that IsSelected raised.
