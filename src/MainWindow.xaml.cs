@@ -143,8 +143,8 @@ namespace SelmeTro
                     }
                     catch (Exception ex)
                     {
-                        CreateLogFiles crlCF = new CreateLogFiles();
-                        crlCF.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " + ex.StackTrace + "  " + ex.Source);
+                        CreateLogFiles errorLog = new CreateLogFiles();
+                        errorLog.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " + ex.StackTrace + "  " + ex.Source);
                     }
 
                     //窗口的标签
@@ -257,8 +257,8 @@ namespace SelmeTro
                 }
                 catch (Exception ex)
                 {
-                    CreateLogFiles crlCF = new CreateLogFiles();
-                    crlCF.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " + ex.StackTrace + "  " + ex.Source);
+                    CreateLogFiles errorLog = new CreateLogFiles();
+                    errorLog.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " + ex.StackTrace + "  " + ex.Source);
                 }
 
                 //窗口的标签
@@ -1024,8 +1024,8 @@ namespace SelmeTro
             }
             catch (Exception ex)
             {
-                CreateLogFiles crlCF = new CreateLogFiles();
-                crlCF.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " + ex.StackTrace + "  " + ex.Source);
+                CreateLogFiles errorLog = new CreateLogFiles();
+                errorLog.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " + ex.StackTrace + "  " + ex.Source);
                 loadErrorFlag = true;
             }
             finally
@@ -1350,8 +1350,8 @@ namespace SelmeTro
                 }
                 catch (Exception ex)
                 {
-                    CreateLogFiles crlCF = new CreateLogFiles();
-                    crlCF.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " + ex.StackTrace + "  " + ex.Source);
+                    CreateLogFiles errorLog = new CreateLogFiles();
+                    errorLog.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " + ex.StackTrace + "  " + ex.Source);
                 }
             }
         }
@@ -1374,8 +1374,8 @@ namespace SelmeTro
                         }
                         catch (Exception ex)
                         {
-                            CreateLogFiles crlCF = new CreateLogFiles();
-                            crlCF.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " + ex.StackTrace + "  " + ex.Source);
+                            CreateLogFiles errorLog = new CreateLogFiles();
+                            errorLog.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " + ex.StackTrace + "  " + ex.Source);
                         }
                     }
                 }

@@ -51,12 +51,12 @@ namespace SelmeTro
 
                     CCommParameter.LogInstance.WriteLog(strLog);
                 }
-                catch (Exception approach)
+                catch (Exception ex)
                 {
                     CreateLogFiles objLog = new CreateLogFiles();
-                    objLog.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, approach.ToString() + " " +
-                                                                           approach.StackTrace + "  " +
-                                                                           approach.Source);
+                    objLog.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " +
+                                                                           ex.StackTrace + "  " +
+                                                                           ex.Source);
                 }
 
             }
@@ -115,12 +115,12 @@ namespace SelmeTro
                                                 }
                                                 CCommParameter.LogInstance.WriteLog(trgLog);
                                             }
-                                            catch (Exception wwww)
+                                            catch (Exception ex)
                                             {
                                                 CreateLogFiles objLog = new CreateLogFiles();
-                                                objLog.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, wwww.ToString() + " " +
-                                                                                                    wwww.StackTrace + "  " +
-                                                                                                    wwww.Source);
+                                                objLog.ErrorLog(AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " +
+                                                                                                    ex.StackTrace + "  " +
+                                                                                                    ex.Source);
                                             }
                                         }
                                     }

@@ -1076,17 +1076,17 @@ namespace SelmeTro
             {
                 if (MessageBox.Show(this.FindResource("panel_uprogramdelalltp") as string, this.TryFindResource("pangel_TIPS") as String, MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK)
                 {
-                    int aa = 0;
-                    while (aa < timingTask.Count)
+                    int i = 0;
+                    while (i < timingTask.Count)
                     {
-                        if (timingTask[aa].TaskStatus == 0)
+                        if (timingTask[i].TaskStatus == 0)
                         {
-                            RemoveTimingTask(timingTask[aa].TaskId);
-                            aa = 0;
+                            RemoveTimingTask(timingTask[i].TaskId);
+                            i = 0;
                         }
                         else
                         {
-                            aa++;
+                            i++;
                         }
 
                     }
@@ -1388,28 +1388,28 @@ namespace SelmeTro
 
                     timingTask[treeSelItem.pPos].TimingTask.RemoveAt(treeSelItem.subPos);
                     timingTask[treeSelItem.pPos].TreeNode.Items.RemoveAt(treeSelItem.subPos);
-                    int dd = 0;
+                    int insertPos = 0;
 
-                    for (dd = 0; dd < timingTask[treeSelItem.pPos].TimingTask.Count; dd++)
+                    for (insertPos = 0; insertPos < timingTask[treeSelItem.pPos].TimingTask.Count; insertPos++)
                     {
                         // Strict comparison, so a program with the same start second goes after
                         // the existing ones.
-                        if (temp.StartupTime < timingTask[treeSelItem.pPos].TimingTask[dd].StartupTime)
+                        if (temp.StartupTime < timingTask[treeSelItem.pPos].TimingTask[insertPos].StartupTime)
                         {
-                            timingTask[treeSelItem.pPos].TimingTask.Insert(dd, temp);
-                            timingTask[treeSelItem.pPos].TreeNode.Items.Insert(dd, CommFunction.GetTreeView(progarName, Properties.Settings.Default.strDfSTIconPath, PSubActiveEnum.SUB_TITLE_ITEM, eDisplayImageSize.IMAGE_SIZE_32));
-                            (timingTask[treeSelItem.pPos].TreeNode.Items[dd] as TreeViewItem).IsSelected = true;
+                            timingTask[treeSelItem.pPos].TimingTask.Insert(insertPos, temp);
+                            timingTask[treeSelItem.pPos].TreeNode.Items.Insert(insertPos, CommFunction.GetTreeView(progarName, Properties.Settings.Default.strDfSTIconPath, PSubActiveEnum.SUB_TITLE_ITEM, eDisplayImageSize.IMAGE_SIZE_32));
+                            (timingTask[treeSelItem.pPos].TreeNode.Items[insertPos] as TreeViewItem).IsSelected = true;
                             setok = true;
                             break;
                         }
                     }
 
                     // No later program was found, so the program goes to the end.
-                    if (dd == timingTask[treeSelItem.pPos].TimingTask.Count)
+                    if (insertPos == timingTask[treeSelItem.pPos].TimingTask.Count)
                     {
                         timingTask[treeSelItem.pPos].TimingTask.Add(temp);
                         timingTask[treeSelItem.pPos].TreeNode.Items.Add(CommFunction.GetTreeView(progarName, Properties.Settings.Default.strDfSTIconPath, PSubActiveEnum.SUB_TITLE_ITEM, eDisplayImageSize.IMAGE_SIZE_32));
-                        (timingTask[treeSelItem.pPos].TreeNode.Items[dd] as TreeViewItem).IsSelected = true;
+                        (timingTask[treeSelItem.pPos].TreeNode.Items[insertPos] as TreeViewItem).IsSelected = true;
                         setok = true;
                     }
 
@@ -1417,14 +1417,14 @@ namespace SelmeTro
                     // order, because the XML entries are addressed by position.
                     if (setok == true)
                     {
-                        for (dd = 0; dd < timingTask[treeSelItem.pPos].TimingTask.Count; dd++)
+                        for (insertPos = 0; insertPos < timingTask[treeSelItem.pPos].TimingTask.Count; insertPos++)
                         {
-                            XmlOperation.RemoveTimingProgramAttribute(timingTask[treeSelItem.pPos].TimingTask[dd].ProgramName, treeSelItem.pPos);
+                            XmlOperation.RemoveTimingProgramAttribute(timingTask[treeSelItem.pPos].TimingTask[insertPos].ProgramName, treeSelItem.pPos);
                         }
 
-                        for (dd = 0; dd < timingTask[treeSelItem.pPos].TimingTask.Count; dd++)
+                        for (insertPos = 0; insertPos < timingTask[treeSelItem.pPos].TimingTask.Count; insertPos++)
                         {
-                            XmlOperation.AddTimingProgram(timingTask[treeSelItem.pPos].TimingTask[dd], timingTask[treeSelItem.pPos].TaskId);
+                            XmlOperation.AddTimingProgram(timingTask[treeSelItem.pPos].TimingTask[insertPos], timingTask[treeSelItem.pPos].TaskId);
                         }
                         UpdateUI(timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos]);
                     }
@@ -2406,12 +2406,12 @@ namespace SelmeTro
 
             if (MessageBox.Show(this.FindResource("netplayer_rmallprompt") as string, this.TryFindResource("pangel_TIPS") as String, MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
             {
-                int aa = 0;
+                int i = 0;
                 // Always removes at index 0 while items remain, since each removal shifts the rest
                 // down.
-                while (aa < timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].OutTerminalList.Count)
+                while (i < timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].OutTerminalList.Count)
                 {
-                    timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].OutTerminalList.RemoveAt(aa);
+                    timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].OutTerminalList.RemoveAt(i);
                 }
                 lbProgramTerminalCtnCtl.Content = "0";
                 XmlOperation.MdfTimingProgramAttributeTerminal(timingTask[treeSelItem.pPos].TimingTask[treeSelItem.subPos].OutTerminalList, timingTask[treeSelItem.pPos].TaskId, treeSelItem.subPos);
@@ -2984,18 +2984,18 @@ namespace SelmeTro
 
         public void StopTimingTask()
         {
-            bool zzNeedPromot = false;
+            bool needPrompt = false;
             if (!LookforSelTaskOrProgram(ref treeSelItem)||treeSelItem.pPos >= timingTask.Count)
             {
-                zzNeedPromot = true;
+                needPrompt = true;
             }
 
-            if (zzNeedPromot == false)
+            if (needPrompt == false)
             {
-                zzNeedPromot = StopCurrentRunningProgram();
+                needPrompt = StopCurrentRunningProgram();
             }
 
-            if (zzNeedPromot == true)
+            if (needPrompt == true)
             {
                 MessageBox.Show(this.TryFindResource("panel_nonetimtaskrunp") as string, this.TryFindResource("pangel_TIPS") as String, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
