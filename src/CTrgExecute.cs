@@ -377,7 +377,7 @@ namespace SelmeTro
                         int TaskCtn = 2;
                         do
                         {
-                            CommFunction.PacketAndSendTrgCmd(eServerCmd.GRP_PA_PKT_FLAG1, this.audio_type, this.trgRtp, this.trgRctpEndPoint, this.exeTrg, TrgStopGetOutputTerminalIdList());
+                            CommFunction.PacketAndSendTrgCmd(eServerCmd.SYSTEM_TRG_STOP_TRG, this.audio_type, this.trgRtp, this.trgRctpEndPoint, this.exeTrg, TrgStopGetOutputTerminalIdList());
                         }
                         while (--TaskCtn > 0);
                         if (this.trgRtp != null)

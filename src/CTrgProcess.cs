@@ -172,7 +172,7 @@ namespace SelmeTro
             {
                 if ((strMac == this.exeTrg[i].exeTrg.strMac) && (this.exeTrg[i].exeTrg.trgPoint == pos))
                 {
-                    CommFunction.PacketAndSendTrgCmd(eServerCmd.GRP_PA_PKT_FLAG1, RtpPayloadType.PCMA, this.exeTrg[i].trgRtcp, this.exeTrg[i].trgRctpEndPoint, this.exeTrg[i].exeTrg, TrgStopGetOutputTerminalIdList(this.exeTrg[i].exeTrg));
+                    CommFunction.PacketAndSendTrgCmd(eServerCmd.SYSTEM_TRG_STOP_TRG, RtpPayloadType.PCMA, this.exeTrg[i].trgRtcp, this.exeTrg[i].trgRctpEndPoint, this.exeTrg[i].exeTrg, TrgStopGetOutputTerminalIdList(this.exeTrg[i].exeTrg));
                     this.exeTrg[i].rtcpTrgRunningFlag = false;
                     this.exeTrg[i].rtpTrgRunningFlag = false;
                     this.exeTrg.RemoveAt(i);

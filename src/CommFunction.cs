@@ -721,14 +721,14 @@ namespace SelmeTro
 
                     if (cmdType == eServerCmd.GRP_STREAM_TTS)
                     {
-                        gAudBuf[pos++] = 160;
+                        gAudBuf[pos++] = (byte)eServerCmd.AUDIO_STREAM_STARTUP_MARK;
                         // Entry count for this packet. TTS entries are 3 bytes each, written
                         // little-endian into the next two bytes.
                         num = (len - 31) / 3;
                     }
                     else
                     {
-                        gAudBuf[pos++] = 161;
+                        gAudBuf[pos++] = (byte)eServerCmd.AUDIO_STREAM_RTCP_STOP_MARK;
                         // Non-TTS entries are 2 bytes each.
                         num = (len - 26) / 2;
                     }
