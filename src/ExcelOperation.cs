@@ -77,11 +77,11 @@ namespace SelmeTro
 
         /// <summary>
         /// 打开Excel文件准备写入。
-        /// createNew = true: a new empty workbook replaces the file when CloseXeclFils saves it.
+        /// createNew = true: a new empty workbook replaces the file when CloseExcelFile saves it.
         /// createNew = false: an existing file is loaded and sheets are added to it (a sheet of the
         /// same name is replaced); a missing file starts a new workbook.
         /// </summary>
-        public void OpenXeclFile(bool createNew)
+        public void OpenExcelFile(bool createNew)
         {
             CloseWorkbook();
             if (!createNew && File.Exists(fileName))
@@ -98,7 +98,7 @@ namespace SelmeTro
         /// <summary>
         /// 保存并关闭Excel文件（OpenXeclFile之后调用）
         /// </summary>
-        public void CloseXeclFils()
+        public void CloseExcelFile()
         {
             if (workbook == null)
             {
@@ -214,7 +214,7 @@ namespace SelmeTro
             workbook = CreateWorkbook();
             writeMode = true;
             WriteTable(dt, sheetName, false);
-            CloseXeclFils();
+            CloseExcelFile();
         }
 
         /// <summary>
@@ -340,7 +340,7 @@ namespace SelmeTro
         {
             if (workbook == null || !writeMode)
             {
-                OpenXeclFile(false);
+                OpenExcelFile(false);
             }
         }
 
@@ -499,7 +499,7 @@ namespace SelmeTro
             }
             if (disposing)
             {
-                // Anything not saved with CloseXeclFils is dropped.
+                // Anything not saved with CloseExcelFile is dropped.
                 CloseWorkbook();
             }
             disposed = true;

@@ -2015,10 +2015,10 @@ namespace SelmeTro
                     viewTimingPage.RemoveAllTimingTask();
                     break;
                 case eOperationType.IMPORT_TIMING_TASK:
-                    viewTimingPage.ImportTimingProgramFromExcl();
+                    viewTimingPage.ImportTimingProgramFromExcel();
                     break;
                 case eOperationType.EXPORT_TIMING_TASK:
-                    viewTimingPage.ExportTimingProgramFromExcl();
+                    viewTimingPage.ExportTimingProgramToExcel();
                     break;
             }
         }

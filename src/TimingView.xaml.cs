@@ -3316,7 +3316,7 @@ namespace SelmeTro
             return false;
         }
 
-        public void ExportTimingProgramFromExcl()
+        public void ExportTimingProgramToExcel()
         {
             if (timingTask.Count == 0)
             {
@@ -3554,7 +3554,7 @@ namespace SelmeTro
         /// The import window raises AddTaskHandlerMsg and AddProgramHandlerMsg for each row; the
         /// handlers above add tasks and programs as those events arrive.
         /// </summary>
-        public void ImportTimingProgramFromExcl()
+        public void ImportTimingProgramFromExcel()
         {
             List<string> importInfoList = new List<string>();
 

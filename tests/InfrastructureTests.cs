@@ -106,10 +106,10 @@ namespace SelmeTro.Tests
                 songs.Rows.Add("2", "bell.wav");
                 using (ExcelOperation eHelper = new ExcelOperation(file))
                 {
-                    eHelper.OpenXeclFile(true);
+                    eHelper.OpenExcelFile(true);
                     eHelper.AddSheetAndContext(dt, "TimingTasks", "Tracks", "Terminals");
                     eHelper.AddSheetAndWSongTerminal(songs, "Tracks1-1", false);
-                    eHelper.CloseXeclFils();
+                    eHelper.CloseExcelFile();
                 }
 
                 // As TimingImportThread reads them: the program sheet, then the sheet a cell names.

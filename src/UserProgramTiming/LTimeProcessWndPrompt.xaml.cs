@@ -661,7 +661,7 @@ namespace SelmeTro.UserProgramTiming
 
                     // Opens or creates the workbook with ExcelOperation before any sheet is added;
                     // the finally below closes it on every path.
-                    eHelper.OpenXeclFile(true);
+                    eHelper.OpenExcelFile(true);
 
                     int ilumn;
                     DataTable dt = new DataTable();
@@ -781,8 +781,8 @@ namespace SelmeTro.UserProgramTiming
                 finally
                 {
                     // The file is closed before success is judged, so a failure while saving still
-                    // counts as success here unless CloseXeclFils throws.
-                    eHelper.CloseXeclFils();
+                    // counts as success here unless CloseExcelFile throws.
+                    eHelper.CloseExcelFile();
                 }
 
                 if (false == errFlag)
