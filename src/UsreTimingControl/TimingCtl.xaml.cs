@@ -88,24 +88,24 @@ namespace SelmeTro.UsreTimingControl
             string[] tempSta = str.Split(' ');
             DateTime ymd;
 
-            int timeVal = 0;
-            int montVal = 0;
-            int dayVal = 0;
+            int hourVal = 0;
+            int minuteVal = 0;
+            int secondVal = 0;
             string[] hmsSta = tempSta[0].Split(':');
 
             if (DateTime.TryParse(tempSta[1], out ymd) == false)
                 return true;
 
-            if (hmsSta.Length < 3 || int.TryParse(hmsSta[0], out timeVal) == false)
+            if (hmsSta.Length < 3 || int.TryParse(hmsSta[0], out hourVal) == false)
                 return true;
 
-            if (int.TryParse(hmsSta[1], out montVal) == false)
+            if (int.TryParse(hmsSta[1], out minuteVal) == false)
                 return true;
 
-            if (int.TryParse(hmsSta[2], out dayVal) == false)
+            if (int.TryParse(hmsSta[2], out secondVal) == false)
                 return true;
 
-            if (timeVal > 23 || montVal > 59 || dayVal > 59)
+            if (hourVal > 23 || minuteVal > 59 || secondVal > 59)
                 return true;
 
             // indexPos is set before each field is written, because the TextChanged check picks
@@ -126,18 +126,18 @@ namespace SelmeTro.UsreTimingControl
         {
             // dateTime is always in the default format, so this parse needs no validation.
             string[] tempSta = dateTime.Split(' ');
-            string[] ymdSta = tempSta[0].Split(':');
+            string[] hmsSta = tempSta[0].Split(':');
 
             dpickerCtl.Text = tempSta[1];
 
             indexPos = eMdfTimeIndex.MDF_HOUR;
-            tboxHourCtl.Text = string.Format("{0:D2}", int.Parse(ymdSta[0]));
+            tboxHourCtl.Text = string.Format("{0:D2}", int.Parse(hmsSta[0]));
 
             indexPos = eMdfTimeIndex.MDF_MINUTE;
-            tboxMinuteCtl.Text = string.Format("{0:D2}", int.Parse(ymdSta[1]));
+            tboxMinuteCtl.Text = string.Format("{0:D2}", int.Parse(hmsSta[1]));
 
             indexPos = eMdfTimeIndex.MDF_SEC;
-            tboxSecCtl.Text = string.Format("{0:D2}", int.Parse(ymdSta[2]));
+            tboxSecCtl.Text = string.Format("{0:D2}", int.Parse(hmsSta[2]));
 
         }
 
