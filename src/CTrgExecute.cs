@@ -25,7 +25,7 @@ namespace SelmeTro
 
         private readonly int packetLen = 1024;
 
-        private int sampling_fre;
+        private int rtpTimestamp;
 
         /// <summary>
         /// RTP报文序列号，占16位，每包加1
@@ -73,7 +73,7 @@ namespace SelmeTro
         {
             localIP = ipadr;
             exeTrg = trg;
-            sampling_fre = 0;
+            rtpTimestamp = 0;
             sqn = 100;
             rtpPacket = new RtpPacket();
         }
@@ -340,9 +340,9 @@ namespace SelmeTro
                                     // The RTP timestamp moves on by 160 for each packet no matter
                                     // how many bytes that packet holds, and the counter carries
                                     // over from one tune to the next.
-                                    this.sampling_fre += 160;
+                                    this.rtpTimestamp += 160;
                                     //package rtp data
-                                    txBuf = this.rtpPacket.TakekRtpPacket(this.audio_type, this.sqn++, this.sampling_fre, this.txBuf, remainderDataLen);
+                                    txBuf = this.rtpPacket.TakekRtpPacket(this.audio_type, this.sqn++, this.rtpTimestamp, this.txBuf, remainderDataLen);
                                     this.trgRtp.Send(txBuf, txBuf.Length, this.trgRtpEndPoint);
 
                                     //keep the first complete rtp packet of a non-mp3 stream for reissuing

@@ -80,7 +80,7 @@ namespace SelmeTro
         private int dymic_ctn = 0;               //切歌或者WAV文件播放结束计数
         private bool upOrDwTuneFlag = false;
         //语音流参数
-        private int sampling_fre = 0;               //音频采样帧
+        private int rtpTimestamp = 0;               //音频采样帧
         private int sqn=100;
         public CNetPlayTaskParam comParam;
         public ObservableCollection<string> tuneNameList;
@@ -261,16 +261,16 @@ namespace SelmeTro
                             // Each RTP packet advances the timestamp by 160 and the sequence
                             // number by 1, regardless of packet length. The extra samepleBuf3
                             // packet gets its own step.
-                            sampling_fre += 160;//set timestamp
-                            txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.PCMU, sqn++, sampling_fre, samepleBuf1, comParam.attirbule.fmt.samplePktLen);
+                            rtpTimestamp += 160;//set timestamp
+                            txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.PCMU, sqn++, rtpTimestamp, samepleBuf1, comParam.attirbule.fmt.samplePktLen);
                             sendFlags = false;
                             comParam.playRtpTx.Send(txBuf, txBuf.Length, comParam.ipEndRtpPoint);
 
                             if(jump_toFlag)
                             {
                                 jump_toFlag = false;
-                                sampling_fre += 160;//set timestamp
-                                txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.PCMU, sqn++, sampling_fre, samepleBuf3, comParam.attirbule.fmt.samplePktLen);
+                                rtpTimestamp += 160;//set timestamp
+                                txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.PCMU, sqn++, rtpTimestamp, samepleBuf3, comParam.attirbule.fmt.samplePktLen);
                                 comParam.playRtpTx.Send(txBuf, txBuf.Length, comParam.ipEndRtpPoint);
                                
                             }
@@ -346,16 +346,16 @@ namespace SelmeTro
                             }
                         }
 
-                        sampling_fre += 160;//set timestamp
-                        txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.PCMU, sqn++, sampling_fre, samepleBuf2, comParam.attirbule.fmt.samplePktLen);
+                        rtpTimestamp += 160;//set timestamp
+                        txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.PCMU, sqn++, rtpTimestamp, samepleBuf2, comParam.attirbule.fmt.samplePktLen);
                         sendFlags = true;
                         comParam.playRtpTx.Send(txBuf, txBuf.Length, comParam.ipEndRtpPoint);
 
                         if (jump_toFlag)
                         {
                             jump_toFlag = false;
-                            sampling_fre += 160;//set timestamp
-                            txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.PCMU, sqn++, sampling_fre, samepleBuf3, comParam.attirbule.fmt.samplePktLen);
+                            rtpTimestamp += 160;//set timestamp
+                            txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.PCMU, sqn++, rtpTimestamp, samepleBuf3, comParam.attirbule.fmt.samplePktLen);
                             comParam.playRtpTx.Send(txBuf, txBuf.Length, comParam.ipEndRtpPoint);
 
                         }
@@ -575,7 +575,7 @@ namespace SelmeTro
             listbTuneListCtl.AddHandler(UIElement.MouseRightButtonDownEvent, new MouseButtonEventHandler(listbTuneListCtl_MouseRightButtonDown), true);
 
             //语音流参数
-            sampling_fre = 0;               //音频采样帧
+            rtpTimestamp = 0;               //音频采样帧
 
             lbVolValueCtlDsp.Visibility = System.Windows.Visibility.Hidden;
             if (npParm != null)//初始化音频数据

@@ -53,7 +53,7 @@ namespace SelmeTro.UserProgramTiming
         public IPEndPoint tRtcpEndPoint = null;
         private bool rtpPPRunningFlag = false;     //Rtp发送线程运行标记
         public string programName = null;
-        private int sampling_fre = 0;
+        private int rtpTimestamp = 0;
         public event ProgramExeStHandlerMsg exeStHandlerMsg = null;//定时任务状态消息代理相应事件
         /// <summary>
         /// The RTP sequence number starts at 100 and grows by one per packet. It is never reset
@@ -114,7 +114,7 @@ namespace SelmeTro.UserProgramTiming
             CAudioCapRec.getOutputDevice();  //获取输出音频渲染设备列表
             rtpPacket = new RtpPacket();
             byteData = new byte[file_pkt_len];
-            sampling_fre = 0;
+            rtpTimestamp = 0;
             sqn = 100;
         }
         /// <summary>
@@ -522,7 +522,7 @@ namespace SelmeTro.UserProgramTiming
                 try
                 {
                     bool firstPktFlag = true;
-                    int filelength;
+                    int bitRateKbps;
                     int fileSize;
                     int txPktCtn = 0;
                     int pktCtn = 0;
@@ -545,27 +545,27 @@ namespace SelmeTro.UserProgramTiming
 
                     //启动广播后延迟900ms
                     Thread.Sleep(eqtch_fpkt_delay_const);
-                    string strSong = null;
+                    string bitRateDigits = null;
                     // Keeps only the digits of the bitrate text. For example, "128kbps" gives 128.
-                    // Text without digits leaves filelength at 0.
+                    // Text without digits leaves bitRateKbps at 0.
                     char[] bitRateCh = new char[userTContext.PlaySongList[TuneIndex].BitRate.Length];
                     bitRateCh = this.userTContext.PlaySongList[TuneIndex].BitRate.ToCharArray();   //[0]一般都是> = '1' && <= '9'
 
                     for (int j1 = 0; j1 < this.userTContext.PlaySongList[TuneIndex].BitRate.Length; j1++)
                     {
                         if (bitRateCh[j1] >= '0' && bitRateCh[j1] <= '9')
-                            strSong = strSong + bitRateCh[j1].ToString();
+                            bitRateDigits = bitRateDigits + bitRateCh[j1].ToString();
                     }
 
-                    int.TryParse(strSong, out filelength);       //字符转整数,主要目的是获取比特率
-                    pktCtn = filelength * 1000 >> 13;   //比特率除以8 得出每秒包数量 进而得出每秒拷贝的文件长度
+                    int.TryParse(bitRateDigits, out bitRateKbps);       //字符转整数,主要目的是获取比特率
+                    pktCtn = bitRateKbps * 1000 >> 13;   //比特率除以8 得出每秒包数量 进而得出每秒拷贝的文件长度
                     int.TryParse(this.userTContext.PlaySongList[TuneIndex].Size, out fileSize);  //获取音乐文件单位为byte
-                    if (filelength % this.file_pkt_len > 0)
+                    if (bitRateKbps % this.file_pkt_len > 0)
                         pktCtn++;
                     // For 128 kbps, txPktCtn is 128 >> 3 = 16. The remainder is rounded up only
                     // when it is above 4.
-                    txPktCtn = filelength >> 3;                        //8个数据包一个包头
-                    if ((filelength & 7) > 4)
+                    txPktCtn = bitRateKbps >> 3;                        //8个数据包一个包头
+                    if ((bitRateKbps & 7) > 4)
                         txPktCtn++;
 
                     // For 128 kbps this gives 16384 / 16 = 1024 ms per 16 KB burst, about 16 000
@@ -600,8 +600,8 @@ namespace SelmeTro.UserProgramTiming
                                 len = fs.Read(byteData, 0, file_pkt_len);
                                 // The RTP timestamp advances 160 per packet, whatever the packet's
                                 // byte count.
-                                sampling_fre = sampling_fre + 160;
-                                this.txBuf = this.rtpPacket.TakekRtpPacket(this.audio_type == RtpPayloadType.MP3 ? RtpPayloadType.VOICE_MAIN_SPEAK_MP3 : RtpPayloadType.VOICE_MAIN_SPEAK_WAV, sqn++, this.sampling_fre, this.byteData, (int)len);
+                                rtpTimestamp = rtpTimestamp + 160;
+                                this.txBuf = this.rtpPacket.TakekRtpPacket(this.audio_type == RtpPayloadType.MP3 ? RtpPayloadType.VOICE_MAIN_SPEAK_MP3 : RtpPayloadType.VOICE_MAIN_SPEAK_WAV, sqn++, this.rtpTimestamp, this.byteData, (int)len);
                                 this.timeTxRtp.Send(this.txBuf, this.txBuf.Length, this.tRtpEndPoint);
                                 if (firstPktFlag)
                                 {
@@ -746,14 +746,14 @@ namespace SelmeTro.UserProgramTiming
                                 }
                             }
                             //开始发送来自1通道的数据包
-                            sampling_fre = sampling_fre + 160;      //发送频率，以RTP时间基计数 timeOffset
-                            txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.VOICE_MAIN_SPEAK_RAW, sqn++, sampling_fre, samepleBuf1, sampleFmt.samplePktLen); //发送一个包
+                            rtpTimestamp = rtpTimestamp + 160;      //发送频率，以RTP时间基计数 timeOffset
+                            txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.VOICE_MAIN_SPEAK_RAW, sqn++, rtpTimestamp, samepleBuf1, sampleFmt.samplePktLen); //发送一个包
                             timeTxRtp.Send(txBuf, txBuf.Length, tRtpEndPoint);
                             if (last_flag)
                             {
                                 last_flag = false;
-                                sampling_fre = sampling_fre + 160;
-                                txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.VOICE_MAIN_SPEAK_RAW, sqn++, sampling_fre, samepleBuf3, sampleFmt.samplePktLen); //发送一个包
+                                rtpTimestamp = rtpTimestamp + 160;
+                                txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.VOICE_MAIN_SPEAK_RAW, sqn++, rtpTimestamp, samepleBuf3, sampleFmt.samplePktLen); //发送一个包
                                 timeTxRtp.Send(txBuf, txBuf.Length, tRtpEndPoint);
                             }
                             if (writeHeadFlag)
@@ -807,14 +807,14 @@ namespace SelmeTro.UserProgramTiming
                                 }
                             }
                             //开始发送来自2通道的数据包
-                            sampling_fre = sampling_fre + 160;
-                            txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.VOICE_MAIN_SPEAK_RAW, sqn++, sampling_fre, samepleBuf2, sampleFmt.samplePktLen); //发送一个包
+                            rtpTimestamp = rtpTimestamp + 160;
+                            txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.VOICE_MAIN_SPEAK_RAW, sqn++, rtpTimestamp, samepleBuf2, sampleFmt.samplePktLen); //发送一个包
                             timeTxRtp.Send(txBuf, txBuf.Length, tRtpEndPoint);
                             if (last_flag)
                             {
                                 last_flag = false;
-                                sampling_fre = sampling_fre + 160;
-                                txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.VOICE_MAIN_SPEAK_RAW, sqn++, sampling_fre, samepleBuf3, sampleFmt.samplePktLen); //发送一个包
+                                rtpTimestamp = rtpTimestamp + 160;
+                                txBuf = rtpPacket.TakekRtpPacket(RtpPayloadType.VOICE_MAIN_SPEAK_RAW, sqn++, rtpTimestamp, samepleBuf3, sampleFmt.samplePktLen); //发送一个包
                                 timeTxRtp.Send(txBuf, txBuf.Length, tRtpEndPoint);
                             }
 
