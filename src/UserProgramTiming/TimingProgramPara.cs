@@ -259,34 +259,34 @@ namespace SelmeTro.UserProgramTiming
         /// </summary>
         public void TimePacketAndSendStartupPlayCmd(eServerCmd cmd, byte[] eqt_num_array) //包启动播放命令，借用串口缓存，串口打开过则进行音频流控制，只到网络异常后启动
         {
-            int i, c, cc, ccc;
+            int i, sendRepeat, packetCount, packetIndex;
             int clen = eqt_num_array.Count<byte>();
-            int rp, tmp, ptr;
-            int ssend;
+            int packetLen, terminalCount, ptr;
+            int entryBytesPerPacket;
             if (cmd == eServerCmd.AUDIO_STREAM_STARTUP_MARK)
-                ssend = 1368;
+                entryBytesPerPacket = 1368;
             else
-                ssend = 1374;
+                entryBytesPerPacket = 1374;
 
             // Rounds the packet count up. An empty list still yields one packet that carries only
             // the header, with a count of 0.
-            cc = (clen + (cmd == eServerCmd.AUDIO_STREAM_STARTUP_MARK ? 31 : 26)) / 1400;
+            packetCount = (clen + (cmd == eServerCmd.AUDIO_STREAM_STARTUP_MARK ? 31 : 26)) / 1400;
             if ((clen + (cmd == eServerCmd.AUDIO_STREAM_STARTUP_MARK ? 31 : 26)) % 1400 > 0)
-                cc += 1;
-            for (ccc = 0; ccc < cc; ccc++)
+                packetCount += 1;
+            for (packetIndex = 0; packetIndex < packetCount; packetIndex++)
             {
                 i = 0;
-                if (ccc + 1 == cc)
+                if (packetIndex + 1 == packetCount)
                 {
                     // The last packet is sized to the remaining entries plus the header. Earlier
                     // packets are always a full 1400 bytes.
-                    rp = clen - ccc * ssend + (cmd == eServerCmd.AUDIO_STREAM_STARTUP_MARK ? 31 : 26);
+                    packetLen = clen - packetIndex * entryBytesPerPacket + (cmd == eServerCmd.AUDIO_STREAM_STARTUP_MARK ? 31 : 26);
                 }
                 else
                 {
-                    rp = 1400;
+                    packetLen = 1400;
                 }
-                Byte[] rbuf = new Byte[rp];
+                Byte[] rbuf = new Byte[packetLen];
                 rbuf[i++] = 0x5a;
                 rbuf[i++] = 0xa5;
                 rbuf[i++] = 0;
@@ -297,12 +297,12 @@ namespace SelmeTro.UserProgramTiming
                 rbuf[i++] = 4;
                 rbuf[i++] = (byte)cmd;
                 if (cmd == eServerCmd.AUDIO_STREAM_STARTUP_MARK)
-                    tmp = (rp - 31) / 3;
+                    terminalCount = (packetLen - 31) / 3;
                 else
-                    tmp = (rp - 26) >> 1;
+                    terminalCount = (packetLen - 26) >> 1;
 
-                rbuf[i++] = (byte)tmp; // 终端数量       1个终端分配2个字节 
-                rbuf[i++] = (byte)(tmp >> 8); // 终端数量
+                rbuf[i++] = (byte)terminalCount; // 终端数量       1个终端分配2个字节 
+                rbuf[i++] = (byte)(terminalCount >> 8); // 终端数量
                 IpaddressToByte(userTContext.GrpIP, ref rbuf, i);         //播放音乐组地址     4个字节
                 i = i + 4;
                 rbuf[i++] = (byte)(userTContext.GrpPort);    //2个字节端口号   1
@@ -330,10 +330,10 @@ namespace SelmeTro.UserProgramTiming
                     rbuf[i++] = 0;
                 }
                 if (cmd == eServerCmd.AUDIO_STREAM_STARTUP_MARK)
-                    ptr = tmp * 3;
+                    ptr = terminalCount * 3;
                 else
-                    ptr = tmp << 1;
-                Array.Copy(eqt_num_array, ssend * ccc, rbuf, i, ptr);
+                    ptr = terminalCount << 1;
+                Array.Copy(eqt_num_array, entryBytesPerPacket * packetIndex, rbuf, i, ptr);
                 // Startup goes out twice per call on the shared group socket to grpEP. Callers
                 // call this four times, so each startup is sent 8 times in all.
                 if (cmd == eServerCmd.AUDIO_STREAM_STARTUP_MARK) //启动播放时发送2次
@@ -341,11 +341,11 @@ namespace SelmeTro.UserProgramTiming
                     try
                     {
                         {
-                            c = 2;
+                            sendRepeat = 2;
                             do
                             {
                                 CCommParameter.gGrpFullDuplex.Send(rbuf, rbuf.Length, CCommParameter.grpEP);
-                            } while (--c > 0);
+                            } while (--sendRepeat > 0);
                         }
                     }
                     catch
