@@ -697,19 +697,19 @@ namespace SelmeTro.UserProgramTiming
                     {
                         if (ptr + len < sampleFmt.samplePktLen)              // 有效数据量没超过包的长度, 增加缓存
                         {
-                            Array.Copy(sbuf, 0, samepleBuf1, ptr, (int)len);
-                            ptr += (int)len;
+                            Array.Copy(sbuf, 0, samepleBuf1, ptr, len);
+                            ptr += len;
                         }
                         else                                                    //至少填满一个包长度的数据
                         {
                             // Example with samplePktLen 320, ptr 100 and len 500: ctn is 220,
                             // which fills buffer 1. The remaining 280 bytes go to buffer 2 and ptr
                             // becomes 280.
-                            ctn = (int)(sampleFmt.samplePktLen - ptr);          //ctn 为输入数据偏移量ptr 后面未添加的数据大小，
+                            ctn = sampleFmt.samplePktLen - ptr;          //ctn 为输入数据偏移量ptr 后面未添加的数据大小，
                             Array.Copy(sbuf, 0, samepleBuf1, ptr, ctn);       //添加ctn长度的数据
                             if (ptr + len > sampleFmt.samplePktLen)           //ptr+len 是总的数据量伸出超过包大小，
                             {
-                                ptr = (int)len - ctn;
+                                ptr = len - ctn;
                                 // Example with samplePktLen 320, ptr 0 and len 640: the leftover
                                 // equals one packet and is not above samplePktLen, so it goes to
                                 // buffer 2 and is not sent as an extra packet.
@@ -717,12 +717,12 @@ namespace SelmeTro.UserProgramTiming
                                 {
                                     ptr -= sampleFmt.samplePktLen;
                                     Array.Copy(sbuf, (int)(ctn + sampleFmt.samplePktLen), samepleBuf2, 0, ptr > sampleFmt.samplePktLen ? sampleFmt.samplePktLen : ptr);
-                                    Array.Copy(sbuf, (int)(ctn), samepleBuf3, 0, sampleFmt.samplePktLen);
+                                    Array.Copy(sbuf, ctn, samepleBuf3, 0, sampleFmt.samplePktLen);
                                     last_flag = true;
                                 }
                                 else
                                 {
-                                    Array.Copy(sbuf, (int)ctn, samepleBuf2, 0, ptr);
+                                    Array.Copy(sbuf, ctn, samepleBuf2, 0, ptr);
                                 }
                                 //buffer 满了之后交换缓冲区编号
                             }
@@ -767,28 +767,28 @@ namespace SelmeTro.UserProgramTiming
                     {
                         if (ptr + len < sampleFmt.samplePktLen)
                         {
-                            Array.Copy(sbuf, 0, samepleBuf2, ptr, (int)len);
-                            ptr += (int)len;
+                            Array.Copy(sbuf, 0, samepleBuf2, ptr, len);
+                            ptr += len;
                         }
                         else                                                //填满了2号通道的包长度大小
                         {
-                            ctn = (int)(sampleFmt.samplePktLen - ptr);      //1通道buf2通道即将写入总的长度
+                            ctn = sampleFmt.samplePktLen - ptr;      //1通道buf2通道即将写入总的长度
                             Array.Copy(sbuf, 0, samepleBuf2, ptr, ctn);     //拷贝数据
                             // Unlike the buffer 1 branch, this branch checks >=. An exact fill
                             // sets ptr to len − ctn, which is 0 here.
                             if (ptr + len >= sampleFmt.samplePktLen)        //环形缓存拷贝越界
                             {
-                                ptr = (int)len - ctn;
+                                ptr = len - ctn;
                                 if (ptr > sampleFmt.samplePktLen)
                                 {
                                     ptr -= sampleFmt.samplePktLen;
                                     Array.Copy(sbuf, (int)(ctn + sampleFmt.samplePktLen), samepleBuf1, 0, ptr > sampleFmt.samplePktLen ? sampleFmt.samplePktLen : ptr);
-                                    Array.Copy(sbuf, (int)(ctn), samepleBuf3, 0, sampleFmt.samplePktLen);
+                                    Array.Copy(sbuf, ctn, samepleBuf3, 0, sampleFmt.samplePktLen);
                                     last_flag = true;
                                 }
                                 else
                                 {
-                                    Array.Copy(sbuf, (int)ctn, samepleBuf1, 0, ptr);
+                                    Array.Copy(sbuf, ctn, samepleBuf1, 0, ptr);
                                 }
                             }
                             else
@@ -902,7 +902,7 @@ namespace SelmeTro.UserProgramTiming
             ctn = 0;
             ptr = 0;
             which_buf = 0;
-            (this.audioCap as CAudioCapRec).capSample(this.userTContext.SIndex == 1 ? CAudioCapRec.CapDevices[this.userTContext.SourceDevDscIndex] : CAudioCapRec.RenderDevices[this.userTContext.SourceDevDscIndex], this.userTContext.SIndex == 1 ? ECaptureMode.Capture : ECaptureMode.LoopbackCapture, sampleFmt);
+            this.audioCap.capSample(this.userTContext.SIndex == 1 ? CAudioCapRec.CapDevices[this.userTContext.SourceDevDscIndex] : CAudioCapRec.RenderDevices[this.userTContext.SourceDevDscIndex], this.userTContext.SIndex == 1 ? ECaptureMode.Capture : ECaptureMode.LoopbackCapture, sampleFmt);
         }
         /// <summary>
         /// 采集结束事件响应，未实现内容
