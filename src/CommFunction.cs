@@ -299,7 +299,7 @@ namespace SelmeTro
                 EqtDevType = 0;
             }
 
-            //（2017年6月后版本新加）（只针对解码器）
+            //（只针对解码器）
             if (UpDataProType == (int)ePTApplicationType.PT_TALKBACK && EqtDevType == (int)DVP9000EquipmentType.DVP_ZONE8)
             {
                 if (!byte.TryParse(eqtInfo[6], out modelSupport))
@@ -1548,7 +1548,7 @@ namespace SelmeTro
 
                     gTxBuf[index++] = terInfo.EqBassf;
                     gTxBuf[index++] = terInfo.EqTrebf;
-                    gTxBuf[index++] = terInfo.EqtVolume;//01.30
+                    gTxBuf[index++] = terInfo.EqtVolume;
 
                     gTxBuf[index++] = terInfo.decoderCfg.CallGain;
                     gTxBuf[index++] = terInfo.decoderCfg.CallSpGain;
@@ -1563,7 +1563,7 @@ namespace SelmeTro
 
                     gTxBuf[index++] = terInfo.phoneInterfce.CallGain;
 
-                    gTxBuf[index++] = terInfo.EqtVolume;//01.30
+                    gTxBuf[index++] = terInfo.EqtVolume;
 
                     gTxBuf[index++] = terInfo.phoneInterfce.TerminalVol;
                 }
@@ -1979,7 +1979,7 @@ namespace SelmeTro
 
                 Encoding.Default.GetBytes(tfp.name).CopyTo(gTxBuf, index);
             }
-            else if (tfp.cmdType == eServerCmd.GRP_STREAM_TFIRE)//03.21
+            else if (tfp.cmdType == eServerCmd.GRP_STREAM_TFIRE)
             {
                 gTxBuf[index++] = (byte)tfp.pktCtn;
                 gTxBuf[index++] = (byte)(tfp.pktCtn >> 8);

@@ -89,7 +89,7 @@ namespace SelmeTro
         /// TRG_SERVER_TYPE is 1 and collides with other members set to 1.
         /// </summary>
         TRG_SERVER_TYPE             =   1,           //服务器类型
-    }//结束添加 触发源枚举类型
+    }// 触发源枚举类型
 
     /// <summary>
     /// 触发配置修改类型

@@ -14,7 +14,7 @@ namespace SelmeTro
         RM_MIC_UP_PROMPT_FLAG           = 0x01 << 1,    //语音提示配置更新标志
         RM_MIC_UP_WORK_ST_FLAG          = 0x01 << 0,    //工作状况主动更新标志
 
-    }//结束添加 远程话筒状态
+    }// 远程话筒状态
 
 
     /// <summary>
@@ -32,6 +32,6 @@ namespace SelmeTro
         INTERCOM_NOT_ACK    = 0x01 << 4,    //无人应答
         INTERCOM_BUSY       = 0x01 << 5,    //正在通话
         INTERCOM_CANCEL     = 0x01 << 6,    //取消呼叫
-    }//结束添加 多国语言提示配置标志位
+    }// 多国语言提示配置标志位
 
 }

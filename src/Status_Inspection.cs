@@ -19,7 +19,7 @@ namespace SelmeTro
         /// </summary>
         FIRE_PANEL_CH16_QT          = 16,              //16通道
         FIRE_PANEL_CH32_QT          = 32,              //32通道
-    }//结束添加 火灾接口状态
+    }// 火灾接口状态
 
     /// <summary>
     /// 壁挂终端状态
@@ -35,7 +35,7 @@ namespace SelmeTro
         HANGING_UP_EQT_WORK_MODE_FLAG   = 0x01 << 3,   //工作模式更新标志
         HANGING_UP_LOCAL_VTB_VOL_FLAG   = 0x01 << 4,   //本地音量更新标志
         HANGING_UP_EQT_TRG_CFG_FLAG     = 0x01 << 5,   //触发配置更新标志
-    }//结束添加 壁挂终端状态
+    }// 壁挂终端状态
 
     /// <summary>
     /// 对讲话筒功能键类型
@@ -55,7 +55,7 @@ namespace SelmeTro
         /// Upper limit on SD card audio entries, 200.
         /// </summary>
         INTERCOM_SD_TUNE_MAX_QT     = 200,             //SD卡音频最大数目
-    }//结束添加 对讲话筒功能键类型
+    }// 对讲话筒功能键类型
 
     /// <summary>
     /// 对讲话筒状态
@@ -75,7 +75,7 @@ namespace SelmeTro
         MIC_UP_MODE_FLAG            = 0x01 << 1,       //本地工作模式更新标志
         MIC_UP_WORK_ST_FLAG         = 0x01 << 0,       //工作状况主动更新标志
 
-    }//结束添加 对讲话筒状态
+    }// 对讲话筒状态
 
     /// <summary>
     /// 对讲话筒工作模式（按位读写）
@@ -92,7 +92,7 @@ namespace SelmeTro
        DHCP_CTL_DISABLE         = 0x01,		       //0：开启    1：禁用
         //Server端模式
        SERVER_MODE_ENABLE       = 0x01,		       //0：Server服务器禁用，接收主Server服务器参数设置   1：Server服务器启动设置
-    }//结束添加 对讲话筒工作模式
+    }// 对讲话筒工作模式
 
     public enum eIntercomPanel
     {
@@ -151,7 +151,7 @@ namespace SelmeTro
         /// </summary>
         MAX_FN_QT                   = 12,              //功能键最大数目
         MAX_FN_TUNE_INDEX_QT        = 200,             //功能键音频索引最大数目
-    }//结束添加 远程话筒功能键类型
+    }// 远程话筒功能键类型
 
     /// <summary>
     /// 集成音响状态
@@ -163,7 +163,7 @@ namespace SelmeTro
         /// </summary>
         SMA_UP_WORK_ST              = 0x01 << 0,       //工作状况主动更新标志
         EQT_CFG_FLAG                = 0x01 << 1,       //设备配置更新标志
-    }//结束添加 集成音响状态
+    }// 集成音响状态
 
     /// <summary>
     /// 设备在线离线判断

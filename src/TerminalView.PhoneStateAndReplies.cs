@@ -893,7 +893,7 @@ namespace SelmeTro
                         player.comParam.attirbule.playMode = 0;
                     }
 
-                    player.NetTaskCtl_Loaded();//调试改进 
+                    player.NetTaskCtl_Loaded(); 
 
                     player.comParam.attirbule.source = 0;
                     player.comParam.attirbule.sourceIndex = 0;

@@ -672,7 +672,7 @@ namespace SelmeTro
                     continue;
                 }
 
-                //dev02-12: first remove child node(MUST before terminalGroup[i].GrpTerminalInfo.RemoveAt(n)
+                // First remove child node(MUST before terminalGroup[i].GrpTerminalInfo.RemoveAt(n)
                 XmlOperation.SubbTerminalGrpSubNode(eqtid.ToString(), spcifygrpIndex);
 
                 CommFunction.terminalGroup[spcifygrpIndex].TreeNode.Items.RemoveAt(count);        //remove children item;

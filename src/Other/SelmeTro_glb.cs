@@ -12,7 +12,7 @@ namespace SelmeTro.Other
         /// </summary>
         WND_NORMAL_HIGHT = 85,
 
-    }//结束添加 固件下载窗口高度
+    }// 固件下载窗口高度
 
     /// <summary>
     /// 音频文件窗口高度
@@ -24,5 +24,5 @@ namespace SelmeTro.Other
         /// </summary>
         AUDIO_FILES_WND_NORMAL_HIGHT    =   463,
         AUDIO_FILES_WND_RUN_HIGHT       =   705,
-    }//结束添加 音频文件窗口高度
+    }// 音频文件窗口高度
 }

@@ -391,7 +391,7 @@ namespace SelmeTro.Other
                             }
                         }
 
-                        Thread.Sleep(100);//改成检测触发前前一步传输没有出错就触发，已经处理
+                        Thread.Sleep(100);
 
                         if (waitOK)
                         {

@@ -105,7 +105,7 @@ namespace SelmeTro.SysCfg
 
                 try
                 {
-                    /// comment 20190111 log for inc bar progress , display the eqt info 
+                    // inc bar progress , display the eqt info 
                     this.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(
                         delegate
                         {
@@ -120,7 +120,7 @@ namespace SelmeTro.SysCfg
                     // ID and IP modes skip terminals that already have the target value; DHCP mode
                     // always sends. The counters below still advance for skipped terminals.
                     if ((fnSelIndex == 0 && dwloadingList[0].EqtNum != startID) ||
-                        (fnSelIndex == 1 && !newSIp.Equals(dwloadingList[0].EqtIpAdr)) ||   /// comment 20190222 log for only changed can be sen messages 
+                        (fnSelIndex == 1 && !newSIp.Equals(dwloadingList[0].EqtIpAdr)) ||   // only changed can be sen messages 
                         fnSelIndex == 2)
                     {
                         // Up to 5 sends, each waiting 2 s for an acknowledge, so a silent terminal
@@ -421,7 +421,7 @@ namespace SelmeTro.SysCfg
                     bool addFlag = true;
 
                     // In DHCP mode, terminals whose CfgDHCPCtl is 1 are not queued.
-                    if(this.cbFnSelectionCtl.SelectedIndex == 2 && tinfo.CfgDHCPCtl == 1)   /// comment 20190122 log for non add in DHCP mode is faild in DHCP fot all 
+                    if(this.cbFnSelectionCtl.SelectedIndex == 2 && tinfo.CfgDHCPCtl == 1)   // non add in DHCP mode is faild in DHCP fot all 
                     {
 
                     }

@@ -229,10 +229,10 @@ namespace SelmeTro.SysCfg
             tboxTimeResetSftClt.IsEnabled = !tChk;
             btnSetSftResetTimeCtl.IsEnabled = !tChk;
 
-            //服务端功能-头口参数配置 --20170321
+            //服务端功能-头口参数配置
             chboxSameEqtIdSelOneCtl.IsChecked = CommFunction.autoCtl.eqtAddToMulTaskPrompt > 0 ? true : false;
 
-            //终端巡检配置 --20170427
+            //终端巡检配置
             tboxTimingTime.Text = CommFunction.autoCtl.StrsftTimingTime;
             checkTerminalTimingCtl.IsChecked = CommFunction.autoCtl.sftTimingEnable > 0 ? true : false;
             btnManulCheck.IsEnabled = CommFunction.autoCtl.sftTimingEnable > 0 ? false : true;
@@ -246,7 +246,7 @@ namespace SelmeTro.SysCfg
             CCommParameter.enableRecLogFlag = recLogEnable > 0 ? true : false;
             chboxEnableLogCtl.IsChecked = CCommParameter.enableRecLogFlag;
 
-            //加载server保留配置  服务端配置参数添加 --20150623
+            //加载server保留配置  服务端配置参数添加
             for (int i = 0; i <= 128; i++)
             {
                 StackPanel spSrvCenNode = new StackPanel();

@@ -24,7 +24,7 @@ namespace SelmeTro.SysCfg
         LOG_FILES_LARGE_ENABLE_PROMPT = 0x01 << 0,  //占用大量磁盘提示
         LOG_FILES_DEL_IT = 0x01 << 1,               //删除该文件
         LOG_FILES_MORE_THRN_1G = 0x01 << 2,         //日志文件大于1G
-    }//结束添加 日志文件备份
+    }// 日志文件备份
 
     /// <summary>
     /// 窗口操作控制

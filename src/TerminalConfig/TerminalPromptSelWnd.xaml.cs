@@ -19,7 +19,7 @@ namespace SelmeTro.TerminalConfig
         private bool alredSelFlag = true;
         private CTerminalInfo tBuf;
         private eServerCmd filesPos;
-        private int selIndex;       /// comment 20190221 log for select index 
+        private int selIndex;       // select index 
         private int curFkIndex;
         private bool fnOrTrgFlag = true;
         public delegate void UserDoubleClickMsg(int selIndex);
@@ -55,7 +55,7 @@ namespace SelmeTro.TerminalConfig
             else
             {
                 curFkIndex = sel_index;
-                ltviewSdAudioFilesListCtl.SelectionMode = SelectionMode.Multiple;  /// comment 20190221 log for multiple select in end trigger 
+                ltviewSdAudioFilesListCtl.SelectionMode = SelectionMode.Multiple;  // multiple select in end trigger 
             }
 
             if (filesPos == eServerCmd.CUR_AUDIO_PLAYING)
@@ -66,14 +66,14 @@ namespace SelmeTro.TerminalConfig
             {
                 ltviewSdAudioFilesListCtl.ItemsSource = tBuf.sdFilePromptInfo;
             }
-            fnOrTrgFlag = true;   /// comment 20190507 log for internet mic and remote mic 
+            fnOrTrgFlag = true;   // internet mic and remote mic 
         }
 
         /// <summary>
         /// Used for the trigger response port: a cancel clears trgCfg[0] instead of a function
         /// key's list.
         /// </summary>
-        public TerminalPromptSelWnd(CTerminalInfo tmn, eServerCmd pos)    /// comment 20190507 log for Drivers->Trigger Response port 
+        public TerminalPromptSelWnd(CTerminalInfo tmn, eServerCmd pos)    // Drivers->Trigger Response port 
         {
             InitializeComponent();
             tBuf = tmn;
@@ -160,11 +160,11 @@ namespace SelmeTro.TerminalConfig
                     UseDoubleClickHandlerMsg(-1);
                 }
             }
-            else   /// comment 20190221 log for undo in selected filename processing 
+            else   // undo in selected filename processing 
             {
                 if (alredSelFlag == true)
                 {
-                    if(fnOrTrgFlag == true)   /// comment 20190507 log for internet mic and remote mic 
+                    if(fnOrTrgFlag == true)   // internet mic and remote mic 
                     {
                         if (tBuf.EqtType == (int)eEquipmentType.EQT_INTERNET_MIC)
                         {
@@ -195,9 +195,9 @@ namespace SelmeTro.TerminalConfig
             alredSelFlag = false;
             if (e.Key == Key.Enter || e.Key == Key.Escape)
             {
-                if (eServerCmd.GRP_STREAM_TTS == filesPos)    /// comment 20190509 log for server name cancel process 
+                if (eServerCmd.GRP_STREAM_TTS == filesPos)    // server name cancel process 
                 {
-                    if (UseDoubleClickHandlerMsg != null)  /// comment 20190509 log for fix bug that the operation is invalid when click the enter like a double click 
+                    if (UseDoubleClickHandlerMsg != null)  // Enter works like a double click
                     {
                         // Escape hands back the index the window opened with, undoing any change
                         // in selection; Enter hands back the current selection.
@@ -215,7 +215,7 @@ namespace SelmeTro.TerminalConfig
                 {
                     // Escape in multi-select mode closes without reporting, so the caller keeps
                     // its previous tune choice.
-                    if (e.Key == Key.Enter)    /// comment 20190509 log for tune bell cancel process 
+                    if (e.Key == Key.Enter)    // tune bell cancel process 
                     {
                         if (UseSelMusicHandlerMsg != null)
                         {
