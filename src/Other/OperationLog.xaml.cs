@@ -45,7 +45,7 @@ namespace SelmeTro.Other
         /// <summary>
         /// Only the .log extension counts, and the check ignores case, so .LOG matches too.
         /// </summary>
-        private bool IsTexture(string ext)
+        private bool IsLogFile(string ext)
         {
             string[] a = { ".log" };
             return a.Contains(ext.ToLower());
@@ -81,7 +81,7 @@ namespace SelmeTro.Other
                 foreach (string v in vs)
                 {
                     string extname = Path.GetExtension(v);
-                    if (IsTexture(extname))
+                    if (IsLogFile(extname))
                     {
                         logFullFiles.Add(v);
                         logFiles.Add(Path.GetFileName(v));
@@ -245,7 +245,7 @@ namespace SelmeTro.Other
                     foreach (string v in logFullFiles)
                     {
                         string extname = Path.GetExtension(v);
-                        if (IsTexture(extname))
+                        if (IsLogFile(extname))
                         {
                             string[] strv1 = Path.GetFileName(v).Split('-');
                             string strDate1 = strv1[0] + "-" + strv1[1];
@@ -273,7 +273,7 @@ namespace SelmeTro.Other
                 foreach (string v in logFullFiles)
                 {
                     string extname = Path.GetExtension(v);
-                    if (IsTexture(extname))
+                    if (IsLogFile(extname))
                     {
                         logFiles.Add(Path.GetFileName(v));
                     }

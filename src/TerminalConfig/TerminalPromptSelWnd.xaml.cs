@@ -16,7 +16,7 @@ namespace SelmeTro.TerminalConfig
         /// Stays true until OK or Enter/Escape handling clears it; when the window closes while
         /// still true, Window_Closing treats it as a cancel.
         /// </summary>
-        private bool alredSelFlag = true;
+        private bool cancelOnClose = true;
         private CTerminalInfo tBuf;
         private eServerCmd filesPos;
         private int selIndex;       // select index 
@@ -129,7 +129,7 @@ namespace SelmeTro.TerminalConfig
 
         private void btnMicGrpAppCfg_Click(object sender, RoutedEventArgs e)
         {
-            alredSelFlag = false;
+            cancelOnClose = false;
             if (eServerCmd.GRP_STREAM_TTS == filesPos)
             {
                 if (UseDoubleClickHandlerMsg != null)
@@ -148,21 +148,21 @@ namespace SelmeTro.TerminalConfig
         }
 
         /// <summary>
-        /// Runs for every close, including after OK, so alredSelFlag must be cleared before Close()
+        /// Runs for every close, including after OK, so cancelOnClose must be cleared before Close()
         /// wherever a choice was made.
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (eServerCmd.GRP_STREAM_TTS == filesPos)
             {
-                if (alredSelFlag == true && UseDoubleClickHandlerMsg != null)
+                if (cancelOnClose == true && UseDoubleClickHandlerMsg != null)
                 {
                     UseDoubleClickHandlerMsg(-1);
                 }
             }
             else   // undo in selected filename processing 
             {
-                if (alredSelFlag == true)
+                if (cancelOnClose == true)
                 {
                     if(fnOrTrgFlag == true)   // internet mic and remote mic 
                     {
@@ -186,13 +186,13 @@ namespace SelmeTro.TerminalConfig
 
         /// <summary>
         /// Both the list and the window handle KeyDown, so one key press can arrive here twice; by
-        /// then alredSelFlag is already false and Close is called again on a closing window.
+        /// then cancelOnClose is already false and Close is called again on a closing window.
         /// </summary>
         private void serverCommProcess(KeyEventArgs e)
         {
             // Any key clears the flag, not just Enter or Escape, so after a key press closing the
             // window no longer runs the cancel path in Window_Closing.
-            alredSelFlag = false;
+            cancelOnClose = false;
             if (e.Key == Key.Enter || e.Key == Key.Escape)
             {
                 if (eServerCmd.GRP_STREAM_TTS == filesPos)    // server name cancel process 

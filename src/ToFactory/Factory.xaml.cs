@@ -112,7 +112,7 @@ namespace SelmeTro.ToFactory
         {
             int cur_index = 0;
             int packet_len = 0;
-            byte[] test_packet = null;
+            byte[] resetPacket = null;
 
             /// 计算大小
             if (cmd == eServerCmd.GRP_STREAM_STT)
@@ -133,35 +133,35 @@ namespace SelmeTro.ToFactory
                 return;
             }
 
-            test_packet = new byte[packet_len];
+            resetPacket = new byte[packet_len];
             /// 头
-            test_packet[cur_index++] = 0x5A;
-            test_packet[cur_index++] = 0xA5;
+            resetPacket[cur_index++] = 0x5A;
+            resetPacket[cur_index++] = 0xA5;
             /// 用户/组
-            test_packet[cur_index++] = 0;
-            test_packet[cur_index++] = CCommParameter.serverGrpNumber;
+            resetPacket[cur_index++] = 0;
+            resetPacket[cur_index++] = CCommParameter.serverGrpNumber;
             /// 目标EQT
-            test_packet[cur_index++] = 0;
-            test_packet[cur_index++] = 0;
+            resetPacket[cur_index++] = 0;
+            resetPacket[cur_index++] = 0;
             /// 标签STT
-            test_packet[cur_index++] = 3;
-            test_packet[cur_index++] = 4;
-            test_packet[cur_index++] = 5;
-            test_packet[cur_index++] = 5;
+            resetPacket[cur_index++] = 3;
+            resetPacket[cur_index++] = 4;
+            resetPacket[cur_index++] = 5;
+            resetPacket[cur_index++] = 5;
             /// 数据类型
-            test_packet[cur_index++] = (byte)cmd;/// 数据类型
+            resetPacket[cur_index++] = (byte)cmd;/// 数据类型
             if (cmd != SelmeTro.eServerCmd.GRP_STREAM_STT)
             {
                 // The id count is written low byte first, then high byte, in the same order as
                 // each id below.
-                test_packet[cur_index++] = (byte)(eqt_num_array.Count());
-                test_packet[cur_index++] = (byte)(eqt_num_array.Count() >> 8);
+                resetPacket[cur_index++] = (byte)(eqt_num_array.Count());
+                resetPacket[cur_index++] = (byte)(eqt_num_array.Count() >> 8);
                 for (int i = 0; i < eqt_num_array.Count(); i++)
                 {
                     // Ids start at index 13 and take two bytes each, low byte first. Index 11
                     // holds the low count byte and index 12 the high one.
-                    test_packet[cur_index + (i << 1)] = (byte)(eqt_num_array[i]);
-                    test_packet[cur_index + (i << 1) + 1] = (byte)(eqt_num_array[i] >> 8);
+                    resetPacket[cur_index + (i << 1)] = (byte)(eqt_num_array[i]);
+                    resetPacket[cur_index + (i << 1) + 1] = (byte)(eqt_num_array[i] >> 8);
                 }
             }
 
@@ -174,7 +174,7 @@ namespace SelmeTro.ToFactory
                 /// 发送恢复请求2次
                 while (num_packet_send-- > 0)
                 {
-                    CCommParameter.gGrpFullDuplex.Send(test_packet, test_packet.Length, CCommParameter.grpEP);
+                    CCommParameter.gGrpFullDuplex.Send(resetPacket, resetPacket.Length, CCommParameter.grpEP);
                 }
             }
             catch

@@ -38,7 +38,7 @@ namespace SelmeTro.UsreTimingControl
         /// holding.
         /// </summary>
         private readonly UInt32 delayCtn = 20;
-        private UInt32 pushDelay3sCtn;
+        private UInt32 holdTickCount;
         /// <summary>
         /// Set once the timer has stepped a value, so the Click that follows the release does not
         /// add one more step.
@@ -250,7 +250,7 @@ namespace SelmeTro.UsreTimingControl
                 // The 50 ms tick is both the repeat rate and the unit of delayCtn.
                 btnUpandDownTimer.Interval = new TimeSpan(0, 0, 0, 0, 50);
                 btnUpandDownTimer.Start();
-                pushDelay3sCtn = 0;
+                holdTickCount = 0;
             }
         }
 
@@ -314,9 +314,9 @@ namespace SelmeTro.UsreTimingControl
         /// </summary>
         private void btnAddHanderTimerProcess(object sender, EventArgs e)
         {
-            if (++pushDelay3sCtn >= delayCtn)
+            if (++holdTickCount >= delayCtn)
             {
-                pushDelay3sCtn = delayCtn;
+                holdTickCount = delayCtn;
 
                 // Checks the live button state because the release may come off the button, and
                 // then no Click arrives.
@@ -351,7 +351,7 @@ namespace SelmeTro.UsreTimingControl
                 btnUpandDownTimer.Tick -= new EventHandler(btnAddHanderTimerProcess);
                 btnUpandDownTimer.Stop();
                 btnUpandDownTimer = null;
-                pushDelay3sCtn = 0;
+                holdTickCount = 0;
             }
         }
 
