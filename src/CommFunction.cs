@@ -2627,9 +2627,13 @@ namespace SelmeTro
             int index = 0;
             int len = 16;
 
-            // The size is taken from the chosen group's target count. Each group written below
-            // uses 12 name bytes, 1 count byte and 3 bytes per target.
-            len = len + (15 + terInfo.phoneInterfce.GrpParam[grpIndex].GrpEqtIdList.Count * 3);
+            // Group count and index, then every group written below: 12 name bytes, 1 count byte
+            // and 3 bytes per target.
+            len = len + 2;
+            for (int loop = 0; loop < terInfo.phoneInterfce.GrpParam.Count; loop++)
+            {
+                len = len + (13 + terInfo.phoneInterfce.GrpParam[loop].GrpEqtIdList.Count * 3);
+            }
 
             byte[] gTxBuf = new byte[len];
 

@@ -156,6 +156,29 @@ namespace SelmeTro.Tests
         }
 
         [Fact]
+        public void PhoneInterfaceGroupsAreAllSentInOneFrame()
+        {
+            // PhoneInterfaceCfg.btnMicGrpAppCfg_Click with two groups: each send holds both.
+            CTerminalInfo tBuf = Terminal(eSysEqtType.TYPE_PHONE_INTERFACE, 0);
+            CSystCfgPIGrp g1 = new CSystCfgPIGrp { GrpName = "Hall" };
+            g1.GrpEqtIdList.Add(new CEqtIndex(0x0102, 3));
+            CSystCfgPIGrp g2 = new CSystCfgPIGrp { GrpName = "Gate" };
+            g2.GrpEqtIdList.Add(new CEqtIndex(5, 1));
+            g2.GrpEqtIdList.Add(new CEqtIndex(6, 2));
+            tBuf.phoneInterfce.GrpParam.Add(g1);
+            tBuf.phoneInterfce.GrpParam.Add(g2);
+
+            byte[] f = Run(() => CommFunction.SynPhoneInterfaceGroupCfgCmd(tBuf, 1));
+
+            Header(f, 3, 129);
+            Assert.Equal(new byte[] { 2, 1 }, f.Skip(15).Take(2).ToArray());
+            Assert.Equal("Hall", System.Text.Encoding.ASCII.GetString(f, 17, 4));
+            Assert.Equal(new byte[] { 1, 0x02, 0x01, 3 }, f.Skip(29).Take(4).ToArray());
+            Assert.Equal("Gate", System.Text.Encoding.ASCII.GetString(f, 33, 4));
+            Assert.Equal(new byte[] { 2, 5, 0, 1, 6, 0, 2 }, f.Skip(45).Take(7).ToArray());
+        }
+
+        [Fact]
         public void VolumeForAllTerminalsSendsTheValueCountAndEveryId()
         {
             // TerminalView.EqtVolCtlCallBack with "all terminals" ticked: every listed id, cmd 0x01.
