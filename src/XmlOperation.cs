@@ -3492,8 +3492,8 @@ namespace SelmeTro
                 }
             }
 
-            // When the name is not found, a user is built from CLogonInfo.curUsers[0]; value and
-            // strAttribute are not applied to it.
+            // When the name is not found, a user is built from CLogonInfo.curUsers[0], with an
+            // empty terminal list as AddAuser writes it; value and strAttribute are not applied.
             if (bFind)//啥都没找到
             {
                 XmlNode node_ = dc.SelectSingleNode(XmlOperation.usrCfgRoot);
@@ -3512,6 +3512,7 @@ namespace SelmeTro
                 rootNode.SetAttribute(strUserInfoCfg[10], CLogonInfo.curUsers[0].LevelUser.ToString());
                 rootNode.SetAttribute(strUserInfoCfg[11], (CLogonInfo.curUsers[0].AllTerminal ? 1:0).ToString());
                 rootNode.SetAttribute(strUserInfoCfg[19], CLogonInfo.curUsers[0].UserID.ToString());
+                rootNode.AppendChild(dc.CreateElement(strUserInfoCfg[12]));
 
                 node_.AppendChild(rootNode);
 

@@ -144,6 +144,25 @@ namespace SelmeTro.Tests
                 Assert.Equal(new[] { 21, 22 }, u.SelTerminal.Select(s => s.EqtID));
                 Assert.Equal(("Room 22", IPAddress.Parse("10.0.1.22"), 7, 2), (u.SelTerminal[1].StrName, u.SelTerminal[1].IpAdr, u.SelTerminal[1].EqtType, u.SelTerminal[1].ExEqtType));
             }
+
+            // A change for a name not on file writes the logged-in user in its place; it loads.
+            List<CUserInfo> saved = CLogonInfo.curUsers.ToList();
+            CLogonInfo.curUsers.Clear();
+            CUserInfo guest = new CUserInfo();
+            guest.SpecifyNormaluser(2);
+            CLogonInfo.curUsers.Add(guest);
+            try
+            {
+                XmlOperation.MdfSpeicfyUserAttributeCfg("1", XmlOperation.strUserInfoCfg[1], "Nobody");
+                XmlOperation.GetUserCfgInfo(ref users);
+                Assert.Equal(new[] { "admin", "Operator", "User2" }, users.Select(x => x.UserName));
+                Assert.Empty(users[2].SelTerminal);
+            }
+            finally
+            {
+                CLogonInfo.curUsers.Clear();
+                saved.ForEach(CLogonInfo.curUsers.Add);
+            }
         }
 
         [Fact]
