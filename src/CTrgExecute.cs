@@ -486,15 +486,16 @@ namespace SelmeTro
         }
 
         /// <summary>
-        /// Aborts and joins the worker threads only while their flags are set, then clears both
-        /// flags.
+        /// Stops and joins the worker threads only while their flags are set, then clears both
+        /// flags. The RTP thread is woken, not aborted, so that it still sends the stop command
+        /// and releases its socket.
         /// </summary>
         public void StopCurRunTask()
         {
             if (this.rtpTrgRunningFlag)
             {
+                this.rtpTrgRunningFlag = false;
                 this.trgTxThread.Interrupt();
-                this.trgTxThread.Abort();
                 this.trgTxThread.Join();
                 this.trgTxThread = null;
             }

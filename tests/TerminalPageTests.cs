@@ -75,5 +75,42 @@ namespace SelmeTro.Tests
                 CommFunction.autoCtl = savedCtl;
             }
         }
+
+        [Fact]
+        public void ContactTriggerStoppedWhileItsTunePlaysSendsTheStopFrameAndReleasesItsSocket()
+        {
+            using var t = new TestTerminal();
+            CSysAutoCtl savedCtl = CommFunction.autoCtl;
+            CommFunction.autoCtl = new CSysAutoCtl();
+            IPAddress grp = IPAddress.Parse("238.255.5.2");
+            const int port = 45610;
+            string file = Path.Combine(Path.GetTempPath(), "trg-" + Guid.NewGuid().ToString("N") + ".mp3");
+            // About twelve seconds of audio at 128 kbit/s.
+            File.WriteAllBytes(file, new byte[200000]);
+            try
+            {
+                CTrgContactContext trg = new CTrgContactContext
+                {
+                    PlayMode = TrgPlayMode.SequenceRelease, Vol = 20, GrpIP = grp, GrpPort = port, NetAudioPri = 5
+                };
+                trg.TuneList.Add(new CAudioFileInfo { Name = file, BitRate = "128kbps" });
+                trg.OutTerminalList.Add(new CGrpEqtInfo(0x0102, "T1", IPAddress.Loopback, 27270, 1, 0, 0x03));
+                using UdpClient rtcp = TestTerminal.Join(new IPEndPoint(grp, port + 1));
+                CTrgExecute exe = new CTrgExecute(trg, IPAddress.Loopback);
+                exe.ExecuteTrgTask();
+                Thread.Sleep(1500);
+
+                // MainWindow's close stops each running trigger so.
+                exe.StopCurRunTask();
+
+                Assert.Null(exe.trgRtp);
+                Assert.Equal(0xA1, TestTerminal.ReadAll(rtcp).Last()[8]);
+            }
+            finally
+            {
+                File.Delete(file);
+                CommFunction.autoCtl = savedCtl;
+            }
+        }
     }
 }
