@@ -173,8 +173,8 @@ namespace SelmeTro
         }
 
         /// <summary>
-        /// strCalendar is not read; both delete types remove the whole logs folder, but only
-        /// DEL_ALL_LOG also empties the on-screen list.
+        /// DEL_ALL_LOG removes the whole logs folder and empties the on-screen list;
+        /// DEL_SPCIFY_YEAR_LOG removes only the folders of the year given in strCalendar.
         /// </summary>
         public void ClearSystemLog(string strCalendar, eLogDeleteType delType)
         {
@@ -195,8 +195,11 @@ namespace SelmeTro
                 }
                 else if (eLogDeleteType.DEL_SPCIFY_YEAR_LOG == delType)
                 {
-                     
-                    Directory.Delete(strLogPath, true);
+                    // Only the year's month folders, logs\year-month\, are removed.
+                    foreach (string strMonthPath in Directory.GetDirectories(strLogPath, strCalendar + "-*"))
+                    {
+                        Directory.Delete(strMonthPath, true);
+                    }
                 }
                 
             }
