@@ -847,54 +847,65 @@ namespace SelmeTro.Other
                         string[] ffMz = afs.SdFilesName.Split('\\');
                         string fullFilesName = strOutputPath + ffMz[ffMz.Count() - 1];
 
-                        if (File.Exists(fullFilesName) == true)
+                        try
                         {
-                            // An existing file of the same name is deleted first, so File.Create
-                            // starts from empty.
-                            File.Delete(fullFilesName);         //防止从服务器文件目录下发送
-                        }
-                        FileStream fsWrite = File.Create(fullFilesName);
-
-                        using (FileStream fsRead = new FileStream(afs.SdFilesName, FileMode.Open))
-                        {
-                            this.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
+                            if (File.Exists(fullFilesName) == true)
                             {
-                                lableCurFilesCtl.Content = (this.TryFindResource("audio_files_dscbeing") as string) + " [ " + afs.SdFilesName + " ]";
-                                progressbCtl.Maximum = fsRead.Length;
-                                progressbCtl.Minimum = 0;
-                            }));              //当前传送文件
-                            do
+                                // An existing file of the same name is deleted first, so File.Create
+                                // starts from empty.
+                                File.Delete(fullFilesName);         //防止从服务器文件目录下发送
+                            }
+                            // Both streams are closed when a read or write fails, and the batch stops.
+                            using (FileStream fsWrite = File.Create(fullFilesName), fsRead = new FileStream(afs.SdFilesName, FileMode.Open))
                             {
-                                recvLen = fsRead.Read(buffer, 0, dataLen);
-                                fsWrite.Write(buffer, 0, recvLen);
-                                fsWrite.Flush();
-
-                                // In the copy branch prValue is never reset, so from the second
-                                // file on the bar starts above zero.
-                                prValue += recvLen;
-                                SetProgressBar(prValue);
-
-                            } while (recvLen == dataLen);
-                            //在目标路径创建成功文件后删除源列表数据项,使用dispatcher解决UI控件创建主线程和当前操控UI控件线程冲突
-                            this.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
-                            {
-                                for (int i = 0; i < srcTuneList.Count; i++)
+                                this.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                                 {
-                                    if (afs.SdFilesName == srcTuneList[i].SdFilesName)
-                                    {
-                                        srcTuneList.RemoveAt(i);
-                                        break;
-                                    }
+                                    lableCurFilesCtl.Content = (this.TryFindResource("audio_files_dscbeing") as string) + " [ " + afs.SdFilesName + " ]";
+                                    progressbCtl.Maximum = fsRead.Length;
+                                    progressbCtl.Minimum = 0;
+                                }));              //当前传送文件
+                                do
+                                {
+                                    recvLen = fsRead.Read(buffer, 0, dataLen);
+                                    fsWrite.Write(buffer, 0, recvLen);
+                                    fsWrite.Flush();
+
+                                    // In the copy branch prValue is never reset, so from the second
+                                    // file on the bar starts above zero.
+                                    prValue += recvLen;
+                                    SetProgressBar(prValue);
+
+                                } while (recvLen == dataLen && audioFilesRunFlag == true);
+                                // A cancel stops the copy; the partly copied file stays out of the list.
+                                if (audioFilesRunFlag != true)
+                                {
+                                    break;
                                 }
-                                // The moved item is renamed to its bare file name for the
-                                // destination list. Because it is the same object, its full source
-                                // path is lost.
-                                afs.SdFilesName = ffMz[ffMz.Count() - 1];      //为在界面显示方便         
-                                dscTuneList.Add(afs);
-                            }));
-                            SetProgressBar(0);
-                            fsRead.Close();
-                            fsWrite.Close();
+                                //在目标路径创建成功文件后删除源列表数据项,使用dispatcher解决UI控件创建主线程和当前操控UI控件线程冲突
+                                this.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
+                                {
+                                    for (int i = 0; i < srcTuneList.Count; i++)
+                                    {
+                                        if (afs.SdFilesName == srcTuneList[i].SdFilesName)
+                                        {
+                                            srcTuneList.RemoveAt(i);
+                                            break;
+                                        }
+                                    }
+                                    // The moved item is renamed to its bare file name for the
+                                    // destination list. Because it is the same object, its full source
+                                    // path is lost.
+                                    afs.SdFilesName = ffMz[ffMz.Count() - 1];      //为在界面显示方便         
+                                    dscTuneList.Add(afs);
+                                }));
+                                SetProgressBar(0);
+                                fsRead.Close();
+                                fsWrite.Close();
+                            }
+                        }
+                        catch
+                        {
+                            break;
                         }
                     }
                     else     //数据源方向 发送的文件来源于服务器端 目的方向文件接收来源于 终端端 
@@ -928,7 +939,7 @@ namespace SelmeTro.Other
                                     // detail string has one leading character and a four-character
                                     // unit suffix. If TryParse fails, bit_rate is set to zero. A
                                     // string shorter than five characters throws, and the catch
-                                    // below swallows that file.
+                                    // below stops the batch.
                                     int.TryParse(selTuneList.ElementAt(tuncnt).SdBitRate.Substring(1, selTuneList.ElementAt(tuncnt).SdBitRate.Length - 5), out ftp.bit_rate); //数据输出 比特率
                                     // The shell's length detail is expected as "h:mm:ss". For
                                     // example "0:03:25" gives 0*3600 + 3*60 + 25 = 205 seconds.
@@ -1144,6 +1155,9 @@ namespace SelmeTro.Other
                         }
                         catch
                         {
+                            // A file that cannot be read or parsed also stops the batch, since
+                            // tuncnt would no longer match the next file.
+                            sendEnd = true;
                         }
 
                         // The first failed or cancelled file stops the whole batch. Files after it
