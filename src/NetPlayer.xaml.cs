@@ -1737,7 +1737,8 @@ namespace SelmeTro
                 }
                 catch
                 {
-                    if(!upOrDwTuneFlag)
+                    // A missing file is not an error; it is skipped below.
+                    if(!upOrDwTuneFlag && eixstFlag)
                     {
                         generalerrorflag = true;
                     }
@@ -1752,10 +1753,11 @@ namespace SelmeTro
 
                 try
                 {
-                    // The task ends when there is an error, a missing file, a stop request, or
-                    // when GetPlayControl reports that the play mode is finished. A manual track
-                    // switch skips GetPlayControl, so the tuneIndex chosen by the user is kept.
-                    if (generalerrorflag || !eixstFlag || !rtpPRunningFlag || (!upOrDwTuneFlag && GetPlayControl()))//一次播放结束 
+                    // The task ends when there is an error, every listed file is missing, a stop
+                    // request, or when GetPlayControl reports that the play mode is finished. A
+                    // manual track switch skips GetPlayControl, so the tuneIndex chosen by the
+                    // user is kept.
+                    if (generalerrorflag || (!eixstFlag && comParam.tuneList.Count == invalidePlayFileCtn) || !rtpPRunningFlag || (!upOrDwTuneFlag && GetPlayControl()))//一次播放结束 
                     {
                         #region 封装语音过滤命令,确保关闭所有终端的组播通道
                         // Stop is sent four times, and it must be sent before the RTP socket
