@@ -372,12 +372,12 @@ namespace SelmeTro
 
                     if ((tinfo.decoderCfg.PowerSt & 0x02) > 0)
                     {
-                        tinfo.decoderCfg.StrAcPowerSt = Properties.Settings.Default.strDcPowerN;
+                        tinfo.decoderCfg.StrDcPowerSt = Properties.Settings.Default.strDcPowerOk;
 
                     }
                     else
                     {
-                        tinfo.decoderCfg.StrAcPowerSt = Properties.Settings.Default.strDcPowerN;
+                        tinfo.decoderCfg.StrDcPowerSt = Properties.Settings.Default.strDcPowerN;
 
                     }
                 }

@@ -713,7 +713,11 @@ namespace SelmeTro
                     {
                         if (netTaskList[i].fkPlayParameter != null)
                         {
-                            netTaskList[i].fkPlayParameter.fktmn.internetMic.fnKey[(int)netTaskList[i].fkPlayParameter.fkIndex].CurFkRunFlag = false;
+                            // As in DelNetTask, a terminal whose key list is empty has no flag to clear.
+                            if (netTaskList[i].fkPlayParameter.fktmn.internetMic.fnKey.Count != 0)
+                            {
+                                netTaskList[i].fkPlayParameter.fktmn.internetMic.fnKey[(int)netTaskList[i].fkPlayParameter.fkIndex].CurFkRunFlag = false;
+                            }
                             netTaskList[i].fkPlayParameter = null;
                         }
                         netTaskList[i].AbortPlayThread();

@@ -529,8 +529,8 @@ namespace SelmeTro
 
             if ((i & 0x08) > 0)
             {
-                // The mic volume block is 8 bytes, one more than the intercom's. The eighth byte
-                // also goes into CallSpVolume and overwrites the seventh.
+                // The mic volume block is 8 bytes, one more than the intercom's. No field holds
+                // the eighth byte, so it is skipped.
                 if (!PacketHasBytes(rbuf, j, 8))
                 {
                     return;
@@ -571,10 +571,6 @@ namespace SelmeTro
                 }
                 j++;
 
-                if (tinfo.rmMic.CallSpVolume != rbuf[j])
-                {
-                    tinfo.rmMic.CallSpVolume = rbuf[j];
-                }
                 j++;
             }
 

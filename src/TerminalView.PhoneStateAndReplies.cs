@@ -462,7 +462,9 @@ namespace SelmeTro
             {
                 if (!terminal_being)
                 {
-                    terinfo = new CTerminalInfo((eSysEqtType)rbuf[6], (eSysEqtType)rbuf[7]);
+                    // Byte 6 starts the MAC and byte 7 is the packet type, so neither is the
+                    // terminal type; only a phone interface reports its groups in this packet.
+                    terinfo = new CTerminalInfo(eSysEqtType.TYPE_PHONE_INTERFACE, 0);
                     terinfo.EqtMac = strTmpMac;
                     this.Dispatcher.Invoke(DispatcherPriority.Send,
                         new ThreadStart(() =>
@@ -606,7 +608,8 @@ namespace SelmeTro
             else if (rbuf[(int)ePakSite.cmdType] == (int)eCmdType.RESET_AMP)
             {
                 byte FnKeyIndex = rbuf[(int)ePakSite.cmdSubType];
-                if (rbuf[(int)ePakSite.cmdType + 1] == 0x09)
+                // 0x09 is an intercom mic's key, 10 a room mic's; both are handled below.
+                if (rbuf[(int)ePakSite.cmdType + 1] == 0x09 || rbuf[(int)ePakSite.cmdType + 1] == 10)
                 {
                     string strTmpMac = rbuf[(int)MicSite.id_mac_one].ToString("X2") + ":" + rbuf[(int)MicSite.id_mac_two].ToString("X2") + ":" +
                                 rbuf[(int)MicSite.id_mac_three].ToString("X2") + ":" + rbuf[(int)MicSite.id_mac_four].ToString("X2") + ":" +

@@ -178,6 +178,17 @@ namespace SelmeTro.Other
 
                             break;
                         }
+                        else
+                        {
+                            // The same type check as the double-click: one file goes to all.
+                            if (tminfo.EqtType != dwloadingList[re].EqtType || tminfo.EqtExType != dwloadingList[re].EqtExType)
+                            {
+                                MessageBox.Show(TryFindResource("strFirmwareTypeError") as string, TryFindResource("pangel_TIPS") as string, MessageBoxButton.OK, MessageBoxImage.Warning);
+
+                                temprep = false;
+                                break;
+                            }
+                        }
                     }
 
                     if (temprep)

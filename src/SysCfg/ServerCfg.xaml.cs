@@ -191,14 +191,14 @@ namespace SelmeTro.SysCfg
         /// </summary>
         public void InitWndParameter()
         {
-            //加载网卡名称
-            ReloadNetNameToCb();
-
             if (CommFunction.autoCtl == null)
             {
                 CommFunction.autoCtl = new CSysAutoCtl();
                 XmlOperation.GetSystemAutoCfgInfo(ref CommFunction.autoCtl);
             }
+
+            //加载网卡名称，读取上面的服务器地址和端口
+            ReloadNetNameToCb();
 
             // TimeLiveCtn is the saved value in seconds and lifeTimeCtn is kept in milliseconds, so
             // a saved 30 becomes 30000. Values outside 6..100 seconds fall back to 6.

@@ -382,6 +382,9 @@ namespace SelmeTro
         //电源状态显示
         private string m_StrAcPowerSt;
         public string StrAcPowerSt { get { return m_StrAcPowerSt; } set { SetField(ref m_StrAcPowerSt, value); } }
+        //直流电源状态显示
+        private string m_StrDcPowerSt;
+        public string StrDcPowerSt { get { return m_StrDcPowerSt; } set { SetField(ref m_StrDcPowerSt, value); } }
         //分区状态，每区2位
         private ushort m_ZoneSt;
         public ushort ZoneSt { get { return m_ZoneSt; } set { SetField(ref m_ZoneSt, value); } }

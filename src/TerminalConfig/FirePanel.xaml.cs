@@ -614,7 +614,8 @@ namespace SelmeTro.TerminalConfig
             }
 
             // This has to come after trgBuf is filled, since it indexes trgBuf[curContactIndex].
-            // curContactIndex is not reset here.
+            // A newly loaded device starts at its first contact.
+            curContactIndex = 0;
             sSetCurTrgValue();
 
             imageCh1St.DataContext = tBuf.faCfg.strFireChSt[0];

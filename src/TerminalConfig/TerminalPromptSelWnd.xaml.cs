@@ -190,11 +190,11 @@ namespace SelmeTro.TerminalConfig
         /// </summary>
         private void serverCommProcess(KeyEventArgs e)
         {
-            // Any key clears the flag, not just Enter or Escape, so after a key press closing the
-            // window no longer runs the cancel path in Window_Closing.
-            cancelOnClose = false;
+            // Only Enter or Escape clears the flag, as they report the choice themselves; after
+            // any other key, closing the window still runs the cancel path in Window_Closing.
             if (e.Key == Key.Enter || e.Key == Key.Escape)
             {
+                cancelOnClose = false;
                 if (eServerCmd.GRP_STREAM_TTS == filesPos)    // server name cancel process 
                 {
                     if (UseDoubleClickHandlerMsg != null)  // Enter works like a double click
