@@ -1810,8 +1810,9 @@ namespace SelmeTro
                 }
                 if (!eixstFlag)
                 {
-                    // The loop breaks only when every listed file is missing. Otherwise,
-                    // rtpPRunningFlag is forced back on so playback continues with the next entry.
+                    // When every listed file is missing the task has already ended above; this
+                    // break is reached only if that stop path threw. Otherwise, rtpPRunningFlag
+                    // is kept on so playback continues with the next entry.
                     if (comParam.tuneList.Count == invalidePlayFileCtn)//列表中的音频文件路径均为空
                     {
                         break;
