@@ -288,7 +288,7 @@ namespace SelmeTro
                     System.Threading.Thread.Sleep(eqtch_fpkt_delay_const);
 
 
-                    using (FileStream fsMp3 = new FileStream(file1Name, FileMode.Open))
+                    using (FileStream fsMp3 = new FileStream(file1Name, FileMode.Open, FileAccess.Read))
                     {
                         {
                             if (this.trgRctpEndPoint != null)
@@ -311,10 +311,11 @@ namespace SelmeTro
                                 this.trgRtp = null;
                             }
                             this.trgRtp = new UdpClient(AddressFamily.InterNetwork);
-                            // The socket is bound before ReuseAddress is set. It is bound again
-                            // for every tune, after the last tune's socket is closed.
-                            this.trgRtp.Client.Bind(new IPEndPoint(this.localIP, exeTrg.GrpPort));
+                            // ReuseAddress is set before the bind, so another task on the same
+                            // port does not fail it. The socket is bound again for every tune,
+                            // after the last tune's socket is closed.
                             this.trgRtp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                            this.trgRtp.Client.Bind(new IPEndPoint(this.localIP, exeTrg.GrpPort));
                             this.trgRtp.Ttl = 128;
                             this.trgRtp.MulticastLoopback = false;
                             this.trgRtp.JoinMulticastGroup(exeTrg.GrpIP, localIP);
@@ -384,7 +385,8 @@ namespace SelmeTro
                         {
                             if (exeTrg != null)
                             {
-                                this.trgRtp.DropMulticastGroup(exeTrg.GrpIP);
+                                // After a failed bind the group was never joined.
+                                try { this.trgRtp.DropMulticastGroup(exeTrg.GrpIP); } catch { }
                             }
                             this.trgRtp.Close();
                             this.trgRtp = null;
@@ -422,8 +424,8 @@ namespace SelmeTro
             try
             {
                 this.trgRtcp = new UdpClient(AddressFamily.InterNetwork);
-                this.trgRtcp.Client.Bind(new IPEndPoint(this.localIP, exeTrg.GrpPort + 1));
                 this.trgRtcp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                this.trgRtcp.Client.Bind(new IPEndPoint(this.localIP, exeTrg.GrpPort + 1));
                 this.trgRtcp.Ttl = 128;
                 this.trgRtcp.MulticastLoopback = false;
                 this.trgRtcp.JoinMulticastGroup(exeTrg.GrpIP, this.localIP);
@@ -476,7 +478,8 @@ namespace SelmeTro
                 {
                     if (exeTrg != null)
                     {
-                        this.trgRtcp.DropMulticastGroup(exeTrg.GrpIP);
+                        // After a failed bind the group was never joined.
+                        try { this.trgRtcp.DropMulticastGroup(exeTrg.GrpIP); } catch { }
                     }
                     this.trgRtcp.Close();
                     this.trgRtcp = null;

@@ -1431,10 +1431,9 @@ namespace SelmeTro
 
                 if (comParam.playRtpTx != null) { comParam.playRtpTx = null; }
                 comParam.playRtpTx = new UdpClient(AddressFamily.InterNetwork);
-                comParam.playRtpTx.Client.Bind(new IPEndPoint(comParam.localIpAdr, comParam.attirbule.grpPort));
-
                 //多个实例绑定同一个端口
                 comParam.playRtpTx.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                comParam.playRtpTx.Client.Bind(new IPEndPoint(comParam.localIpAdr, comParam.attirbule.grpPort));
                 comParam.playRtpTx.Ttl = 128;
                 comParam.playRtpTx.MulticastLoopback = false;//网络播放本地应当不响应任何语音流
                 comParam.playRtpTx.JoinMulticastGroup(comParam.attirbule.grpAdr, comParam.localIpAdr);
@@ -1446,7 +1445,9 @@ namespace SelmeTro
 
                 if (comParam.playRtpTx != null)
                 {
-                    comParam.playRtpTx.DropMulticastGroup(comParam.attirbule.grpAdr);
+                    // Joining is the last step above, so the group may not be joined; a failed
+                    // drop must not keep the socket from closing.
+                    try { comParam.playRtpTx.DropMulticastGroup(comParam.attirbule.grpAdr); } catch { }
                     comParam.playRtpTx.Close();
                     comParam.playRtpTx = null;
                 }
@@ -1471,6 +1472,8 @@ namespace SelmeTro
                         comParam.attirbule.tuneIndex = comParam.tuneList.Count - 1;
                     }
                     string playPath = comParam.tuneList[comParam.attirbule.tuneIndex];
+                    // Kept so that a file found unplayable below counts as a missing one.
+                    int lastInvalidCtn = invalidePlayFileCtn;
                     // Missing files are counted, and each playable file reduces the count again.
                     // The loop gives up only once every entry in the list is missing.
                     eixstFlag = File.Exists(comParam.tuneList[comParam.attirbule.tuneIndex]);
@@ -1508,8 +1511,9 @@ namespace SelmeTro
 
 
 
-                    // Files whose bit-rate text has 5 characters or fewer are not streamed. The
-                    // pass then goes straight to the end-of-track handling.
+                    // Files whose bit-rate text has 5 characters or fewer are not streamed and
+                    // count as missing files. The pass then goes straight to the end-of-track
+                    // handling.
                     if (fileInfo.BitRate.Length > 5)
                     {
                         // The type is taken from the file's extension.
@@ -1620,9 +1624,9 @@ namespace SelmeTro
                             sdProcessCtl.IsEnabled = true;
                         }));
 
-                        comParam.dropPosValue = 0;
+                        comParam.dropPosValue = -1;
 
-                        using (FileStream fs = new FileStream(fullFilename, FileMode.Open))
+                        using (FileStream fs = new FileStream(fullFilename, FileMode.Open, FileAccess.Read))
                         {
                             fs.Seek(0, SeekOrigin.Begin);
 
@@ -1630,12 +1634,12 @@ namespace SelmeTro
                             {
                                 // A seek set from the UI thread is applied between bursts.
                                 // PlayDragProcess has already rounded the position down to a
-                                // packet boundary.
-                                if (comParam.dropPosValue > 0)
+                                // packet boundary; -1 means no seek is pending.
+                                if (comParam.dropPosValue >= 0)
                                 {
                                     fs.Seek(comParam.dropPosValue, SeekOrigin.Begin);
                                     curProcessPos = comParam.dropPosValue ;
-                                    comParam.dropPosValue = 0;
+                                    comParam.dropPosValue = -1;
                                     this.Dispatcher.Invoke(DispatcherPriority.Send, new System.Threading.ThreadStart(() =>
                                     {
                                         sdProcessCtl.Value = curProcessPos ;
@@ -1732,6 +1736,13 @@ namespace SelmeTro
                             } while ((countCtl >= comParam.packetSize) && (rtpPRunningFlag == true));
 
                         }
+                    }
+                    else
+                    {
+                        // Counted as missing, a list of such files, or one of them in repeat-one
+                        // mode, ends the task instead of looping with no pause.
+                        eixstFlag = false;
+                        invalidePlayFileCtn = lastInvalidCtn + 1;
                     }
 
                 }
@@ -1908,8 +1919,8 @@ namespace SelmeTro
             comParam.ipEndRtpPoint = new IPEndPoint(comParam.attirbule.grpAdr, comParam.attirbule.grpPort);
 
             comParam.playRtpTx = new UdpClient(AddressFamily.InterNetwork);
-            comParam.playRtpTx.Client.Bind(new IPEndPoint(comParam.localIpAdr, comParam.attirbule.grpPort));
             comParam.playRtpTx.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            comParam.playRtpTx.Client.Bind(new IPEndPoint(comParam.localIpAdr, comParam.attirbule.grpPort));
             comParam.playRtpTx.Ttl = 128;
             comParam.playRtpTx.MulticastLoopback = false;
             comParam.playRtpTx.JoinMulticastGroup(comParam.attirbule.grpAdr, comParam.localIpAdr);
@@ -1945,8 +1956,8 @@ namespace SelmeTro
             try
             {
                 comParam.playRtcpFullduplex = new UdpClient(AddressFamily.InterNetwork);
-                comParam.playRtcpFullduplex.Client.Bind(new IPEndPoint(comParam.localIpAdr, comParam.attirbule.grpPort + 1));
                 comParam.playRtcpFullduplex.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                comParam.playRtcpFullduplex.Client.Bind(new IPEndPoint(comParam.localIpAdr, comParam.attirbule.grpPort + 1));
                 comParam.playRtcpFullduplex.Ttl = 128;
                 comParam.playRtcpFullduplex.MulticastLoopback = false;
                 comParam.playRtcpFullduplex.JoinMulticastGroup(comParam.attirbule.grpAdr, comParam.localIpAdr);
@@ -2052,10 +2063,11 @@ namespace SelmeTro
             finally
             {
                 // The socket is always dropped and closed here, so the stop and pause commands
-                // become no-ops after the thread ends.
+                // become no-ops after the thread ends. After a failed bind the group was never
+                // joined, so a failed drop is ignored.
                 if (comParam.playRtcpFullduplex != null)
                 {
-                    comParam.playRtcpFullduplex.DropMulticastGroup(comParam.attirbule.grpAdr);
+                    try { comParam.playRtcpFullduplex.DropMulticastGroup(comParam.attirbule.grpAdr); } catch { }
                     comParam.playRtcpFullduplex.Close();
                 }
                 comParam.playRtcpFullduplex = null;
@@ -3471,15 +3483,14 @@ namespace SelmeTro
        //优先级控制
         private void netPlayAudioPriorityCtl()
         {
-
-            if (tboxPriorityCtl.Text != "")
+            int pri;
+            // Keys are filtered by KeyInputSpaceDet, but pasted text is not, so text that is no
+            // number restores the saved priority as an empty box does.
+            if (int.TryParse(tboxPriorityCtl.Text, out pri))
             {
-
-                // The priority is parsed with Int32.Parse. Keys are filtered by KeyInputSpaceDet
-                // before the text gets here.
-                if (comParam.attirbule.audioPriorty != Int32.Parse(tboxPriorityCtl.Text))
+                if (comParam.attirbule.audioPriorty != pri)
                 {
-                    comParam.attirbule.audioPriorty = Int32.Parse(tboxPriorityCtl.Text);
+                    comParam.attirbule.audioPriorty = pri;
 
                     XmlOperation.NetPlayMdfAttribute(comParam.attirbule.taskID, XmlOperation.npAttirbue[4], comParam.attirbule.audioPriorty.ToString());
                 }

@@ -112,5 +112,79 @@ namespace SelmeTro.Tests
                 CommFunction.autoCtl = savedCtl;
             }
         }
+
+        [Fact]
+        public void ContactTriggerWhoseAdapterAddressIsGoneEndsAndClosesItsSockets()
+        {
+            using var t = new TestTerminal();
+            CSysAutoCtl savedCtl = CommFunction.autoCtl;
+            CommFunction.autoCtl = new CSysAutoCtl();
+            string file = Path.Combine(Path.GetTempPath(), "trg-" + Guid.NewGuid().ToString("N") + ".mp3");
+            File.WriteAllBytes(file, new byte[3000]);
+            try
+            {
+                CTrgContactContext trg = new CTrgContactContext
+                {
+                    PlayMode = TrgPlayMode.SequenceRelease, Vol = 20, GrpIP = IPAddress.Parse("238.255.5.4"), GrpPort = 45630, NetAudioPri = 5
+                };
+                trg.TuneList.Add(new CAudioFileInfo { Name = file, BitRate = "128kbps" });
+                trg.OutTerminalList.Add(new CGrpEqtInfo(0x0102, "T1", IPAddress.Loopback, 27270, 1, 0, 0x03));
+                // The chosen adapter's address, no longer on this machine: both binds fail.
+                CTrgExecute exe = new CTrgExecute(trg, IPAddress.Parse("192.0.2.1"));
+                exe.ExecuteTrgTask();
+                Thread rtcpThread = exe.trgRtcpThread;
+                Assert.True(exe.trgTxThread.Join(20000));
+                // The RTCP thread may have ended, and let go of itself, before it was read.
+                rtcpThread?.Join(5000);
+
+                Assert.Null(exe.trgRtp);
+                Assert.Null(exe.trgRtcp);
+            }
+            finally
+            {
+                File.Delete(file);
+                CommFunction.autoCtl = savedCtl;
+            }
+        }
+
+        [Fact]
+        public void TwoContactsTriggeredTogetherOnOneGroupPortBothStreamTheirTunes()
+        {
+            using var t = new TestTerminal();
+            CSysAutoCtl savedCtl = CommFunction.autoCtl;
+            CommFunction.autoCtl = new CSysAutoCtl();
+            IPAddress grp = IPAddress.Parse("238.255.5.3");
+            const int port = 45620;
+            string dir = Path.Combine(Path.GetTempPath(), "trg-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                using UdpClient rtp = TestTerminal.Join(new IPEndPoint(grp, port));
+                List<CTrgExecute> exes = new List<CTrgExecute>();
+                for (byte i = 1; i <= 2; i++)
+                {
+                    string file = Path.Combine(dir, i + ".mp3");
+                    File.WriteAllBytes(file, Enumerable.Repeat(i, 3000).ToArray());
+                    CTrgContactContext trg = new CTrgContactContext
+                    {
+                        PlayMode = TrgPlayMode.SequenceRelease, Vol = 20, GrpIP = grp, GrpPort = port, NetAudioPri = 5
+                    };
+                    trg.TuneList.Add(new CAudioFileInfo { Name = file, BitRate = "128kbps" });
+                    trg.OutTerminalList.Add(new CGrpEqtInfo(i, "T" + i, IPAddress.Loopback, 27270, 1, 0, 0x03));
+                    exes.Add(new CTrgExecute(trg, IPAddress.Loopback));
+                    exes[i - 1].ExecuteTrgTask();
+                }
+                Assert.All(exes, e => Assert.True(e.trgTxThread.Join(20000)));
+
+                byte[] audio = TestTerminal.ReadAll(rtp).SelectMany(p => p.Skip(12)).ToArray();
+                Assert.Equal(3000, audio.Count(b => b == 1));
+                Assert.Equal(3000, audio.Count(b => b == 2));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+                CommFunction.autoCtl = savedCtl;
+            }
+        }
     }
 }

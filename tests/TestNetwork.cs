@@ -32,8 +32,8 @@ namespace SelmeTro.Tests
 
         /// <summary>
         /// A socket that joins a group on loopback and reads from it. It binds the group address
-        /// itself, not the wildcard: the program binds its RTP sockets to adapter:port without
-        /// address reuse, and Linux refuses that next to a wildcard socket on the same port.
+        /// itself, not the wildcard: the program binds its RTP sockets to adapter:port, and Linux
+        /// refuses that next to a wildcard socket on the same port that does not reuse addresses.
         /// </summary>
         public static UdpClient Join(IPEndPoint group)
         {

@@ -856,7 +856,7 @@ namespace SelmeTro.Other
                                 File.Delete(fullFilesName);         //防止从服务器文件目录下发送
                             }
                             // Both streams are closed when a read or write fails, and the batch stops.
-                            using (FileStream fsWrite = File.Create(fullFilesName), fsRead = new FileStream(afs.SdFilesName, FileMode.Open))
+                            using (FileStream fsWrite = File.Create(fullFilesName), fsRead = new FileStream(afs.SdFilesName, FileMode.Open, FileAccess.Read))
                             {
                                 this.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                                 {
@@ -916,7 +916,7 @@ namespace SelmeTro.Other
                         
                         try
                         {
-                            using (FileStream fsRead = new FileStream(afs.SdFilesName, FileMode.Open))
+                            using (FileStream fsRead = new FileStream(afs.SdFilesName, FileMode.Open, FileAccess.Read))
                             {
                                 prValue = 0;
                                 //更新UI当前发送的文件名 和 显示区长度
@@ -1172,7 +1172,7 @@ namespace SelmeTro.Other
                 {//使用dispatcher解决UI控件创建主线程和当前操控UI控件线程冲突
                     // Terminal-to-PC only updates the labels. No data is read from the terminal
                     // here.
-                    using (FileStream fsRead = new FileStream(afs.SdFilesName, FileMode.Open))
+                    using (FileStream fsRead = new FileStream(afs.SdFilesName, FileMode.Open, FileAccess.Read))
                     {
                         this.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                         {

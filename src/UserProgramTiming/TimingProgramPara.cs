@@ -487,8 +487,8 @@ namespace SelmeTro.UserProgramTiming
                 this.timeTxRtp = new UdpClient(AddressFamily.InterNetwork);
                 // Binds the sending socket to the RTP port on localIP. The control socket in
                 // UserTimingRtcpThread binds GrpPort + 1, so the two ports must differ.
-                this.timeTxRtp.Client.Bind((EndPoint)new IPEndPoint(this.localIP, this.userTContext.GrpPort));
                 this.timeTxRtp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                this.timeTxRtp.Client.Bind((EndPoint)new IPEndPoint(this.localIP, this.userTContext.GrpPort));
                 this.timeTxRtp.Ttl = (short)128;
                 this.timeTxRtp.MulticastLoopback = false;
                 this.timeTxRtp.JoinMulticastGroup(this.userTContext.GrpIP, localIP);
@@ -501,7 +501,8 @@ namespace SelmeTro.UserProgramTiming
                 {
                     if (userTContext != null)
                     {
-                        timeTxRtp.DropMulticastGroup(userTContext.GrpIP);
+                        // Joining is the last setup step, so the group may not be joined.
+                        try { timeTxRtp.DropMulticastGroup(userTContext.GrpIP); } catch { }
                     }
                     timeTxRtp.Close();
                     timeTxRtp = null;
@@ -875,8 +876,8 @@ namespace SelmeTro.UserProgramTiming
             try
             {
                 timeTxRtp = new UdpClient(AddressFamily.InterNetwork);
-                timeTxRtp.Client.Bind((EndPoint)new IPEndPoint(localIP, userTContext.GrpPort));
                 timeTxRtp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                timeTxRtp.Client.Bind((EndPoint)new IPEndPoint(localIP, userTContext.GrpPort));
                 timeTxRtp.Ttl = (short)128;
                 timeTxRtp.MulticastLoopback = false;
                 timeTxRtp.JoinMulticastGroup(userTContext.GrpIP, localIP);
@@ -947,8 +948,8 @@ namespace SelmeTro.UserProgramTiming
             try
             {
                 timeRtcp = new UdpClient(AddressFamily.InterNetwork);
-                timeRtcp.Client.Bind((EndPoint)new IPEndPoint(localIP, userTContext.GrpPort + 1));
                 timeRtcp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                timeRtcp.Client.Bind((EndPoint)new IPEndPoint(localIP, userTContext.GrpPort + 1));
                 timeRtcp.Ttl = (short)128;
                 timeRtcp.MulticastLoopback = false;
                 timeRtcp.JoinMulticastGroup(userTContext.GrpIP, localIP);
@@ -1009,7 +1010,8 @@ namespace SelmeTro.UserProgramTiming
                 {
                     if (userTContext != null)
                     {
-                        timeRtcp.DropMulticastGroup(userTContext.GrpIP);
+                        // After a failed bind the group was never joined.
+                        try { timeRtcp.DropMulticastGroup(userTContext.GrpIP); } catch { }
                     }
                     timeRtcp.Close();
                     timeRtcp = null;
