@@ -1365,15 +1365,14 @@ namespace SelmeTro
                 }
                 else if (terInfo.EqtType == (int)eProductIdTable.PID_YD9080S || terInfo.EqtType == (int)eProductIdTable.PID_YD9080SB)
                 {
-                    // Only the prompt byte is written for YD9080, and the index is not advanced
-                    // past it.
+                    // Only the prompt byte is written for YD9080.
                     if (terInfo.EqtType == (int)eProductIdTable.PID_YD9080SB)
                     {
-                        gTxBuf[index] = terInfo.rmMic.PromptCfg;
+                        gTxBuf[index++] = terInfo.rmMic.PromptCfg;
                     }
                     else
                     {
-                        gTxBuf[index] = terInfo.internetMic.PromptCfg;
+                        gTxBuf[index++] = terInfo.internetMic.PromptCfg;
                     }
                 }
                 else if (terInfo.EqtType == (int)eProductIdTable.PID_BZ7880S)

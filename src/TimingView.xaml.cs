@@ -1659,14 +1659,18 @@ namespace SelmeTro
         }
 
         /// <summary>
-        /// After re-enumeration the device selection is kept in range for the list in use.
+        /// After re-enumeration the combo box is bound to the new list in use, and the device
+        /// selection is kept in range for it.
         /// </summary>
         private void btnReflashAudioDevCtl_Click(object sender, RoutedEventArgs e)
         {
+            int devIndex = cboxInDevListCtl.SelectedIndex;
             GetCapsInAndOutDev();
 
             if (cboxSoundSrcCtl.SelectedIndex == 1)
             {
+                cboxInDevListCtl.ItemsSource = audioEqtDevInDsc;
+                cboxInDevListCtl.SelectedIndex = Math.Min(devIndex, audioEqtDevInDsc.Count - 1);
                 if (audioEqtDevInDsc.Count > 0)
                 {
                     if (cboxInDevListCtl.SelectedIndex >= audioEqtDevInDsc.Count)
@@ -1681,6 +1685,8 @@ namespace SelmeTro
             }
             else if (cboxSoundSrcCtl.SelectedIndex == 2)
             {
+                cboxInDevListCtl.ItemsSource = audioEqtDevOutDsc;
+                cboxInDevListCtl.SelectedIndex = Math.Min(devIndex, audioEqtDevOutDsc.Count - 1);
                 if (audioEqtDevOutDsc.Count > 0)
                 {
                     if (cboxInDevListCtl.SelectedIndex >= audioEqtDevOutDsc.Count)
@@ -2077,7 +2083,9 @@ namespace SelmeTro
                 timingListChangedEventFlag = true;                
                 treeSelItem.pFlag = false;
                 treeSelItem.subFlag = true;
-                treeSelItem.subPos = lstViewTaskProgramInfoList.SelectedIndex;
+                // The list may show a filtered view, so the program is looked up in the task's
+                // full list.
+                treeSelItem.subPos = timingTask[treeSelItem.pPos].TimingTask.IndexOf(lstViewTaskProgramInfoList.SelectedItem as CUserTimingContext);
 
                 try
                 {

@@ -156,6 +156,24 @@ namespace SelmeTro.Tests
         }
 
         [Fact]
+        public void IntercomMicPromptByteKeepsItsPlaceBeforeTheToneFieldsUnderFlags18()
+        {
+            // InternetCfg's common fields (8) and tone fields (16) in one send.
+            CTerminalInfo tBuf = Terminal(eSysEqtType.TYPE_INTERCOM_MIC, 0);
+            tBuf.internetMic.PromptCfg = 0x55;
+            tBuf.internetMic.Bass_vol = 3;
+            tBuf.EqtVolume = 9;
+
+            byte[] f = Run(() => CommFunction.SendEqtCfgCmd(tBuf, tBuf.EqtIpAdr, tBuf.EqtPort, 0x18));
+
+            Assert.Equal(17 + 7 + 7, f.Length);
+            CfgHead(f, tBuf, 0x18);
+            // id LE, priority, life time, DHCP control, DHCP save, prompt; bass, bass f, treble,
+            // treble f, volume, paging mic volume, call volume
+            Assert.Equal(new byte[] { 0x23, 0x01, 7, 4, 0, 0, 0x55, 3, 0, 0, 0, 9, 0, 0 }, f.Skip(17).ToArray());
+        }
+
+        [Fact]
         public void PhoneInterfaceGroupsAreAllSentInOneFrame()
         {
             // PhoneInterfaceCfg.btnMicGrpAppCfg_Click with two groups: each send holds both.

@@ -831,9 +831,10 @@ namespace SelmeTro.SysCfg
                 // A positive gap means the configured time is still ahead today. The gap is in
                 // seconds.
                 int tgap = rightTotalTime - leftTotalTime;
-                // When the configured second is the current second, the action runs immediately
-                // and no timer is started.
-                if (tgap == 0)
+                // When the configured second is the current second, a shutdown or restart runs
+                // immediately and no timer is started. A check (3) starts its timer at zero, so
+                // the first tick issues it at once and sets the daily interval.
+                if (tgap == 0 && sftOsShutdow < 3)
                 {
                     //执行操作
                     if (sftOsShutdow < 2)

@@ -896,7 +896,7 @@ namespace SelmeTro.TerminalConfig
 
         /// <summary>
         /// Moves the dragged file to the row under the cursor. The change is written to the XML
-        /// store at once, but tBuf and bTuneMdfFlag are left unchanged.
+        /// store at once and marked in bTuneMdfFlag, so Apply copies the new order into tBuf.
         /// </summary>
         private void ltviewTrgSongListCtl_Drop(object sender, DragEventArgs e)
         {
@@ -926,6 +926,7 @@ namespace SelmeTro.TerminalConfig
             trgBuf[curContactIndex].TuneList.Insert(newIndex, temp);
 
             ltviewTrgSongListCtl.SelectedIndex = newIndex;
+            bTuneMdfFlag |= (1 << curContactIndex);
 
             XmlOperation.MdfTrgTuneOrTerminalList(tBuf.EqtMac, (byte)(curContactIndex + 1),
                                                     trgBuf[curContactIndex].TuneList, null,

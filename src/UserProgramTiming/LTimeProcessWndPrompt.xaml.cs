@@ -771,6 +771,8 @@ namespace SelmeTro.UserProgramTiming
                         }
                         ++i;
                     }
+                    // Saving inside the try lets a failed save show the export error.
+                    eHelper.CloseExcelFile();
                 }
                 catch (Exception ex)
                 {
@@ -780,8 +782,8 @@ namespace SelmeTro.UserProgramTiming
                 }
                 finally
                 {
-                    // The file is closed before success is judged, so a failure while saving still
-                    // counts as success here unless CloseExcelFile throws.
+                    // After a failure while building, this saves what was written and closes the
+                    // workbook; after the save above it does nothing.
                     eHelper.CloseExcelFile();
                 }
 
@@ -817,7 +819,7 @@ namespace SelmeTro.UserProgramTiming
 
         /// <summary>
         /// Builds one sheet with a row for each parsed log line, then writes it with AddLogToExcel.
-        /// There is no finally block, so a failure still lets the window close after the callback.
+        /// A failure shows the export error and leaves the window open, as the timing export does.
         /// </summary>
         public void LogExportThread(object obj)
         {
@@ -857,8 +859,7 @@ namespace SelmeTro.UserProgramTiming
                     clflogs.ErrorLog(System.AppDomain.CurrentDomain.BaseDirectory, ex.ToString() + " " + ex.StackTrace + "  " + ex.Source);
                 }
 
-                // When logging is off, or after an error, no message is shown and the window
-                // closes at once.
+                // When logging is off, no message is shown and the window closes at once.
                 if (CCommParameter.enableRecLogFlag && (false == errFlag))
                 {
                     CCommParameter.LogInstance.WriteLog(" [ " + CLogonInfo.curUsers[CLogonInfo.CurUserIndex].UserName + " ] " + TryFindResource("panel_exsyslog") + " => < " + ltsfd.FileName + " >. ");
@@ -869,6 +870,17 @@ namespace SelmeTro.UserProgramTiming
                         lbCurProcessTaskProgramText.Content = TryFindResource("panel_exsyslogok") as string;
                     });
                     Thread.Sleep(1000);
+                }
+                else if (errFlag)
+                {
+                    this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, (ThreadStart)delegate()
+                    {
+                        lbCurProcessTaskProgramText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("Red"));
+                        lbCurProcessTaskProgramText.HorizontalAlignment = HorizontalAlignment.Center;
+                        lbCurProcessTaskProgramText.Content = TryFindResource("timingtaske_exporterror") as string;
+                    });
+                    logExportThread = null;
+                    return;
                 }
 
                 (obj as CallBackCloseWndDelegate)();
