@@ -9,6 +9,18 @@ namespace SelmeTro.Tests
 {
     public class TerminalPageTests
     {
+        /// <summary>A contact that plays one 128 kbit/s tune once to one output terminal.</summary>
+        static CTrgContactContext OneTuneTrigger(IPAddress grp, int port, string file, int terminalId)
+        {
+            CTrgContactContext trg = new CTrgContactContext
+            {
+                PlayMode = TrgPlayMode.SequenceRelease, Vol = 20, GrpIP = grp, GrpPort = port, NetAudioPri = 5
+            };
+            trg.TuneList.Add(new CAudioFileInfo { Name = file, BitRate = "128kbps" });
+            trg.OutTerminalList.Add(new CGrpEqtInfo(terminalId, "T" + terminalId, IPAddress.Loopback, 27270, 1, 0, 0x03));
+            return trg;
+        }
+
         [Fact]
         public void ContactTriggerSendsStartFrameToTheGroupBothTunesAsRtpOneAfterTheOtherAndStopFrame()
         {
@@ -89,12 +101,7 @@ namespace SelmeTro.Tests
             File.WriteAllBytes(file, new byte[200000]);
             try
             {
-                CTrgContactContext trg = new CTrgContactContext
-                {
-                    PlayMode = TrgPlayMode.SequenceRelease, Vol = 20, GrpIP = grp, GrpPort = port, NetAudioPri = 5
-                };
-                trg.TuneList.Add(new CAudioFileInfo { Name = file, BitRate = "128kbps" });
-                trg.OutTerminalList.Add(new CGrpEqtInfo(0x0102, "T1", IPAddress.Loopback, 27270, 1, 0, 0x03));
+                CTrgContactContext trg = OneTuneTrigger(grp, port, file, 0x0102);
                 using UdpClient rtcp = TestTerminal.Join(new IPEndPoint(grp, port + 1));
                 CTrgExecute exe = new CTrgExecute(trg, IPAddress.Loopback);
                 exe.ExecuteTrgTask();
@@ -123,12 +130,7 @@ namespace SelmeTro.Tests
             File.WriteAllBytes(file, new byte[3000]);
             try
             {
-                CTrgContactContext trg = new CTrgContactContext
-                {
-                    PlayMode = TrgPlayMode.SequenceRelease, Vol = 20, GrpIP = IPAddress.Parse("238.255.5.4"), GrpPort = 45630, NetAudioPri = 5
-                };
-                trg.TuneList.Add(new CAudioFileInfo { Name = file, BitRate = "128kbps" });
-                trg.OutTerminalList.Add(new CGrpEqtInfo(0x0102, "T1", IPAddress.Loopback, 27270, 1, 0, 0x03));
+                CTrgContactContext trg = OneTuneTrigger(IPAddress.Parse("238.255.5.4"), 45630, file, 0x0102);
                 // The chosen adapter's address, no longer on this machine: both binds fail.
                 CTrgExecute exe = new CTrgExecute(trg, IPAddress.Parse("192.0.2.1"));
                 exe.ExecuteTrgTask();
@@ -165,13 +167,7 @@ namespace SelmeTro.Tests
                 {
                     string file = Path.Combine(dir, i + ".mp3");
                     File.WriteAllBytes(file, Enumerable.Repeat(i, 3000).ToArray());
-                    CTrgContactContext trg = new CTrgContactContext
-                    {
-                        PlayMode = TrgPlayMode.SequenceRelease, Vol = 20, GrpIP = grp, GrpPort = port, NetAudioPri = 5
-                    };
-                    trg.TuneList.Add(new CAudioFileInfo { Name = file, BitRate = "128kbps" });
-                    trg.OutTerminalList.Add(new CGrpEqtInfo(i, "T" + i, IPAddress.Loopback, 27270, 1, 0, 0x03));
-                    exes.Add(new CTrgExecute(trg, IPAddress.Loopback));
+                    exes.Add(new CTrgExecute(OneTuneTrigger(grp, port, file, i), IPAddress.Loopback));
                     exes[i - 1].ExecuteTrgTask();
                 }
                 Assert.All(exes, e => Assert.True(e.trgTxThread.Join(20000)));
